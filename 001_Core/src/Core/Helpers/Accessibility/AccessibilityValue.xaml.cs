@@ -1,0 +1,32 @@
+using System;
+using Core.Helpers.Audio;
+using Core.Helpers.Audio.XF;
+using Core.Helpers.Extensions;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Core.Helpers.Accessibility
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class AccessibilityValue : ContentView
+	{
+		public AccessibilityValue()
+		{
+			
+			InitializeComponent();
+			
+
+		}
+
+		void NativeLabel_BindingContextChanged(object sender, EventArgs e)
+		{
+			var label = this.FindByName<Label>("NativeLabel");
+			var text = SemanticProperties.GetDescription(label);
+			// Appends the word for "Button" so screen readers announce the label as a button; a
+			// null or empty description leaves only ", Кнопка".
+			SemanticProperties.SetDescription(label, $"{text}, Кнопка");
+
+		}
+	}
+}

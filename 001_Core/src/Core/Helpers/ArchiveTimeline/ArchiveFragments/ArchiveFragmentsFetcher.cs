@@ -1,0 +1,81 @@
+using System;
+using System.Threading.Tasks;
+using Core.Helpers.Network;
+
+namespace Core.Helpers.ArchiveTimeline.ArchiveFragments
+{
+    public class ArchiveFragmentsFetcher
+    {
+        #region Private Fields
+
+        private readonly ArchiveFragmentsRequestParameters _archiveFragmentsRequestParameters;
+        private readonly IHttpClient _httpClient;
+
+        /// <summary>
+        /// Fixed day-first format with milliseconds; formatted with the current culture, and the
+        /// server must parse this same layout.
+        /// </summary>
+        private const string DateTimeFormat = "dd.MM.yyyy H:mm:ss.fff";
+
+        #endregion
+
+        #region .Ctor
+
+        public ArchiveFragmentsFetcher(ArchiveFragmentsRequestParameters archiveFragmentsRequestParameters,
+                                       IHttpClient httpClient)
+        {
+            _archiveFragmentsRequestParameters = archiveFragmentsRequestParameters;
+            _httpClient = httpClient;
+        }
+
+        #endregion
+
+        #region Public Methods
+
+        public Task<string> FetchArchiveFragmentsAsync(DateTime fromTime,
+                                                       DateTime toTime)
+        {
+            // Wrapped in Task.Run so URL building and the request start off the calling thread.
+            return Task.Run(async () =>
+            {
+                var requestUri = CreateArchiveFragmentsRequestUri(fromTime, toTime);
+
+                var login = _archiveFragmentsRequestParameters.Login;
+                var password = _archiveFragmentsRequestParameters.Password;
+                // Only the exact user type "ActiveDirectory" selects Windows authentication.
+                var isWindowsAuth = _archiveFragmentsRequestParameters.UserType == "ActiveDirectory";
+
+                return await _httpClient.GetStringAsync(requestUri,
+                                                        login,
+                                                        password,
+                                                        isWindowsAuth,
+                                                        MimeType.NotSpecified);
+            });
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Формирует адрес ресурса для запроса на сервер для получения фрагментов
+        /// </summary>
+        /// <param name="fromTime">Запрашиваемое время начала</param>
+        /// <param name="toTime">запрашиваемое время конца</param>
+        /// <returns>Полный URL ресурса для запроса на сервер для получения фрагментов</returns>
+        private string CreateArchiveFragmentsRequestUri(DateTime fromTime, DateTime toTime)
+        {
+            var serverUrl = _archiveFragmentsRequestParameters.ServerUrl;
+            var channelId = _archiveFragmentsRequestParameters.ChannelId;
+            var fromTimeStr = fromTime.ToString(DateTimeFormat);
+            var toTimeStr = toTime.ToString(DateTimeFormat);
+            var userType = _archiveFragmentsRequestParameters.UserType;
+
+            // Values are inserted without URL encoding; the date strings contain a space and
+            // colons.
+            return $"{serverUrl}/archivefragments?channelid={channelId}&fromtime={fromTimeStr}&totime={toTimeStr}&usertype={userType}";
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,17 @@
+namespace Core.Helpers.ArchiveTimeline.Model {
+  /// <summary>
+  /// State of the timeline's loading indicator.
+  /// </summary>
+  public enum LoadingIndicatorState {
+    Hidden,
+    Loading,
+  }
+
+  /// <summary>
+  /// Which way the timeline was scrolled.
+  /// </summary>
+  public enum ScrollDirection {
+    ScrolledToLeft,
+    ScrolledToRight,
+  }
+}

@@ -1,0 +1,7 @@
+using Prism.Events;
+
+namespace Core.Helpers.Cache
+{
+    public class ClearCacheNeededEvent : PubSubEvent
+    { }
+}

@@ -1,0 +1,17 @@
+using Core.Helpers.GUI.CommonViews;
+using Core.Helpers.GUI.Configs;
+using Core.Helpers.GUI.Customs;
+using Core.Helpers.GUI.Servers;
+using Core.Helpers.GUI.Services;
+using Core.Helpers.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Core.Helpers.GUI.Servers
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ServersManagementPage : BaseContentPage
+    {
+    }
+}

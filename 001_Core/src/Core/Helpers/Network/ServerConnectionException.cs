@@ -1,0 +1,15 @@
+using System;
+
+namespace Core.Helpers.Network
+{
+    public class ServerConnectionException : Exception
+    {
+        public ServerConnectionState ConnectionState { get; }
+
+        public ServerConnectionException(string message, ServerConnectionState connectionState)
+            : base(message)
+        {
+            ConnectionState = connectionState;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+namespace Core.Helpers.Profiles {
+  /// <summary>
+  /// Member order sets the numeric values, so insert only at the end.
+  /// </summary>
+  public enum ServerGridTypes {
+    GridTypeUnknown,
+    GridType1,
+    GridType2,
+    GridType3,
+    GridType4,
+    GridType1x4,
+    GridType3x2,
+    GridType5,
+    GridType5X1,
+    GridType6,
+    GridType7,
+    GridType4x2,
+    GridType2X4,
+    GridType8,
+    GridType9,
+    GridType10,
+    GridType12,
+    GridType13,
+    GridType16,
+    GridType17,
+    GridType20,
+    GridType24,
+    GridType25,
+    GridType30,
+    GridType36,
+    GridType42,
+    GridType49,
+    GridType56,
+    GridType64,
+    GridType81,
+    GridType100,
+    GridType110,
+    GridType150,
+    GridType168,
+    GridType182,
+    GridType204,
+    GridType224,
+    GridType240,
+    GridType256,
+    GridType262,
+    GridType12X11
+  }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace Core.Helpers.PushNotification {
+  /// <summary>
+  /// EnumMember values are the serialized names.
+  /// </summary>
+  public enum NotificationType {
+    [EnumMember(Value = "CctvServer")] CctvServer,
+    [EnumMember(Value = "Broadcast")] Broadcast
+  }
+}

@@ -1,0 +1,9 @@
+namespace Core.Helpers.SmartAssistant.Communication {
+  /// <summary>
+  /// Who wrote a chat message.
+  /// </summary>
+  public enum MessageAuthor {
+    Assistant,
+    User
+  }
+}

@@ -1,0 +1,13 @@
+namespace Core.Helpers.SmartAssistant.Model {
+  /// <summary>
+  /// Assistant states.
+  /// </summary>
+  public enum SmartAssistantStatus {
+    Standby,
+    Processing,
+    Speak,
+    Listening,
+    Error,
+    SilenceMode
+  }
+}

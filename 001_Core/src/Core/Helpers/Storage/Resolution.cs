@@ -1,0 +1,21 @@
+namespace Core.Helpers.Storage
+{
+    /// <summary>
+    /// Frame size; both fields stay 0 with the parameterless constructor.
+    /// </summary>
+    public class Resolution
+    {
+        public readonly int Width;
+        public readonly int Height;
+
+        public Resolution(int w, int h)
+        {
+            Width = w;
+            Height = h;
+        }
+
+        public Resolution()
+        {
+        }
+    }
+}

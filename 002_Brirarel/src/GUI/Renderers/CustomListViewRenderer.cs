@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace Brirarel.GUI.Renderers
+{
+	/// <summary>
+	/// Adds nothing to the base renderer.
+	/// </summary>
+	public class CustomListViewRenderer : ListViewRenderer
+	{
+		protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+		{
+			base.OnElementChanged(e);
+		}
+
+	}
+}

@@ -1,0 +1,20 @@
+using Android.Content;
+using Xamarin.Forms.Platform.Android;
+using Xamarin.Forms;
+using Brirarel.DB;
+
+namespace Brirarel.GUI.Renderers
+{
+	public class LabelRenderer : Xamarin.Forms.Platform.Android.LabelRenderer
+	{
+		public LabelRenderer(Context context) : base(context) {}
+
+		protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
+		{
+			base.OnElementChanged(e);
+
+			// Drops the extra font padding, so text sits tighter within the label.
+			Control?.SetIncludeFontPadding(false);
+		}
+	}
+}

@@ -1,0 +1,97 @@
+using Common.Helpers;
+using Core.Helpers.NativeMultipictureCompatibility;
+using Core.Helpers.VideoPlayer;
+using Brirarel.Interfaces;
+using Brirarel.Models;
+using System;
+using System.Timers;
+
+namespace Brirarel.VideoPlayer
+{
+	/// <summary>
+	/// Plays MJPEG by polling the camera for the latest frame on a timer at the stream's frame
+	/// rate.
+	/// </summary>
+	public class MjpegPlayerController : PlayerController
+	{
+		private Timer _timer;
+
+		private readonly IMjpegDisplay _display;
+
+		public MjpegPlayerController(IMjpegDisplay display)
+		{
+			_display = display;
+
+			NoConnectionChecker = new NoConnectionChecker();
+		}
+
+		public override void Play(ChannelConnectionParams connectionParams)
+		{
+			ConnectionParams = connectionParams;
+
+			if (Camera != null)
+			{
+				// Unsubscribe first so replaying on the same camera does not raise ArchiveEnd
+				// twice.
+				Camera.ArchiveEnded -= OnArchiveEnded;
+			}
+
+			StartCamera();
+
+			Camera.ArchiveEnded += OnArchiveEnded;
+
+			// Interval is the frame period in ms; at 25 fps this is 40 ms. Fps of zero gives an
+			// infinite interval.
+			_timer = new Timer(1000.0F / ConnectionParams.Fps);
+			_timer.Elapsed += (sender, args) =>
+			{
+				try
+				{
+					var raw = Camera.GetRawFrame(0);
+					if (raw == null)
+						return;
+
+					// Each frame received resets the no-connection watchdog, so it reports loss
+					// only after frames stop arriving.
+					NoConnectionChecker.ResetLastReceivedFrameTime();
+					RaisePlayerStateChanged(PlayerState.Playing);
+					RaiseFrameReceived(new FrameMetaInfoEventArgs(raw.TimeStamp));
+					_display?.ShowFrame(raw);
+				}
+				catch (Exception)
+				{
+				}
+			};
+			_timer.Start();
+
+			// These handlers are added on every Play call, so repeated plays add further
+			// subscriptions to the same checker.
+			NoConnectionChecker.WaitingForConnection += (sender, args) => RaisePlayerStateChanged(PlayerState.WaitingForStart);
+			NoConnectionChecker.ConnectionLost += (sender, args) => RaisePlayerStateChanged(PlayerState.ConnectionLost);
+
+			NoConnectionChecker.ResetLastReceivedFrameTime();
+			NoConnectionChecker.Start();
+		}
+
+		public override void Stop()
+		{
+			// Nothing was started if Play was never called, so there is nothing to stop.
+			if (ConnectionParams == null)
+			{
+				return;
+			}
+
+			StopCamera();
+
+			NoConnectionChecker.Stop();
+
+			_timer.Stop();
+			_timer.Dispose();
+		}
+
+		private void OnArchiveEnded(DateTime time)
+		{
+			RaisePlayerStateChanged(PlayerState.ArchiveEnd);
+		}
+	}
+}
