@@ -1,6 +1,5 @@
 using System;
 using Common.Helpers;
-using Common.Logging;
 
 namespace Common.Util
 {

@@ -28,7 +28,8 @@ namespace Core.Helpers.Util
 
             _currentSearchingStartIndex = nalUnitBegin + _nalUnitMarker.Length;
 
-            int nalUnitEnd = FindNextNalUnitStartIndex();
+            // The unit ends on the byte before the next marker, or on the last byte of the chunk.
+            int nalUnitEnd = FindNextNalUnitStartIndex() - 1;
             if (nalUnitEnd < 0)
             {
                 nalUnitEnd = _frameBufferLastIndex;
