@@ -1,7 +1,4 @@
 using System;
-using Core.Helpers.Audio;
-using Core.Helpers.Audio.XF;
-using Core.Helpers.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -23,7 +23,7 @@ using Core.Helpers.Util.AppInstanceState;
 using Prism.AppModel;
 using Prism.Events;
 using Prism.Navigation;
-using SharedLogic;
+using static SharedLogic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -382,7 +382,7 @@ namespace Core.Helpers.GUI
             IsSmartAssistantChatEnabled = true;
 
             var pushNotificationsToken = _pushNotificationsService.GetToken();
-            var smartAssistantConnectionParams = new ConnectionParameters(
+            var smartAssistantConnectionParams = new SmartAssistant.Communication.ConnectionParameters(
                 _environmentService.EnvironmentParameters.WebServicesAddresses.SmartAssistantAddress,
                 _environmentService.DeviceInfo.DeviceId.ToString(),
                 _connectionServerManager.CurrentServer,

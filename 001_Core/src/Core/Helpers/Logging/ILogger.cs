@@ -8,9 +8,9 @@ namespace Core.Helpers.Logging {
   public interface ILogger {
     Task PackLogsToZipFileAsync(string destinationLogFileFullName);
     /// <summary>
-    /// criticalError defaults to false.
+    /// isVisibleForUser defaults to false.
     /// </summary>
-    void LogError(Exception ex, string typeId, string info, bool criticalError = false);
+    void LogError(Exception ex, string typeId, string info, bool isVisibleForUser = false);
     void LogError(string typeId, string errorMessage);
     void LogInfo(string info);
     void LogSysInfo(string sysInfo);

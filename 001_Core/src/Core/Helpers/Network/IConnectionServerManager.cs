@@ -31,11 +31,11 @@ namespace Core.Helpers.Network {
     /// <summary>
     /// Tuple holds server id, channel id and timestamp, matching OpenArchiveInFullScreen.
     /// </summary>
-    event EventHandler<(Guid, Guid, DateTime)> OpenArchiveInFullScreenRequested;
+    event EventHandler<(Guid serverId, Guid channelId, DateTime timestamp)> OpenArchiveInFullScreenRequested;
     /// <summary>
     /// Tuple holds camera id and cell index.
     /// </summary>
-    event EventHandler<(Guid, int)> OpenCameraInCellRequested;
+    event EventHandler<(Guid cameraId, int cellIndex)> OpenCameraInCellRequested;
     void OpenCameraInFullScreen(Guid cameraId);
     void OpenArchiveInFullScreen(Guid serverId, Guid channelId, DateTime timestamp);
     void OpenCameraInCell(Guid cameraId, int cellIndex);

@@ -7,6 +7,7 @@ namespace Core.Helpers.Network {
   /// </summary>
   public enum ServerConnectionState {
     Success,
+    Connected = Success,
 
     [Description("ConnectionServerError2")]
     UnknownError,

@@ -1,4 +1,3 @@
-using Core.Helpers.Constants;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

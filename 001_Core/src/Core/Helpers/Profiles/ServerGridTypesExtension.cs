@@ -1,4 +1,3 @@
-using Core.Helpers.Constants;
 using Core.Helpers.Helpers;
 using System.Collections.Generic;
 

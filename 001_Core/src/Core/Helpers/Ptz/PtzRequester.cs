@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Core.Helpers.ConnectionParameters;
-using Core.Helpers.Constants;
 using Core.Helpers.Logging;
 using Core.Helpers.Network;
 using Core.Helpers.Util;

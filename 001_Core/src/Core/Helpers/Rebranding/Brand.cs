@@ -10,6 +10,7 @@ namespace Core.Helpers.Rebranding {
 
     [Description("Lornelio")]
     Lornelio,
+    LornelioMobileClient = Lornelio,
 
     CALLEVEL
   }

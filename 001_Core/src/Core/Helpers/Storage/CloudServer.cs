@@ -10,7 +10,7 @@ using Core.Helpers.PushNotification;
 using Core.Helpers.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SharedLogic;
+using static SharedLogic;
 
 namespace Core.Helpers.Storage
 {

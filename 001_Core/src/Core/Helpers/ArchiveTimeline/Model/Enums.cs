@@ -13,5 +13,8 @@ namespace Core.Helpers.ArchiveTimeline.Model {
   public enum ScrollDirection {
     ScrolledToLeft,
     ScrolledToRight,
+    Left = ScrolledToLeft,
+    ToBegin = ScrolledToLeft,
+    ToEnd = ScrolledToRight,
   }
 }

@@ -25,9 +25,9 @@ namespace Core.Helpers.ArchiveTimeline.View {
 
     void ShowFragments(List<ArchiveFragment> fragments);
     /// <summary>
-    /// By default the given time is scrolled to the centre; pass false to keep it off-centre.
+    /// By default the given time is scrolled to the centre; animated false keeps it off-centre.
     /// </summary>
-    void ScrollToPosition(DateTime time, bool toCenter = true);
+    void ScrollToPosition(DateTime time, bool animated = true);
     void UpdateTimeBorders(DateTime fromTime, DateTime toTime);
     void UpdatePositionIndicator(DateTime time);
     void ChangeLoadingIndicatorState(LoadingIndicatorState state);

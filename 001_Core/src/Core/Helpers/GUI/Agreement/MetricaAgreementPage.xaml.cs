@@ -1,9 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Core.Helpers.Global;
-using Core.Helpers.DefaultFramework;
-using Core.Helpers.Constants;
 using Core.Helpers.GUI.CommonViews;
 
 namespace Core.Helpers.GUI.Agreement

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Core.Helpers.Logging;
 using Core.Helpers.Settings;
 using Prism.Navigation;
-using SharedLogic;
+using static SharedLogic;
 using Xamarin.Forms;
 
 namespace Core.Helpers.GUI.Agreement
@@ -57,7 +57,7 @@ namespace Core.Helpers.GUI.Agreement
 
         private void OpenPrivacyReference()
         {
-            Device.OpenUri(new Uri(Rebranding.PrivacyPolicyPage));
+            Device.OpenUri(new Uri(SharedLogic.Rebranding.PrivacyPolicyPage));
         }
 
         private void OpenAdvantageAgreement()

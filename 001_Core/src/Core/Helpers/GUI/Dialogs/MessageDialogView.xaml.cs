@@ -1,4 +1,3 @@
-using Core.Helpers.BaseClasses;
 using Core.Helpers.GUI.Styles;
 using Core.Helpers.Localization;
 using Xamarin.Forms;

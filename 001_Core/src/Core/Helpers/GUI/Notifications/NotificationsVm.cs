@@ -11,7 +11,7 @@ using Core.Helpers.Network;
 using Core.Helpers.PushNotification;
 using Core.Helpers.Services;
 using Prism.Navigation;
-using SharedLogic;
+using static SharedLogic;
 using Xamarin.Forms;
 
 namespace Core.Helpers.GUI.Notifications

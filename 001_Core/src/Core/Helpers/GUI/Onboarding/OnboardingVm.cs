@@ -1,7 +1,4 @@
-using Core.Helpers.Backend;
-using Core.Helpers.GUI.UserData;
 using Core.Helpers.Helpers;
-using Core.Helpers.LocalSettings;
 using Core.Helpers.Logging;
 using Core.Helpers.Rebranding;
 using Core.Helpers.Settings;

@@ -19,7 +19,7 @@ using Core.Helpers.Settings;
 using Core.Helpers.Storage;
 using Core.Helpers.Util;
 using Core.Helpers.AppEnvironment;
-using SharedLogic;
+using static SharedLogic;
 using Xamarin.Forms;
 
 namespace Core.Helpers.GUI.Servers

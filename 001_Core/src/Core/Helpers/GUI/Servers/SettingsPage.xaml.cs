@@ -1,8 +1,5 @@
 using Core.Helpers.GUI.CommonViews;
-using Core.Helpers.GUI.Configs;
-using Core.Helpers.GUI.Customs;
 using Core.Helpers.GUI.Servers;
-using Core.Helpers.GUI.Services;
 using Core.Helpers.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -11,7 +11,7 @@ using Core.Helpers.Services;
 using Core.Helpers.Settings;
 using Prism.Events;
 using Prism.Navigation;
-using SharedLogic;
+using static SharedLogic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -48,7 +48,7 @@ namespace Core.Helpers.GUI.Settings
             ClearCacheCommand = new Command(ClearCache);
         }
 
-        public bool AreLanguageSettingsAvailable => Rebranding.AreLanguageSettingsAvailable;
+        public bool AreLanguageSettingsAvailable => SharedLogic.Rebranding.AreLanguageSettingsAvailable;
         public string Version => AppInfo.VersionString;
 
         public bool IsHideBarActive

@@ -7,7 +7,7 @@ using Core.Helpers.Logging;
 using Core.Helpers.Network;
 using Core.Helpers.Storage;
 using Prism.Navigation;
-using SharedLogic;
+using static SharedLogic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using NLog;

@@ -1,4 +1,3 @@
-using Core.Helpers.Entities;
 using Core.Helpers.GUI.CommonViews;
 using Prism.Logging;
 using System;

@@ -12,7 +12,7 @@ using Core.Helpers.Services;
 using Core.Helpers.Storage;
 using Prism.Events;
 using Prism.Navigation;
-using SharedLogic;
+using static SharedLogic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Core.Helpers.GUI;
 using Core.Helpers.Localization;
-using Core.Helpers.Resources;
 using Xamarin.Forms;
 
 namespace Core.Helpers.SmartAssistant.Chat
@@ -30,6 +29,12 @@ namespace Core.Helpers.SmartAssistant.Chat
 		}
 
 		public event EventHandler<string> QuickCommandSelected; 
+
+		/// <summary>
+		/// Height of the panel, which the chat view adds to its own, in layout units like the height
+		/// it is added to. Set by whatever lays the panel out; 0 until then.
+		/// </summary>
+		public static double PanelHeightInPixels { get; set; }
 
 		public ICommand SelectQuickPhraseCommand
 		{

@@ -42,6 +42,8 @@ namespace Core.Helpers.SmartAssistant.Chat
 			}
 		}
 
+		public void UnfocusKeyboard() => TextMessageEntry.UnfocusKeyboard();
+
 		void MenuCover_OnCoverClick( object sender, Cover cover )
 		{
 			HideMenuCoverView();

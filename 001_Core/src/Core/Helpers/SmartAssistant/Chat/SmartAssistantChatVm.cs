@@ -92,6 +92,7 @@ namespace Core.Helpers.SmartAssistant.Chat
             _smartAssistant.AssistantStatusChanged += OnAssistantStatusChanged;
 
             ShowChatMenuCommand = new Command(ShowChatMenuAsync);
+            ProcessChatMenuCommand = new Command(ProcessChatMenu);
             HideSmartAssistantChatCommand = new Command(HideSmartAssistantChat);
             StartPhraseRecognitionCommand = new Command(StartPhraseRecognition);
             StopSpeakingCommand = new Command(StopSpeaking);
@@ -125,6 +126,8 @@ namespace Core.Helpers.SmartAssistant.Chat
 
         public ICommand ShowChatMenuCommand { get; }
 
+        public ICommand ProcessChatMenuCommand { get; }
+
         public ICommand HideSmartAssistantChatCommand { get; }
 
         public ICommand StartPhraseRecognitionCommand { get; }
@@ -142,6 +145,8 @@ namespace Core.Helpers.SmartAssistant.Chat
         public ICommand SwitchToSpeechInputCommand { get; }
 
         public ICommand SelectContextSkillCommand { get; }
+
+        public ICommand ContextPromptSelected => SelectContextSkillCommand;
 
         public ICommand SendTextMessageCommand { get; }
 
@@ -601,6 +606,22 @@ namespace Core.Helpers.SmartAssistant.Chat
             catch (Exception e)
             {
                 _logger.LogError(e, "CB3F4D67-5F6F-4388-A25C-C587591EF267", "Couldn't show chat menu or select action");
+            }
+        }
+
+        /// <summary>
+        /// Runs the chat menu entry picked in the view's menu cover; the parameter is the entry
+        /// itself, as the menu was built from it.
+        /// </summary>
+        private async void ProcessChatMenu(object menuItem)
+        {
+            try
+            {
+                await ExecuteMenuActionAsync((ContextMenuItem)menuItem);
+            }
+            catch (Exception e)
+            {
+                _logger.LogError(e, "5E2B8C41-7A93-4D06-B1F8-3C9A6E2D7F15", "Couldn't execute chat menu action");
             }
         }
 

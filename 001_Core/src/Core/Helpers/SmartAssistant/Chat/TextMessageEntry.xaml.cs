@@ -93,6 +93,8 @@ namespace Core.Helpers.SmartAssistant.Chat
             declaringType: typeof(TextMessageEntry),
             defaultBindingMode: BindingMode.OneWay);
 
+        public string Message { get => TextMessage; set => TextMessage = value; }
+
         /// <summary>
         /// Opening the keyboard always turns quick commands off.
         /// </summary>
@@ -101,6 +103,8 @@ namespace Core.Helpers.SmartAssistant.Chat
             textMessage.Focus();
             IsQuickCommandEnabled = false;
         }
+
+        public void FocusEntry() => FocusKeyboard();
 
         public void UnfocusKeyboard()
         {

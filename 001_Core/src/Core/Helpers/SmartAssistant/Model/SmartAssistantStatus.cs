@@ -6,6 +6,7 @@ namespace Core.Helpers.SmartAssistant.Model {
     Standby,
     Processing,
     Speak,
+    Speaking = Speak,
     Listening,
     Error,
     SilenceMode
