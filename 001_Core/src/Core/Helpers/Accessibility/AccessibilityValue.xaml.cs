@@ -19,10 +19,10 @@ namespace Core.Helpers.Accessibility
 		void NativeLabel_BindingContextChanged(object sender, EventArgs e)
 		{
 			var label = this.FindByName<Label>("NativeLabel");
-			var text = SemanticProperties.GetDescription(label);
+			var text = AutomationProperties.GetName(label);
 			// Appends the word for "Button" so screen readers announce the label as a button; a
 			// null or empty description leaves only ", Кнопка".
-			SemanticProperties.SetDescription(label, $"{text}, Кнопка");
+			AutomationProperties.SetName(label, $"{text}, Кнопка");
 
 		}
 	}

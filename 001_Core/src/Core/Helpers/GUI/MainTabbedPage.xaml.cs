@@ -121,7 +121,7 @@ namespace Core.Helpers.GUI
         {
             // The page property is re-bound to the view model's property of the same name whenever
             // the binding context changes, two-way by default.
-            SetBinding(IsSmartAssistantChatVisibleProperty, $"{nameof(IsSmartAssistantChatVisible)}");
+            this.SetBinding(IsSmartAssistantChatVisibleProperty, $"{nameof(IsSmartAssistantChatVisible)}");
         }
 
         private async void OnPanUpdated(object sender, PanUpdatedEventArgs e)

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
@@ -22,7 +23,7 @@ namespace Core.Helpers.GUI.CommonViews
 
             InitializeComponent();
             // An empty title makes pages pushed on top show only the back arrow on iOS.
-            NavigationPage.SetBackButtonTitle(this, string.Empty);
+            Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, string.Empty);
         }
 
         public bool IsToolBarAvailable

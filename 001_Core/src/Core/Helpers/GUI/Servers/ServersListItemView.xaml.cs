@@ -1,7 +1,6 @@
 namespace Core.Helpers.GUI.Servers
 {
 	[Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	[Xamarin.Forms.Xaml.XamlFilePath("GUI\\Servers\\ServersListItemView.xaml")]
 	public partial class ServersListItemView : global::Xamarin.Forms.ContentView
 	{
 		public ServersListItemView()

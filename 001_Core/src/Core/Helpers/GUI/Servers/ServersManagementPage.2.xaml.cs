@@ -12,9 +12,13 @@ using Xamarin.Forms.Xaml;
 using ViewCell = Xamarin.Forms.ViewCell;
 namespace Core.Helpers.GUI.Servers
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServersManagementPage : Core.Helpers.GUI.CommonViews.BaseContentPage
 	{
+        private ServersManagementPage serversManagementPage;
+        private Grid StartStackLayout;
+        private Image LogoImage;
+        private ViewSwitcher Switcher;
+
         /// <summary>
         /// Builds the page in code. The welcome layout shows only when both server lists are empty
         /// and loading has finished. The tab bar's selected index is bound two-way to the switcher,
@@ -32,9 +36,9 @@ namespace Core.Helpers.GUI.Servers
             Switcher = switcher;
 
             BackgroundColor = (Color)FindResource("White100");
-            SetBinding(TitleProperty, "ServersTitle");
-            SetBinding(NavigationPage.HasBackButtonProperty, "IsAvailableNavigationToBack");
-            SetBinding(BaseContentPage.IsToolBarAvailableProperty, "IsToolBarAvailable");
+            this.SetBinding(TitleProperty, "ServersTitle");
+            this.SetBinding(NavigationPage.HasBackButtonProperty, "IsAvailableNavigationToBack");
+            this.SetBinding(BaseContentPage.IsToolBarAvailableProperty, "IsToolBarAvailable");
 
             var settingsItem = new ToolbarItem
             {
@@ -52,7 +56,7 @@ namespace Core.Helpers.GUI.Servers
             addButtonStyle.Setters.Add(new Setter { Property = ClickableFrame.BackgroundColorOnReleasedProperty, Value = FindResource("Accent100") });
             addButtonStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 24f });
             addButtonStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(28, 10) });
-            addButtonStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(25, 14, 10, 14) });
+            addButtonStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(25, 14, 10, 14) });
             addButtonStyle.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = false });
             Resources.Add("AddButtonStyle", addButtonStyle);
 

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Core.Helpers.GUI.Servers
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServersManagementPage : BaseContentPage
     {
     }

@@ -18,6 +18,7 @@ namespace Core.Helpers.SmartAssistant.Chat {
 
 		protected override void OnSizeAllocated(double width, double height) {
 			base.OnSizeAllocated(width, height);
+			QuickCommandsPanelVm.PanelHeightInPixels = height;
 			// Whole-screen pixels over density, not the allocated height: 1920 / 3 = 640 shows
 			// images.
 			var heightInDip = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;

@@ -12,7 +12,7 @@ namespace Core.Helpers.SmartAssistant.Chat
     {
         #region Static and bindable fields
         
-        public static readonly BindableProperty CommandProperty = BindableProperty.CreateAttached(nameof(Command), typeof(ICommand), typeof(RippleAnimatedListeningButton));
+        public static readonly BindableProperty CommandProperty = BindableProperty.CreateAttached(nameof(Command), typeof(ICommand), typeof(RippleAnimatedListeningButton), null);
         public static readonly BindableProperty IsAnimatedProperty = BindableProperty.CreateAttached(nameof(IsAnimated), typeof(bool), typeof(RippleAnimatedListeningButton), false, propertyChanged: OnAnimatedPropertyChanged);
 
         #endregion

@@ -33,6 +33,8 @@ namespace Core.Helpers.SmartAssistant.Chat
 				MessagesView.ItemsSource = bcChatVm.Messages;
 
 				var box = SelfView.Parent as BoxView;
+				if ( box == null )
+					return;
 
 				// The height is the parent BoxView's current height plus the quick-command panel
 				// height, so the chat leaves room for that bar; MinimumHeightRequest is kept equal

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Core.Helpers.SmartAssistant.Chat 
 {
-    [XamlFilePath("SmartAssistant\\Chat\\SmartAssistantResources.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SmartAssistantResources : ResourceDictionary
     {
