@@ -1,0 +1,354 @@
+// Stand-in for a video-surveillance server as a mobile client reaches it (plain HTTP, and HTTPS as
+// a cloud account's servers are reached) and for the cloud service that tells a cloud account's
+// server login and addresses (HTTPS only), on 127.0.0.1, serving from a data folder. Started by
+// Program or in-process by the tests.
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+namespace VideoServer
+{
+    /// <summary>
+    /// A device's push subscription as the client's /mobilepush request gives it.
+    /// </summary>
+    public sealed record PushSubscription(string Login, string Token, string DeviceName, string Os);
+
+    public sealed class VideoServerHost : IAsyncDisposable
+    {
+        private static readonly string[] ArchiveTimeFormats = { "dd.MM.yyyy H:mm:ss.fff", "dd.MM.yyyy H:mm:ss" };
+
+        private readonly ServerData _data;
+        private readonly TextWriter _log;
+        private readonly ConcurrentDictionary<Guid, PtzCamera> _ptz = new ConcurrentDictionary<Guid, PtzCamera>();
+        private readonly ConcurrentDictionary<string, PushSubscription> _push = new ConcurrentDictionary<string, PushSubscription>();
+        private WebApplication _app;
+        private bool _removeCertificateFile;
+
+        private VideoServerHost(ServerData data, TextWriter log)
+        {
+            _data = data;
+            _log = log;
+        }
+
+        /// <summary>
+        /// The data shipped with the program (data/ of the project, copied next to it).
+        /// </summary>
+        public static string DefaultDataFolder => Path.Combine(AppContext.BaseDirectory, "VideoServerData");
+
+        /// <summary>
+        /// http://127.0.0.1:port, the address of the video server.
+        /// </summary>
+        public string Url { get; private set; }
+
+        /// <summary>
+        /// https://127.0.0.1:port: the same video server, and the cloud service at /api/v1/connection.
+        /// </summary>
+        public string HttpsUrl { get; private set; }
+
+        /// <summary>
+        /// PEM of the self-signed certificate made at start for 127.0.0.1 and localhost, for a
+        /// client run to trust through SSL_CERT_FILE; a file of the temporary folder, removed at
+        /// the end, unless one is given.
+        /// </summary>
+        public string CertificateFile { get; private set; }
+
+        /// <summary>
+        /// Push subscriptions by device id.
+        /// </summary>
+        public IReadOnlyDictionary<string, PushSubscription> PushSubscriptions => _push;
+
+        /// <summary>
+        /// Starts listening on 127.0.0.1; a port of 0 takes a free one. Each request is written to
+        /// log when one is given.
+        /// </summary>
+        public static VideoServerHost Start(string dataFolder = null, int port = 0, int httpsPort = 0, string certificateFile = null, TextWriter log = null)
+        {
+            var host = new VideoServerHost(ServerData.Load(dataFolder ?? DefaultDataFolder), log);
+            var certificate = CreateCertificate();
+            // Written before the server starts: a client in this process reads its trusted
+            // certificates once, at the first certificate check (the HTTPS listener makes one).
+            host.CertificateFile = certificateFile
+                ?? Path.Combine(Path.GetTempPath(), "VideoServer", $"cert-{certificate.Thumbprint}.pem");
+            host._removeCertificateFile = certificateFile == null;
+            WriteCertificate(host.CertificateFile, certificate);
+
+            var builder = WebApplication.CreateSlimBuilder();
+            builder.Logging.ClearProviders();
+            builder.Services.Configure<HostOptions>(o => o.ShutdownTimeout = TimeSpan.FromSeconds(2));
+            builder.Services.AddSingleton<IHostLifetime, QuietLifetime>();
+            builder.WebHost.ConfigureKestrel(kestrel =>
+            {
+                kestrel.Listen(IPAddress.Loopback, port);
+                kestrel.Listen(IPAddress.Loopback, httpsPort, listen => listen.UseHttps(certificate));
+            });
+            host._app = builder.Build();
+            host._app.Run(host.HandleAsync);
+            host._app.StartAsync().GetAwaiter().GetResult();
+
+            var addresses = host._app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses;
+            host.Url = addresses.First(a => a.StartsWith("http:", StringComparison.Ordinal));
+            host.HttpsUrl = addresses.First(a => a.StartsWith("https:", StringComparison.Ordinal));
+            return host;
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+            if (_removeCertificateFile)
+            {
+                File.Delete(CertificateFile);
+            }
+        }
+
+        private async Task HandleAsync(HttpContext context)
+        {
+            var request = context.Request;
+            var path = request.Path.Value.TrimEnd('/').ToLowerInvariant();
+            _log?.WriteLine($"{DateTime.Now:HH:mm:ss} {request.Scheme} {request.Path}{request.QueryString}");
+
+            if (path == "/api/v1/connection" && request.IsHttps)
+            {
+                await CloudConnectionAsync(context);
+                return;
+            }
+            if (_data.Server.BlockHttp && !request.IsHttps)
+            {
+                context.Response.Headers["SslPort"] = new Uri(HttpsUrl).Port.ToString(CultureInfo.InvariantCulture);
+                await MediaStreams.Answer(context, 403, "The server block HTTP connections");
+                return;
+            }
+
+            Func<HttpContext, User, Task> answer = path switch
+            {
+                "/configex" => (c, u) => Xml(c, ConfigurationAnswers.Configuration(_data, u).ToString()),
+                "/command" => Command,
+                "/videodata" => (c, u) => MediaStreams.ServeAsync(c, _data, u, false, _app.Lifetime.ApplicationStopping),
+                "/mobile" => (c, u) => MediaStreams.ServeAsync(c, _data, u, true, _app.Lifetime.ApplicationStopping),
+                "/archivefragments" => ArchiveFragments,
+                "/ptz" => Ptz,
+                "/mobilepush" => MobilePush,
+                "/connecttosmartassistant" => SmartAssistant,
+                _ => null
+            };
+            if (answer == null)
+            {
+                await MediaStreams.Answer(context, 404, "Unknown request");
+                return;
+            }
+
+            switch (Credentials.Check(request, _data, out var user))
+            {
+                case LoginResult.NoCredentials:
+                    await MediaStreams.Answer(context, 200, "Authentication required");
+                    return;
+                case LoginResult.Wrong:
+                    await MediaStreams.Answer(context, 401, "Incorrect login and/or password");
+                    return;
+                case LoginResult.Blocked:
+                    await MediaStreams.Answer(context, 403, "User blocked");
+                    return;
+            }
+            await answer(context, user);
+        }
+
+        /// <summary>
+        /// type=getprofiles (withgrids, responsetype=json): the server views, when the server
+        /// offers them.
+        /// </summary>
+        private Task Command(HttpContext context, User user)
+        {
+            if (context.Request.Query["type"] != "getprofiles" || !_data.Server.Capabilities.Profiles)
+            {
+                return MediaStreams.Answer(context, 400, "Unknown request");
+            }
+            context.Response.ContentType = "application/json; charset=utf-8";
+            return context.Response.WriteAsync(ConfigurationAnswers.Profiles(_data, user));
+        }
+
+        /// <summary>
+        /// channelid, fromtime and totime (dd.MM.yyyy H:mm:ss.fff, UTC).
+        /// </summary>
+        private Task ArchiveFragments(HttpContext context, User user)
+        {
+            var query = context.Request.Query;
+            if (!Guid.TryParse(query["channelid"], out var id) || _data.FindChannel(id) is not Channel channel)
+            {
+                return MediaStreams.Answer(context, 404, "Unknown channel");
+            }
+            if (!channel.HasArchive || !_data.GroupOf(user).MayWatchArchive(channel))
+            {
+                return MediaStreams.Answer(context, 403, "Access denied");
+            }
+            if (!TryReadTime(query["fromtime"], out var from) || !TryReadTime(query["totime"], out var to))
+            {
+                return MediaStreams.Answer(context, 400, "Unknown request");
+            }
+            return Xml(context, ConfigurationAnswers.ArchiveFragments(channel, from, to, DateTime.UtcNow).ToString());
+        }
+
+        /// <summary>
+        /// The PTZ head of the channel, for a user whose group may steer it.
+        /// </summary>
+        private async Task Ptz(HttpContext context, User user)
+        {
+            if (!Guid.TryParse(context.Request.Query["channelid"], out var id) || _data.FindChannel(id) is not Channel channel)
+            {
+                await MediaStreams.Answer(context, 404, "Unknown channel");
+                return;
+            }
+            if (!channel.IsPtzOn || channel.Ptz == null || channel.IsDisabled || !_data.GroupOf(user).CanPTZ)
+            {
+                await MediaStreams.Answer(context, 403, "Access denied");
+                return;
+            }
+            var (status, text) = _ptz.GetOrAdd(id, _ => new PtzCamera(channel.Ptz)).Execute(context.Request.Query, DateTime.UtcNow);
+            if (status == 200)
+            {
+                await Xml(context, text);
+                return;
+            }
+            await MediaStreams.Answer(context, status, text);
+        }
+
+        /// <summary>
+        /// mode=SubscribeDevice|UnsubscribeDevice|IsDeviceSubscribed with the device's id and
+        /// token: the answer holds "true" when done (subscribing needs the push right and push on
+        /// the mobile server).
+        /// </summary>
+        private Task MobilePush(HttpContext context, User user)
+        {
+            var query = context.Request.Query;
+            string device = query["id"];
+            string token = query["token"];
+            if (string.IsNullOrEmpty(device))
+            {
+                return MediaStreams.Answer(context, 400, "Unknown request");
+            }
+            switch (query["mode"].ToString())
+            {
+                case "SubscribeDevice" when !string.IsNullOrEmpty(token):
+                    if (!_data.GroupOf(user).CanReceiveMobilePush || !_data.Server.MobileServer.IsMobilePushEnabled)
+                    {
+                        return MediaStreams.Answer(context, 200, "false");
+                    }
+                    _push[device] = new PushSubscription(user.Login, token, query["devicename"], query["os"]);
+                    return MediaStreams.Answer(context, 200, "true");
+                case "UnsubscribeDevice":
+                    _push.TryRemove(device, out _);
+                    return MediaStreams.Answer(context, 200, "true");
+                case "IsDeviceSubscribed":
+                    return MediaStreams.Answer(context, 200, _push.ContainsKey(device) ? "true" : "false");
+                default:
+                    return MediaStreams.Answer(context, 400, "Unknown request");
+            }
+        }
+
+        /// <summary>
+        /// The assistant keep-alive: known only to a server that offers the assistant.
+        /// </summary>
+        private Task SmartAssistant(HttpContext context, User user)
+        {
+            return _data.Server.Capabilities.SmartAssistant
+                ? MediaStreams.Answer(context, 200, "true")
+                : MediaStreams.Answer(context, 404, "Unknown request");
+        }
+
+        /// <summary>
+        /// The cloud account of the Basic authorization (e-mail and password as typed): the login
+        /// its servers know and their addresses, as JSON.
+        /// </summary>
+        private Task CloudConnectionAsync(HttpContext context)
+        {
+            if (!Credentials.TryReadBasic(context.Request, out var email, out var password))
+            {
+                return MediaStreams.Answer(context, 401, "Authentication required");
+            }
+            var account = _data.CloudAccounts.FirstOrDefault(a =>
+                string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase) && a.Password == password);
+            if (account == null)
+            {
+                return MediaStreams.Answer(context, 401, "Incorrect login and/or password");
+            }
+            context.Response.ContentType = "application/json; charset=utf-8";
+            return context.Response.WriteAsync(JsonSerializer.Serialize(new
+            {
+                serverLogin = account.ServerLogin,
+                serversUrls = account.ServersUrls.Select(u => u == "self" ? HttpsUrl : u)
+            }));
+        }
+
+        private static Task Xml(HttpContext context, string xml)
+        {
+            context.Response.ContentType = "text/xml; charset=utf-8";
+            return context.Response.WriteAsync(xml);
+        }
+
+        private static bool TryReadTime(string text, out DateTime time)
+        {
+            return DateTime.TryParseExact(text?.Trim(), ArchiveTimeFormats, CultureInfo.InvariantCulture,
+                DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out time);
+        }
+
+        /// <summary>
+        /// Replaces only a file that holds nothing but an earlier certificate of this server, so
+        /// that a path such as the machine's certificate bundle is never overwritten.
+        /// </summary>
+        private static void WriteCertificate(string file, X509Certificate2 certificate)
+        {
+            if (File.Exists(file))
+            {
+                var earlier = new X509Certificate2Collection();
+                try
+                {
+                    earlier.ImportFromPem(File.ReadAllText(file));
+                }
+                catch (CryptographicException)
+                {
+                }
+                if (earlier.Count != 1 || earlier[0].Subject != certificate.Subject)
+                {
+                    throw new IOException($"{file} holds other certificates; give the stand-in's certificate a file of its own");
+                }
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
+            File.WriteAllText(file, certificate.ExportCertificatePem());
+        }
+
+        /// <summary>
+        /// Leaves the process's signals alone (the default lifetime takes Ctrl+C and SIGTERM):
+        /// whoever starts the server stops it.
+        /// </summary>
+        private sealed class QuietLifetime : IHostLifetime
+        {
+            public Task WaitForStartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+
+            public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+        }
+
+        private static X509Certificate2 CreateCertificate()
+        {
+            using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+            var request = new CertificateRequest("CN=VideoServer stand-in", key, HashAlgorithmName.SHA256);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddIpAddress(IPAddress.Loopback);
+            names.AddDnsName("localhost");
+            request.CertificateExtensions.Add(names.Build());
+            request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+            request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyCertSign, true));
+            request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
+            return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30));
+        }
+    }
+}
