@@ -1,11 +1,26 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Core.Helpers.Cache;
+using Core.Helpers.GUI;
+using Core.Helpers.GUI.Agreement;
+using Core.Helpers.GUI.Dialogs;
+using Core.Helpers.GUI.Notifications;
+using Core.Helpers.GUI.Onboarding;
+using Core.Helpers.GUI.SearchTab;
+using Core.Helpers.GUI.Servers;
+using Core.Helpers.GUI.Settings;
+using Core.Helpers.GUI.TreesAndSearch;
+using Core.Helpers.GUI.VideoMonitoring;
+using Core.Helpers.GUI.Views;
 using Core.Helpers.Helpers;
 using Core.Helpers.Localization;
 using Core.Helpers.Logging;
+using Core.Helpers.Network;
 using Core.Helpers.PushNotification;
+using Core.Helpers.Services;
 using Core.Helpers.Settings;
+using Core.Helpers.SmartAssistant.Chat;
 using Core.Helpers.Storage;
 using Core.Helpers.Util.AppInstanceState;
 using Core.Helpers.YandexMetrica;
@@ -13,6 +28,7 @@ using DryIoc;
 using Prism;
 using Prism.DryIoc;
 using Prism.Ioc;
+using Prism.Mvvm;
 using Prism.Navigation;
 using Sharpnado.Presentation.Forms.Effects;
 using Xamarin.Essentials;
@@ -83,6 +99,55 @@ namespace Core.Helpers
 
         protected override void OnInitialized()
         {
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            AppContainer = Container.GetContainer();
+
+            containerRegistry.Register<INavigationService, NavigationBlockingTwiceNavigationService>(NavigationServiceName);
+
+            containerRegistry.RegisterSingleton<IAppSettingsManager, AppSettingsManager>();
+            containerRegistry.RegisterSingleton<IServersStorage, ServersStorage>();
+            containerRegistry.RegisterSingleton<IConnectionServerManager, ConnectionServerManager>();
+            containerRegistry.RegisterSingleton<ICustomDialogService, CustomDialogService>();
+            containerRegistry.RegisterSingleton<IPushNotificationsService, PushNotificationsService>();
+            containerRegistry.RegisterSingleton<IPushSubscriptionExecutor, PushSubscriptionExecutor>();
+            containerRegistry.RegisterSingleton<IPreviewProvider, PreviewProvider>();
+            containerRegistry.RegisterSingleton<IViewsConfigManager, ViewsConfigManager>();
+            containerRegistry.RegisterSingleton<ICurrentViewController, CurrentViewController>();
+            containerRegistry.RegisterSingleton<IChannelTreeBuilder, ChannelTreeBuilder>();
+
+            // The stack the later pages are pushed into.
+            containerRegistry.RegisterForNavigation<Xamarin.Forms.NavigationPage>(RootPage);
+            containerRegistry.RegisterForNavigation<MetricaAgreementPage, MetricaAgreementVm>();
+            containerRegistry.RegisterForNavigation<OnboardingPage, OnboardingVm>();
+            containerRegistry.RegisterForNavigation<ServersManagementPage, ServersListVm>();
+            containerRegistry.RegisterForNavigation<SelfManagedServerEditorPage, SelfManagedServerEditorVm>();
+            containerRegistry.RegisterForNavigation<CloudServerEditorPage, CloudServerEditorVm>();
+            containerRegistry.RegisterForNavigation<MainTabbedPage, MainTabbedVm>();
+            containerRegistry.RegisterForNavigation<SettingsPage, SettingsVm>();
+            containerRegistry.RegisterForNavigation<ViewsListPage, ViewsListVm>();
+            containerRegistry.RegisterForNavigation<ViewEditorPage, ViewEditorVm>();
+            containerRegistry.RegisterForNavigation<PushSettingsPage, PushSettingsVm>();
+            containerRegistry.RegisterForNavigation<VideoSettingsPage, VideoSettingsVm>();
+            containerRegistry.RegisterForNavigation<ApplicationSettingsPage, ApplicationSettingsVm>();
+            containerRegistry.RegisterForNavigation<FeedbackSettingsPage, FeedbackSettingsVm>();
+            containerRegistry.RegisterForNavigation<NotificationTreeFilter, NotificationTreeFilterVm>();
+            containerRegistry.RegisterForNavigation<NotificationFilterTime, NotificationFilterTimeVm>();
+            containerRegistry.RegisterForNavigation<SmartAssistantFullScreen, SmartAssistantFullScreenVm>();
+
+            containerRegistry.RegisterDialog<MenuDialogView, MenuDialogVm>();
+            containerRegistry.RegisterDialog<MessageDialogView, MessageDialogVm>();
+            containerRegistry.RegisterDialog<WaitingDialogView, WaitingDialogVm>();
+            containerRegistry.RegisterDialog<InputDialogView, InputDialogVm>();
+            containerRegistry.RegisterDialog<RadioButtonDialog, RadioButtonDialogVm>();
+
+            // The tabs of MainTabbedPage, each with a view model of its own.
+            ViewModelLocationProvider.Register<VideoMonitoringView, VideoMonitoringVm>();
+            ViewModelLocationProvider.Register<ChannelSelector, ChannelSelectorVm>();
+            ViewModelLocationProvider.Register<NotificationsView, NotificationsVm>();
+            ViewModelLocationProvider.Register<SettingsView, SettingsVm>();
         }
 
         private async void FinishInitialization(INotificationMessage notificationMessage)
