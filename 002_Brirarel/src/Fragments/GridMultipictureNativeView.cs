@@ -32,7 +32,7 @@ using GridType = Core.Helpers.Helpers.GridType;
 using GridView = Core.Helpers.Storage.GridView;
 using PopupMenu = Android.Support.V7.Widget.PopupMenu;
 using View = Android.Views.View;
-using Brirarel.Manager;
+using Manager;
 using Brirarel.Models;
 using Brirarel.Views.Multipicture;
 using Size = System.Drawing.Size;
@@ -42,7 +42,7 @@ namespace Brirarel.Fragments
 {
     internal class GridMultipictureNativeView : BaseMultipictureNativeView, IMultipictureView
     {
-        public override event EventHandler<(int positionIndex, Guid prevCameraId)> ChangeCameraForPositionRequested;
+        public override event EventHandler<(int cellIndex, Guid cameraId)> ChangeCameraForPositionRequested;
 
         public void ShowFrames(Dictionary<Guid, RawFrame> frames)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Common.Background.AudioAlarmNotificator;
 using Common.Sound;
 using Core.Helpers.Logging;
 using Brirarel.Util;

@@ -5,9 +5,8 @@ using System.Runtime.Serialization;
 using Core.Helpers;
 using Core.Helpers.ChannelsTree;
 using Core.Helpers.Profiles;
-using Manager.Old;
 using Brirarel;
-using Resolution = Common.Util.Resolution;
+using Resolution = Core.Helpers.Storage.Resolution;
 
 namespace Manager
 {

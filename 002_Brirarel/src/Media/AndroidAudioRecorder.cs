@@ -1,6 +1,6 @@
 using Android.Media;
 using Android.OS;
-using Brirarel.Core.Helpers.Media;
+using Core.Helpers.Media;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

@@ -1,5 +1,5 @@
 using Android.Media;
-using Brirarel.Core.Helpers.Media;
+using Core.Helpers.Media;
 
 namespace Brirarel.Media
 {

@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Database.Sqlite;
-using Brirarel.Manager;
-using Brirarel.Migration.Table;
+using Manager;
 using Brirarel.Storage;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using Core.Helpers.PushNotification;
 using Core.Helpers.Storage;
 using System;
 using DryIoc;
-using Logger;
 
 namespace Brirarel.Notifications
 {

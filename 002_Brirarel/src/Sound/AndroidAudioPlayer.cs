@@ -4,6 +4,7 @@ using Common.Sound;
 using Manager;
 using System;
 using System.Threading;
+using AudioFormat = Android.Media.AudioFormat;
 
 namespace Brirarel.Sound
 {

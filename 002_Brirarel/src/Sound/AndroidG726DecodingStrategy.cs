@@ -1,6 +1,7 @@
 using Common.Helpers;
 using Common.Sound;
 using Common.Sound.G726;
+using Common.Util;
 using System.IO;
 
 namespace Brirarel.Sound

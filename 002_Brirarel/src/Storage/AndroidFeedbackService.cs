@@ -9,7 +9,7 @@ using Core.Helpers.Logging;
 using Core.Helpers.Services;
 using Core.Helpers.SharedLogic;
 using Core.Helpers.Util;
-using Brirarel.Manager;
+using Manager;
 using Brirarel.Util;
 using Prism.Events;
 using Prism.Navigation;

@@ -1,6 +1,6 @@
 using Android.Content;
 using Android.Database.Sqlite;
-using Brirarel.Manager;
+using Manager;
 using System;
 using System.IO;
 

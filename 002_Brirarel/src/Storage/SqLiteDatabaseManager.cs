@@ -1,7 +1,7 @@
 using Android.Content;
 using Android.Database.Sqlite;
 using Core.Helpers.PushNotification;
-using Brirarel.Manager;
+using Manager;
 using System;
 using Debug = System.Diagnostics.Debug;
 

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Brirarel.Core.Helpers.GUI.CommonViews;
+using Core.Helpers.GUI.CommonViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
@@ -11,6 +11,7 @@ using Android.OS;
 using Android.Views;
 using Android.Graphics.Drawables;
 
+[assembly: ExportRenderer(typeof(BaseContentPage), typeof(Brirarel.GUI.Renderers.BaseContentPageRenderer))]
 namespace Brirarel.GUI.Renderers
 {
     /// <summary>

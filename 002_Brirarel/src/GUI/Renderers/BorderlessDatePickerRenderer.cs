@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Graphics.Drawables;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.DatePicker), typeof(Brirarel.GUI.Renderers.BorderlessDatePickerRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	public class BorderlessDatePickerRenderer : DatePickerRenderer

@@ -2,8 +2,6 @@ using Android.Content;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Brirarel.DB;
-using Brirarel.Lang;
 using System.ComponentModel;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -11,6 +9,7 @@ using Java.Lang;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.TimePicker), typeof(Brirarel.GUI.Renderers.BorderlessTimePickerRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	public class BorderlessTimePickerRenderer : TimePickerRenderer

@@ -2,10 +2,12 @@ using System;
 using System.Linq;
 using Android.Content;
 using Android.Views;
-using Brirarel.Core.Helpers.GUI.CommonViews;
+using Core.Helpers.GUI.CommonViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using ClickGestureRecognizer = Core.Helpers.GUI.CommonViews.ClickGestureRecognizer;
 
+[assembly: ExportRenderer(typeof(ClickableFrame), typeof(Brirarel.GUI.Renderers.ClickableFrameRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	public class ClickableFrameRenderer : Xamarin.Forms.Platform.Android.AppCompat.FrameRenderer

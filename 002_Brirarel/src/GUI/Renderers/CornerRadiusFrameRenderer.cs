@@ -1,10 +1,11 @@
 using System.ComponentModel;
 using Android.Content;
 using Android.Graphics.Drawables;
-using Brirarel.Core.Helpers.GUI.CommonViews;
+using Core.Helpers.GUI.CommonViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CornerRadiusFrame), typeof(Brirarel.GUI.Renderers.CornerRadiusFrameRenderer))]
 namespace Brirarel.GUI.Renderers
 {
     internal class CornerRadiusFrameRenderer : Xamarin.Forms.Platform.Android.AppCompat.FrameRenderer

@@ -4,11 +4,13 @@ using Android.Content.Res;
 using Android.Graphics.Drawables;
 using Android.Widget;
 using Java.Lang;
-using Brirarel.Core.Helpers.GUI.CommonViews;
-using Brirarel.Manager;
+using Core.Helpers.GUI.CommonViews;
+using Manager;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using CheckBox = Android.Widget.CheckBox;
 
+[assembly: ExportRenderer(typeof(CustomCheckBox), typeof(Brirarel.GUI.Renderers.CustomCheckBoxRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	public class CustomCheckBoxRenderer : ViewRenderer<CustomCheckBox, CheckBox>

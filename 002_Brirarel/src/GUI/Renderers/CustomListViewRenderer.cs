@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Core.Helpers.GUI.CommonViews.CustomListView), typeof(Brirarel.GUI.Renderers.CustomListViewRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	/// <summary>

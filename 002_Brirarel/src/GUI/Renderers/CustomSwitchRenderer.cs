@@ -3,12 +3,13 @@ using Android.Content;
 using Android.Graphics;
 using Android.Runtime;
 using Android.Widget;
-using Brirarel.Core.Helpers.GUI.CommonViews;
+using Core.Helpers.GUI.CommonViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
 using Switch = Xamarin.Forms.Switch;
 
+[assembly: ExportRenderer(typeof(CustomSwitch), typeof(Brirarel.GUI.Renderers.CustomSwitchRenderer))]
 namespace Brirarel.GUI.Renderers
 {
     internal class CustomSwitchRenderer : Xamarin.Forms.Platform.Android.AppCompat.SwitchRenderer

@@ -3,11 +3,12 @@ using Android.Graphics;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Brirarel.Core.Helpers.GUI.CommonViews;
-using Brirarel.Core.Helpers.GUI.Styles;
+using Core.Helpers.GUI.CommonViews;
+using Core.Helpers.GUI.Styles;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(EntryWithCustomPadding), typeof(Brirarel.GUI.Renderers.EntryWithCustomPaddingRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	public class EntryWithCustomPaddingRenderer : EntryRenderer

@@ -1,12 +1,13 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Brirarel.Core.Helpers.Localization;
+using Core.Helpers.Localization;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: ExportRenderer(typeof(Core.Helpers.GUI.CommonViews.EntryWithoutUnderline), typeof(Brirarel.GUI.Renderers.EntryWithoutUnderlineRenderer))]
 namespace Brirarel.GUI.Renderers
 {
     public class EntryWithoutUnderlineRenderer : EntryRenderer

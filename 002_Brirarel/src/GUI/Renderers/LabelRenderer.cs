@@ -1,8 +1,8 @@
 using Android.Content;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
-using Brirarel.DB;
 
+[assembly: ExportRenderer(typeof(Label), typeof(Brirarel.GUI.Renderers.LabelRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	public class LabelRenderer : Xamarin.Forms.Platform.Android.LabelRenderer

@@ -1,13 +1,14 @@
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Text;
-using Brirarel.Core.Helpers.GUI.Styles;
-using Brirarel.Core.Helpers.Localization;
+using Core.Helpers.GUI.Styles;
+using Core.Helpers.Localization;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: ExportRenderer(typeof(Core.Helpers.GUI.CommonViews.RoundedEntry), typeof(Brirarel.GUI.Renderers.RoundedEntryRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	public class RoundedEntryRenderer : EntryRenderer

@@ -2,11 +2,12 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using Brirarel.Core.Helpers.GUI.CommonViews;
+using Core.Helpers.GUI.CommonViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: ExportRenderer(typeof(ShadowLabel), typeof(Brirarel.GUI.Renderers.ShadowLabelRenderer))]
 namespace Brirarel.GUI.Renderers
 {
 	public class ShadowLabelRenderer : LabelRenderer

@@ -20,7 +20,7 @@ namespace Brirarel.NativeUICompatibility.Android
         /// </summary>
         protected global::Android.App.Activity Activity => MainActivity.Instance;
 
-        public abstract event EventHandler<(int CellIndex, Guid CameraId)> ChangeCameraForPositionRequested;
+        public abstract event EventHandler<(int cellIndex, Guid cameraId)> ChangeCameraForPositionRequested;
 
         public abstract bool CanDisplayView(GridView view);
 

@@ -5,7 +5,9 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
+using Orientation = Android.Content.Res.Orientation;
 
+[assembly: ExportRenderer(typeof(Brirarel.NativeUICompatibility.Android.BaseMultipictureNativeView), typeof(Brirarel.NativeUICompatibility.Android.MultipictureNativeViewRenderer))]
 namespace Brirarel.NativeUICompatibility.Android
 {
     class MultipictureNativeViewRenderer : ViewRenderer<BaseMultipictureNativeView, LinearLayout>

@@ -3,6 +3,7 @@ using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Core.Helpers.SmartAssistant.Chat.CustomImageButton), typeof(Brirarel.SmartAssistant.Renderers.CustomImageButtonRenderer))]
 namespace Brirarel.SmartAssistant.Renderers
 {
     public class CustomImageButtonRenderer: ImageButtonRenderer

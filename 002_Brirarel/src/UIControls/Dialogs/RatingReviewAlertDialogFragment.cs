@@ -9,7 +9,7 @@ using Android.Support.V4.Content.Res;
 using Android.Support.Design.Widget;
 using Core.Helpers.Localization;
 using Core.Helpers.Logging;
-using Brirarel.Manager;
+using Manager;
 
 namespace Brirarel.UIControls.Dialogs
 {

@@ -11,7 +11,7 @@ using Android.Widget;
 using Core.Helpers.Logging;
 using Core.Helpers.Storage;
 using Brirarel.Controllers;
-using Brirarel.Manager;
+using Manager;
 using Brirarel.UIControls.Adapters;
 using Brirarel.Util;
 using ConnectionParams = Core.Helpers.ConnectionParameters.ServerConnectionParams;

@@ -6,6 +6,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Common.Util;
+using Color = Android.Graphics.Color;
 
 namespace Brirarel.UIControls.Manipulators
 {

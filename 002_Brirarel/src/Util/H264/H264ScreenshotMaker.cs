@@ -4,7 +4,6 @@ using Common.Helpers;
 using Core.Helpers.Cache;
 using Core.Helpers.ConnectionParameters;
 using Core.Helpers.Network;
-using Brirarel.Helpers;
 using Manager;
 
 namespace Brirarel.Util.H264

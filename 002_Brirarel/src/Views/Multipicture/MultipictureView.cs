@@ -9,7 +9,7 @@ using Android.Support.V4.Widget;
 using Android.Support.V7.Widget;
 using Android.Util;
 using Android.Views;
-using Brirarel.Manager;
+using Manager;
 using Brirarel.Models;
 using Brirarel.UIControls.Helpers;
 

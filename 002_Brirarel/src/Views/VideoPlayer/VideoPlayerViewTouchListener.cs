@@ -1,7 +1,7 @@
 using System;
 using Android.Content;
 using Android.Views;
-using Brirarel.Manager;
+using Manager;
 using Brirarel.Views.Zoom;
 
 namespace Brirarel.Views.VideoPlayer

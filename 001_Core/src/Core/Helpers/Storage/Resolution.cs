@@ -3,6 +3,7 @@ namespace Core.Helpers.Storage
     /// <summary>
     /// Frame size; both fields stay 0 with the parameterless constructor.
     /// </summary>
+    [System.Serializable]
     public class Resolution
     {
         public readonly int Width;
