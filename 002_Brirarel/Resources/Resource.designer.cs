@@ -43,6 +43,36 @@ namespace Brirarel
 			public const int picture_background_border = 2130837516;
 			// aapt resource value: 0x7F02000D
 			public const int stretch = 2130837517;
+			// aapt resource value: 0x7F020F00
+			public const int ic_archive = 2130841344;
+			// aapt resource value: 0x7F020F01
+			public const int ic_archive_backward = 2130841345;
+			// aapt resource value: 0x7F020F02
+			public const int ic_archive_forward = 2130841346;
+			// aapt resource value: 0x7F020F03
+			public const int ic_archive_pause = 2130841347;
+			// aapt resource value: 0x7F020F04
+			public const int ic_archive_play = 2130841348;
+			// aapt resource value: 0x7F020F05
+			public const int ic_focus_auto = 2130841349;
+			// aapt resource value: 0x7F020F06
+			public const int ic_focus_far = 2130841350;
+			// aapt resource value: 0x7F020F07
+			public const int ic_focus_near = 2130841351;
+			// aapt resource value: 0x7F020F08
+			public const int ic_ptz = 2130841352;
+			// aapt resource value: 0x7F020F09
+			public const int ic_ptz_home = 2130841353;
+			// aapt resource value: 0x7F020F0A
+			public const int ic_ptz_move_to = 2130841354;
+			// aapt resource value: 0x7F020F0B
+			public const int ic_ptz_presets = 2130841355;
+			// aapt resource value: 0x7F020F0C
+			public const int ic_realtime = 2130841356;
+			// aapt resource value: 0x7F020F0D
+			public const int ic_screenshot = 2130841357;
+			// aapt resource value: 0x7F020F0E
+			public const int ic_user_scenarios = 2130841358;
 		}
 		public partial class Layout
 		{
@@ -102,6 +132,14 @@ namespace Brirarel
 			public const int toast = 2130903066;
 			// aapt resource value: 0x7F03001B
 			public const int Toolbar = 2130903067;
+			// aapt resource value: 0x7F030F00
+			public const int bottom_sheet_item = 2130906880;
+			// aapt resource value: 0x7F030F01
+			public const int fullscreen_archive_toolbar = 2130906881;
+			// aapt resource value: 0x7F030F02
+			public const int fullscreen_ptz_toolbar = 2130906882;
+			// aapt resource value: 0x7F030F03
+			public const int fullscreen_realtime_toolbar = 2130906883;
 		}
 		public partial class String
 		{
@@ -338,6 +376,36 @@ namespace Brirarel
 			public const int widget_digit_text_view = 2131165278;
 			// aapt resource value: 0x7F07005F
 			public const int WidgetSwitch = 2131165279;
+			// aapt resource value: 0x7F070F00
+			public const int button_archive = 2131169024;
+			// aapt resource value: 0x7F070F01
+			public const int button_archive_backward = 2131169025;
+			// aapt resource value: 0x7F070F02
+			public const int button_archive_forward = 2131169026;
+			// aapt resource value: 0x7F070F03
+			public const int button_archive_pause = 2131169027;
+			// aapt resource value: 0x7F070F04
+			public const int button_ptz = 2131169028;
+			// aapt resource value: 0x7F070F05
+			public const int button_ptz_focus_auto = 2131169029;
+			// aapt resource value: 0x7F070F06
+			public const int button_ptz_focus_far = 2131169030;
+			// aapt resource value: 0x7F070F07
+			public const int button_ptz_focus_near = 2131169031;
+			// aapt resource value: 0x7F070F08
+			public const int button_ptz_go_home = 2131169032;
+			// aapt resource value: 0x7F070F09
+			public const int button_ptz_move_to = 2131169033;
+			// aapt resource value: 0x7F070F0A
+			public const int button_ptz_presets = 2131169034;
+			// aapt resource value: 0x7F070F0B
+			public const int button_realtime = 2131169035;
+			// aapt resource value: 0x7F070F0C
+			public const int button_screenshot = 2131169036;
+			// aapt resource value: 0x7F070F0D
+			public const int button_user_scenarios = 2131169037;
+			// aapt resource value: 0x7F070F0E
+			public const int ptz_manipulators_container = 2131169038;
 		}
 		public partial class Menu
 		{

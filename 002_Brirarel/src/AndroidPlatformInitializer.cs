@@ -75,6 +75,7 @@ namespace Brirarel
             containerRegistry.RegisterSingleton<INotificationHandlersRegistrator, 
                 DummyNotificationsHandlerRegistrator>();
             containerRegistry.RegisterSingleton<ISpeechServicesFactory, GoogleSpeechServicesFactory>();
+            containerRegistry.RegisterSingleton<Core.Helpers.SmartAssistant.Services.IFacePhotoService, AndroidFacePhotoService>();
             
             containerRegistry.RegisterSingleton<IServersMigrator, AndroidServersMigrator>();
         }

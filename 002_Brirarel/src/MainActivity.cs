@@ -119,7 +119,7 @@ namespace Brirarel
                     ex,
                     "25ECCD2A-559B-4C03-9A3B-CF3727AD3663",
                     "Ошибка при запуске приложения",
-                    logToServer: false);
+                    isVisibleForUser: false);
             }
 
             InitializeYandexMetrica();
@@ -243,7 +243,7 @@ namespace Brirarel
             Manager.AndroidApplicationManager.Log.LogError(ex,
                                                            "e7b5ebc3-3214-4b52-a3bc-c93126d910a9",
                                                            "CRASH: Необработанное исключение",
-                                                           logToServer: true);
+                                                           isVisibleForUser: true);
             YandexMetricaReporter.ReportError(ex, "CRASH: Необработанное исключение");
         }
         private void InitializeYandexMetrica()
@@ -266,13 +266,18 @@ namespace Brirarel
                 };
 
                 YandexMetricaAndroid.YandexMetricaImplementation.Activate(this, config, Application);
+                // Only an activated SDK is handed to the shared reporter; without it nothing is sent.
+                if (YandexMetricaPCL.YandexMetrica.IsActivated)
+                {
+                    Core.Helpers.YandexMetrica.YandexMetricaReporter.SetSdk(new Util.AndroidYandexMetricaSdk());
+                }
                 // The flag is set only after Activate returns. A disabled setting or a failed
                 // activation leaves it unset.
                 YandexMetricaReporter.IsEnabled = true;
             }
             catch (Exception ex)
             {
-                Manager.AndroidApplicationManager.Log?.LogError(ex, "96666981-1781-463a-80c1-414b449907ed", "Error while activating analytics", logToServer: false);
+                Manager.AndroidApplicationManager.Log?.LogError(ex, "96666981-1781-463a-80c1-414b449907ed", "Error while activating analytics", isVisibleForUser: false);
             }
         }
         private void UpdateCountOfStartApp()
@@ -291,7 +296,7 @@ namespace Brirarel
                 Manager.AndroidApplicationManager.Log?.LogError(ex,
                                                                  "96666481-1781-463a-80c1-414b449907as",
                                                                  "ошибка обновления количества запусков приложения",
-                                                                 logToServer: false);
+                                                                 isVisibleForUser: false);
             }
         }
         private void ShowToastAboutAppExit()

@@ -28,7 +28,7 @@ using Java.Lang.Reflect;
 using Brirarel.Presenters;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using GridType = Core.Helpers.Helpers.GridType;
+using GridType = Brirarel.Fragments.AndroidGridType;
 using GridView = Core.Helpers.Storage.GridView;
 using PopupMenu = Android.Support.V7.Widget.PopupMenu;
 using View = Android.Views.View;
@@ -174,7 +174,7 @@ namespace Brirarel.Fragments
         /// </summary>
         public void ShowGrid(GridView grid)
         {
-            AddMultipictureView(grid.GridType);
+            AddMultipictureView((GridType)grid.GridType);
 
             var cells = _multipictureView.GetCells();
             var cameras = grid.Cameras;
@@ -761,18 +761,5 @@ namespace Brirarel.Fragments
         /// This starts true so that the first OnAppearing starts the cameras.
         /// </summary>
         private bool _wasPaused = true;
-    }
-
-
-    /// <summary>
-    /// RetainInstance keeps this fragment instance across configuration changes such as rotation.
-    /// </summary>
-    public abstract class RetainableFragment : Android.Support.V4.App.Fragment
-    {
-        public override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-            RetainInstance = true;
-        }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Core.Helpers;
 using Core.Helpers.ChannelsTree;
+using Core.Helpers.Network;
 using Core.Helpers.Profiles;
 using Brirarel;
 using Resolution = Core.Helpers.Storage.Resolution;

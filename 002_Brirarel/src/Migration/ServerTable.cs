@@ -72,7 +72,7 @@ namespace Brirarel.Migration
 
         public void SetSecurityObjecttable(SecurityObjectTable securityObjectTable) => _securityObjectTable = securityObjectTable;
 
-        public ICursor GetServerCursorById(SQLiteDatabase db, Guid serverId, Guid senderId, bool useSenderId = false)
+        public ICursor GetServerCursorById(SQLiteDatabase db, Guid serverId, Guid senderId = default(Guid), bool useSenderId = false)
         {
             // Looks the row up either by server guid or by sender id. The unused one of the two
             // guids is ignored.
@@ -208,7 +208,7 @@ namespace Brirarel.Migration
                 Capabilities              = new Common.Util.ServerCapabilities { IsProfilesSupported = canGetProfiles == 1}
             };
 
-            List<AttachedServerInfo> attachedServers = _attachedServersTable.GetAttachedServers(db, serv);
+            List<AttachedServerInfo> attachedServers = _attachedServersTable.GetAttachedServers(db, serv).ToList();
 
             foreach (AttachedServerInfo attachedServer in attachedServers)
             {

@@ -98,7 +98,7 @@ namespace Brirarel.Notifications
             PendingIntent fullscreenIntent = CreateFullscreenIntent(notificationMessage);
             var notification =
                 DesignCreator.CreateCctvNotificationBanner(this, manager, fullscreenIntent,
-                notificationMessage.SenderName, notificationMessage.Body, showSample: true);
+                notificationMessage.SenderName, notificationMessage.Body, shouldDecorateBanner: true);
             // All alarm banners share id 0, so each new alarm replaces the previous banner.
             const int fixedNotificationId = 0; //вывод одного тревожного уведомления
             manager.Notify(fixedNotificationId, notification);

@@ -75,12 +75,12 @@ namespace Brirarel.Presenters
         public void OnFocusNear()
         {
             // Each press moves focus at velocity 25 for 300 ms.
-            _controller.FocusChange(true, focusVelocity: 25, timeoutMs: 300);
+            _controller.FocusChange(true, speed: 25, stopTimeOut: 300);
         }
 
         public void OnFocusFar()
         {
-            _controller.FocusChange(false, focusVelocity: 25, timeoutMs: 300);
+            _controller.FocusChange(false, speed: 25, stopTimeOut: 300);
         }
 
         public void OnAutoFocus()
@@ -111,7 +111,7 @@ namespace Brirarel.Presenters
         private void PtzRequesterOnGotPtzPresets(object sender, EventArgs eventArgs)
         {
             // The presets button appears only after the preset list has arrived.
-            _ptzView.SetToolbarButtonVisibility(ToolbarButtonType.PresetsButton, visible: true);
+            _ptzView.SetToolbarButtonVisibility(ToolbarButtonType.PresetsButton, isVisible: true);
         }
 
         private void PtzRequesterOnGotPtzCaps(object sender, EventArgs eventArgs)

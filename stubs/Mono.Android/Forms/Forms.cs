@@ -28,12 +28,20 @@ namespace Xamarin.Forms
         [Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
         public static Context Context { get; private set; }
 
-        /// <summary>As in Forms, flags are taken only before Init.</summary>
+        private static bool _flagsSet;
+
+        /// <summary>
+        /// As in Forms, flags are taken only before Init, and once: a later call, as when the
+        /// activity is made again and its OnCreate reruns, is ignored.
+        /// </summary>
         public static void SetFlags(params string[] flags)
         {
+            if (_flagsSet)
+                return;
             if (IsInitialized)
                 throw new InvalidOperationException($"{nameof(SetFlags)} must be called before {nameof(Init)}");
             Device.SetFlags(flags);
+            _flagsSet = true;
         }
 
         public static void Init(Context activity, Bundle bundle)

@@ -88,6 +88,24 @@ namespace Firebase.Messaging
         }
 
         public IDictionary<string, string> Data { get; }
+
+        /// <summary>A message with the data pairs added, as a server's data message arrives.</summary>
+        public sealed class Builder : Java.Lang.Object
+        {
+            private readonly Dictionary<string, string> _data = new Dictionary<string, string>();
+
+            public Builder(string to)
+            {
+            }
+
+            public Builder AddData(string key, string value)
+            {
+                _data[key] = value;
+                return this;
+            }
+
+            public RemoteMessage Build() => new RemoteMessage(new Dictionary<string, string>(_data));
+        }
     }
 
     public class FirebaseMessagingService : Android.App.Service

@@ -5,6 +5,7 @@
 // A dialog fragment's dialog gets its view and is shown; nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
@@ -82,12 +83,18 @@ namespace Android.Support.V4.App
             Context = context;
             OnAttach(context);
             OnCreate(null);
+            OnCreatingView();
             View = OnCreateView(new LayoutInflater(context), container, null);
             if (View != null)
             {
                 container?.AddView(View);
                 OnViewCreated(View, null);
             }
+        }
+
+        /// <summary>What the fragment makes between OnCreate and OnCreateView.</summary>
+        internal virtual void OnCreatingView()
+        {
         }
 
         internal void Detach()
@@ -119,12 +126,14 @@ namespace Android.Support.V4.App
         public void Show(FragmentManager manager, string tag) => manager.Post(() =>
         {
             Attach(manager.Context, null);
-            Dialog = OnCreateDialog(null);
             Dialog.SetCancelable(Cancelable);
             if (View != null)
                 Dialog.SetContentView(View);
             Dialog.Show();
         });
+
+        /// <summary>As on Android, the dialog is made before the view, which may use it.</summary>
+        internal override void OnCreatingView() => Dialog = OnCreateDialog(null);
 
         public void Dismiss()
         {
@@ -222,14 +231,37 @@ namespace Android.Support.V4.App
 
 namespace Android.Support.V4.Content
 {
-    /// <summary>In-app broadcasts; nothing registers for them through this manager here.</summary>
+    /// <summary>In-app broadcasts: each receiver registered for the action gets it on the main thread.</summary>
     public class LocalBroadcastManager : Java.Lang.Object
     {
         private static readonly LocalBroadcastManager Instance = new LocalBroadcastManager();
 
+        private readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver, IntentFilter)>();
+
         public static LocalBroadcastManager GetInstance(Context context) => Instance;
 
-        public bool SendBroadcast(Intent intent) => false;
+        public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (_receivers)
+                _receivers.Add((receiver, filter));
+        }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (_receivers)
+                _receivers.RemoveAll(r => r.Receiver == receiver);
+        }
+
+        /// <summary>False when no receiver is registered for it.</summary>
+        public bool SendBroadcast(Intent intent)
+        {
+            List<BroadcastReceiver> targets;
+            lock (_receivers)
+                targets = _receivers.Where(r => r.Filter.Matches(intent)).Select(r => r.Receiver).ToList();
+            foreach (var receiver in targets)
+                Looper.MainLooper.Enqueue(() => receiver.OnReceive(Application.Context, intent));
+            return targets.Count > 0;
+        }
     }
 }
 

@@ -16,5 +16,9 @@ namespace Common.Util
         /// False when the interval is not recent enough to be trusted.
         /// </summary>
         bool TryGetAvgFrameInterval(out double avgFrameInterval);
+
+        void StartReceivingFrames(ChannelConnectionParams connectionParams);
+
+        void StopReceivingFrames();
     }
 }

@@ -1,11 +1,12 @@
 using Android.App;
 using Core.Helpers.RatingReview;
+using Xamarin.Forms.Platform.Android;
 
 namespace Brirarel.UIControls.Dialogs
 {
     /// <summary>
-    /// Holds the feedback mode, the presenter and the host activity. This class defines no other
-    /// behaviour.
+    /// The rating dialog over the host activity, for the presenter: the automatic prompt's dialog
+    /// also offers "don't ask again".
     /// </summary>
     internal class RatingReviewAlertView : IReviewAlertView
     {
@@ -20,6 +21,21 @@ namespace Brirarel.UIControls.Dialogs
             _isAutoFeedback = isAutoFeedback;
             _presenter = presenter;
             _parentActivity = parentActivity;
+        }
+
+        /// <summary>
+        /// Shows the rating dialog, its answers going to the presenter. It closes only through
+        /// Hide or Rate, so the presenter always hears how the review ended.
+        /// </summary>
+        public void Show()
+        {
+            var dialog = RatingReviewAlertDialogFragment.NewInstance(_isAutoFeedback);
+            dialog.RatingChanged += _presenter.UserChangeRating;
+            dialog.NeverAskAgainValueChanged += _presenter.UserChangeNeverAskAgainValue;
+            dialog.RateOfAppCanceled += _presenter.UserHideAppRateDialog;
+            dialog.AppRated += _presenter.UserRateApp;
+            dialog.Cancelable = false;
+            dialog.Show(_parentActivity.GetFragmentManager(), nameof(RatingReviewAlertDialogFragment));
         }
     }
 }

@@ -103,7 +103,7 @@ namespace Android.App
 
         public string Title { get; set; }
 
-        internal bool IsFinishing => _finished;
+        public bool IsFinishing => _finished;
 
         internal static IReadOnlyList<Activity> Live
         {

@@ -41,6 +41,10 @@ namespace Android.App
         {
         }
 
+        public void SetTitle(string title)
+        {
+        }
+
         public void SetOnShowListener(IDialogInterfaceOnShowListener listener) => _onShow = listener;
 
         public void SetContentView(int layoutResID)

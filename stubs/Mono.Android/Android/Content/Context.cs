@@ -34,6 +34,9 @@ namespace Android.Content
 
         public virtual Resources Resources => Resources.App;
 
+        /// <summary>The app's package, as Properties/AndroidManifest.xml names it.</summary>
+        public string PackageName => "brirarel.android";
+
         public string GetString(int resId) => Resources.GetString(resId);
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new SharedPreferences(name);

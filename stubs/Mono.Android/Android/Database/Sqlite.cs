@@ -114,7 +114,12 @@ namespace Android.Database.Sqlite
         internal SQLiteDatabase(string path)
         {
             _connection = new SQLiteConnection(path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex);
+            // Android's SQLite takes a double-quoted word that names no column as a string, as the
+            // app's older queries write their values ("... where guid = \"...\""); allow it here too.
+            Sqlite3.sqlite3_db_config(_connection.Handle, SqliteDbConfigDqsDml, 1, out int _);
         }
+
+        private const int SqliteDbConfigDqsDml = 1013;
 
         public bool IsOpen { get; private set; } = true;
 

@@ -69,6 +69,20 @@ namespace Android.Graphics
         public bool IsRecycled { get; private set; }
 
         public void Recycle() => IsRecycled = true;
+
+        /// <summary>False, writing nothing: this bitmap holds no pixels to encode.</summary>
+        public bool Compress(CompressFormat format, int quality, System.IO.Stream stream) => false;
+
+        public sealed class CompressFormat : Java.Lang.Object
+        {
+            private CompressFormat()
+            {
+            }
+
+            public static CompressFormat Jpeg { get; } = new CompressFormat();
+
+            public static CompressFormat Png { get; } = new CompressFormat();
+        }
     }
 
     public static class BitmapFactory
@@ -254,6 +268,8 @@ namespace Android.Graphics.Drawables
 {
     public abstract class Drawable : Java.Lang.Object
     {
+        public Drawable Mutate() => this;
+
         public void SetColorFilter(Color color, PorterDuff.Mode mode)
         {
         }

@@ -136,6 +136,8 @@ namespace Android.Views
 
         public void SetX(float x) => TranslationX = x - _left;
 
+        public void SetY(float y) => TranslationY = y - _top;
+
 
         public View FindViewById(int id) => FindViewTraversal(id);
 

@@ -157,7 +157,7 @@ namespace Android.Widget
         }
     }
 
-    public class ListView : ViewGroup
+    public class ListView : AdapterView
     {
         public ListView(Context context) : base(context)
         {

@@ -12,7 +12,10 @@ namespace Core.Helpers.Helpers {
     NotSave = 1,
 
     [Description("Save")]
-    Save = 2
+    Save = 2,
+
+    // The frame fills its view whatever the proportions: what NotSave gives.
+    Stretch = NotSave, Stretched = NotSave
   }
 
   /// <summary>

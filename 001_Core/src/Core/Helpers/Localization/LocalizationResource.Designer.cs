@@ -241,6 +241,15 @@ namespace Core.Helpers.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The archive has ended.
+        /// </summary>
+        public static string ArchiveEnded {
+            get {
+                return ResourceManager.GetString("ArchiveEnded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Are you sure?.
         /// </summary>
         public static string AreYouSure {
@@ -898,6 +907,15 @@ namespace Core.Helpers.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The frame size is too big for this device.
+        /// </summary>
+        public static string FrameFormatIsToBigForDevice {
+            get {
+                return ResourceManager.GetString("FrameFormatIsToBigForDevice", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Press Back again to exit the application.
         /// </summary>
         public static string GoBack {
@@ -1200,6 +1218,15 @@ namespace Core.Helpers.Localization {
         public static string No {
             get {
                 return ResourceManager.GetString("No", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No archive for this camera.
+        /// </summary>
+        public static string NoArchive {
+            get {
+                return ResourceManager.GetString("NoArchive", resourceCulture);
             }
         }
         
@@ -1627,6 +1654,15 @@ namespace Core.Helpers.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Screenshot saved.
+        /// </summary>
+        public static string ScreenshotSaved {
+            get {
+                return ResourceManager.GetString("ScreenshotSaved", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Select at least one camera.
         /// </summary>
         public static string SelectAtLeastOneCamera {
@@ -1947,6 +1983,24 @@ namespace Core.Helpers.Localization {
         public static string UserNameHint {
             get {
                 return ResourceManager.GetString("UserNameHint", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The scenario could not be started.
+        /// </summary>
+        public static string UserScenarioFailed {
+            get {
+                return ResourceManager.GetString("UserScenarioFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Scenario started.
+        /// </summary>
+        public static string UserScenarioStarted {
+            get {
+                return ResourceManager.GetString("UserScenarioStarted", resourceCulture);
             }
         }
         

@@ -10,6 +10,15 @@ namespace Core.Helpers.NativeMultipictureCompatibility {
     ShowingFrames,
     EndOfArchive,
     None,
-    UnsupportedResolution
+    UnsupportedResolution,
+    Pause,
+    // The Android part's names for these states.
+    WaitingForStart = WaitingForFrames, WaitingForConnection = WaitingForFrames, Starting = WaitingForFrames, Loading = WaitingForFrames, Connecting = WaitingForFrames, Play = WaitingForFrames,
+    ConnectionLost = NoConnection, Error = NoConnection,
+    AccessDenied = NoAuthorization, Unauthorized = NoAuthorization,
+    FrameReceived = ShowingFrames, Playing = ShowingFrames, Started = ShowingFrames, Stream = ShowingFrames,
+    ArchiveEnd = EndOfArchive, ArchiveEnded = EndOfArchive, ArchiveHaveEnded = EndOfArchive,
+    FrameFormatIsToBigForDeviceReceived = UnsupportedResolution, FrameSizeIsNotCorrect = UnsupportedResolution,
+    Empty = CameraNotSelected, Default = None, Disconnected = None
   }
 }

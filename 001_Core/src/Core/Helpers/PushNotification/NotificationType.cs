@@ -6,6 +6,8 @@ namespace Core.Helpers.PushNotification {
   /// </summary>
   public enum NotificationType {
     [EnumMember(Value = "CctvServer")] CctvServer,
-    [EnumMember(Value = "Broadcast")] Broadcast
+    [EnumMember(Value = "Broadcast")] Broadcast,
+    // The Android part's names for the two.
+    CctvNotification = CctvServer, BroadcastNotification = Broadcast
   }
 }

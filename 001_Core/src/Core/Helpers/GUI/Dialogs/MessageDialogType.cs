@@ -7,6 +7,7 @@ namespace Core.Helpers.GUI.Dialogs {
   public enum MessageDialogType {
     [Description("InformationDialogTitle")]
     Info,
+    Information = Info,
 
     [Description("Error")]
     Error

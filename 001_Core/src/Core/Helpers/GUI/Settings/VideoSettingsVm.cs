@@ -155,7 +155,7 @@ namespace Core.Helpers.GUI.Settings
             try
             {
                 var items = new List<RadioButtonItem>();
-                foreach (ProportionMode mode in Enum.GetValues(typeof(ProportionMode)))
+                foreach (ProportionMode mode in new SortedSet<ProportionMode>((ProportionMode[])Enum.GetValues(typeof(ProportionMode))))
                 {
                     items.Add(new ProportionsRadioButtonItem
                     {
