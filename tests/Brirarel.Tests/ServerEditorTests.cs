@@ -383,7 +383,8 @@ namespace Brirarel.Tests
                         DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                     }
 
-                    if (Application.Current == null)
+                    // Another test may have left an application of its own current.
+                    if (Application.Current?.Resources?.ContainsKey("Dark100") != true)
                     {
                         var resources = new ResourceDictionary();
                         resources.MergedDictionaries.Add(new ColorResources());

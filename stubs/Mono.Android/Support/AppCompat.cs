@@ -2,7 +2,8 @@
 // of Mono.Android's bindings (Android.Support.V4.App, V4.Content, V7.App, Design.Widget). Fragments
 // are attached as Android's FragmentManager attaches them, on the main thread when the transaction
 // is committed: OnAttach, OnCreate, OnCreateView (the view put in its container), OnViewCreated.
-// A dialog fragment's dialog gets its view and is shown; nothing is drawn.
+// A dialog fragment's dialog gets its view and is shown; nothing is drawn. A local broadcast reaches
+// the receivers registered for its action on the main thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,167 @@
+extern alias android;
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Views;
+using Core.Helpers.Logging;
+using Core.Helpers.Storage;
+using Core.Helpers.Util;
+using Plugin.CurrentActivity;
+using VideoServer;
+using Xunit;
+using AndroidApplication = Android.App.Application;
+using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
+using Resource = android::Brirarel.Resource;
+using VideoPlayerView = android::Brirarel.Views.VideoPlayerView;
+using View = Android.Views.View;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The fullscreen player (job A19) as a notification or a grid cell opens it: an intent for a
+    /// camera of a stored server, against the stand-in video server in-process, with the app's
+    /// data in a temporary folder.
+    /// </summary>
+    [Collection(AndroidHostDataFolder.Name)]
+    public class FullscreenTests : IAsyncLifetime
+    {
+        private const string DataVariable = "BRIRAREL_DATA";
+        private const string PersonalVariable = "XDG_DOCUMENTS_DIR";
+        private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
+
+        private readonly string _previousDataFolder = Environment.GetEnvironmentVariable(DataVariable);
+        private readonly string _previousPersonal = Environment.GetEnvironmentVariable(PersonalVariable);
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-fullscreen-" + Guid.NewGuid().ToString("N"));
+        private VideoServerHost _videoServer;
+
+        public Task InitializeAsync()
+        {
+            Directory.CreateDirectory(_dataFolder);
+            Environment.SetEnvironmentVariable(DataVariable, _dataFolder);
+            Environment.SetEnvironmentVariable(PersonalVariable, _dataFolder);
+            _videoServer = VideoServerHost.Start();
+            return Task.CompletedTask;
+        }
+
+        public async Task DisposeAsync()
+        {
+            await _videoServer.DisposeAsync();
+            Environment.SetEnvironmentVariable(DataVariable, _previousDataFolder);
+            Environment.SetEnvironmentVariable(PersonalVariable, _previousPersonal);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
+        }
+
+        // Started for an MJPEG camera of a stored server it isn't connected to, the activity
+        // connects, opens the camera's live stream and shows its frames one after another in the
+        // player page's picture, decoded at their size (the server's pictures are 64x48). Its live
+        // bar offers what this operator may do with the camera: its archive, but no PTZ.
+        [Fact]
+        public async Task AStartedFullscreenActivityShowsTheCamerasLiveFrames()
+        {
+            var server = new SelfManagedServer
+            {
+                Name = "Office",
+                IpAddress = _videoServer.Url,
+                User = "operator",
+                Password = Md5Hash.GetMd5Hash("operator"),
+                ServersStorageId = Guid.NewGuid()
+            };
+            new ServersStorage(new NoLogger()).SaveServer(server);
+
+            var context = AndroidApplication.Context;
+            var intent = new Intent(context, typeof(FullscreenActivity));
+            intent.PutExtra(FullscreenActivity.ServerIdBundleKey, server.ServersStorageId.ToString());
+            intent.PutExtra(FullscreenActivity.CameraIdBundleKey, Parking.ToString());
+            context.StartActivity(intent);
+
+            var shown = new List<Bitmap>();
+            FullscreenActivity activity = null;
+            try
+            {
+                var archiveButton = ViewStates.Gone;
+                var ptzButton = ViewStates.Visible;
+                var deadline = DateTime.UtcNow.AddSeconds(30);
+                while (shown.Count < 2 && DateTime.UtcNow < deadline)
+                {
+                    await Task.Delay(100);
+                    await OnMainThreadAsync(() =>
+                    {
+                        activity = CrossCurrentActivity.Current.Activity as FullscreenActivity;
+                        var page = activity == null ? null : FindPage(activity.Window.DecorView);
+                        var bitmap = (page?.MjpegDisplay.Drawable as BitmapDrawable)?.Bitmap;
+                        if (bitmap != null && !shown.Contains(bitmap))
+                            shown.Add(bitmap);
+                        archiveButton = activity?.FindViewById<View>(Resource.Id.button_archive)?.Visibility ?? ViewStates.Gone;
+                        ptzButton = activity?.FindViewById<View>(Resource.Id.button_ptz)?.Visibility ?? ViewStates.Visible;
+                    });
+                }
+
+                Assert.NotNull(activity);
+                Assert.Equal("Parking", activity.Title);
+                Assert.Equal(2, shown.Count);
+                Assert.All(shown, bitmap => Assert.Equal((64, 48), (bitmap.Width, bitmap.Height)));
+                Assert.Equal((ViewStates.Visible, ViewStates.Gone), (archiveButton, ptzButton));
+            }
+            finally
+            {
+                activity?.Finish();
+            }
+        }
+
+        private static VideoPlayerView FindPage(View view)
+        {
+            if (view is VideoPlayerView page)
+                return page;
+            if (!(view is ViewGroup group))
+                return null;
+            return Enumerable.Range(0, group.ChildCount).Select(i => FindPage(group.GetChildAt(i))).FirstOrDefault(p => p != null);
+        }
+
+        private static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        }
+
+        private sealed class NoLogger : ILogger
+        {
+            public Task PackLogsToZipFileAsync(string destinationLogFileFullName) => Task.CompletedTask;
+
+            public void LogError(Exception ex, string typeId, string info, bool isVisibleForUser = false)
+            {
+            }
+
+            public void LogError(string typeId, string errorMessage)
+            {
+            }
+
+            public void LogInfo(string info)
+            {
+            }
+
+            public void LogSysInfo(string sysInfo)
+            {
+            }
+        }
+    }
+}

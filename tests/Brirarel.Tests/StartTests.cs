@@ -1,0 +1,161 @@
+extern alias android;
+
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+using Core.Helpers;
+using Core.Helpers.AppEnvironment;
+using Core.Helpers.Cache;
+using Core.Helpers.GUI;
+using Core.Helpers.GUI.Agreement;
+using Core.Helpers.Logging;
+using Core.Helpers.Network;
+using Core.Helpers.Settings;
+using DryIoc;
+using Prism.Common;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using AndroidApplicationManager = android::Manager.AndroidApplicationManager;
+using AndroidEnvironmentService = android::Brirarel.AppEnvironment.AndroidEnvironmentService;
+using BaseContentPageRenderer = android::Brirarel.GUI.Renderers.BaseContentPageRenderer;
+using BrirarelApp = android::Brirarel.BrirarelApp;
+using FeedbackDialogPropertiesProvider = android::Brirarel.Util.RatingReview.FeedbackDialogPropertiesProvider;
+using MainActivity = android::Brirarel.MainActivity;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The app started as Android starts it, its data in a temporary folder (also the personal
+    /// folder, XDG_DOCUMENTS_DIR here), its web services pointed at local addresses.
+    /// </summary>
+    [Collection(AndroidHostDataFolder.Name)]
+    public class StartTests : IDisposable
+    {
+        private static readonly string[] Variables =
+        {
+            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
+        };
+
+        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-start-" + Guid.NewGuid().ToString("N"));
+
+        public StartTests()
+        {
+            Directory.CreateDirectory(_dataFolder);
+            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
+        }
+
+        public void Dispose()
+        {
+            for (var i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
+        }
+
+        // First start (job A1): the host creates the application, then the launcher activity,
+        // whose OnCreate counts the start and builds the app's container from the Android part's
+        // initializer. On a first run App puts the analytics agreement on screen, through the
+        // Android part's page renderer, which locks the activity to portrait as the page asks.
+        [Fact]
+        public Task AFirstStartShowsTheAnalyticsAgreementOnTheAndroidServices() => InNewProcessStateAsync(nameof(FirstStartAsync));
+
+        public static async Task FirstStartAsync()
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, typeof(MainActivity)));
+            });
+
+            var shown = await PageOnScreenAsync(page => page is MetricaAgreementPage);
+
+            await OnMainThreadAsync(() =>
+            {
+                Assert.IsType<BaseContentPageRenderer>(Platform.GetRenderer(shown));
+                Assert.Equal(ScreenOrientation.Portrait, MainActivity.Instance.RequestedOrientation);
+            });
+
+            var container = App.AppContainer;
+            Assert.Same(AndroidApplicationManager.Log, container.Resolve<ILogger>());
+            Assert.IsType<McHttpClient>(container.Resolve<IHttpClient>());
+            Assert.IsType<CacheStorage>(container.Resolve<ICacheStorage>());
+            var environment = Assert.IsType<AndroidEnvironmentService>(container.Resolve<IEnvironmentService>());
+            Assert.Equal("127.0.0.1:5443/signalr", environment.EnvironmentParameters.WebServicesAddresses.SmartAssistantAddress);
+            Assert.Equal("http://127.0.0.1:5080/push/", environment.EnvironmentParameters.WebServicesAddresses.PushServerAddress);
+            Assert.NotNull(container.Resolve<MainTabbedVm>());
+
+            Assert.Equal(1, new FeedbackDialogPropertiesProvider(MainActivity.Instance).GetCountOfAppStart());
+            Assert.False(new AppSettingsManager().GetSettings().IsFirstRun);
+        }
+
+        /// <summary>
+        /// Runs a start in fresh copies of the assemblies, as a new process would: Xamarin.Forms,
+        /// the Android stand-in and the app keep their state in statics, which an earlier start or
+        /// another test's activity in this process has set already.
+        /// </summary>
+        private static Task InNewProcessStateAsync(string startMethod)
+        {
+            var tests = new FreshAssemblies().LoadFromAssemblyName(typeof(StartTests).Assembly.GetName());
+            return (Task)tests.GetType(typeof(StartTests).FullName).GetMethod(startMethod).Invoke(null, null);
+        }
+
+        /// <summary>The page the app has on screen, once it is the one looked for.</summary>
+        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
+        {
+            Page shown = null;
+            for (var tries = 0; tries < 200; tries++)
+            {
+                await OnMainThreadAsync(() =>
+                {
+                    var mainPage = Application.Current is App app ? app.MainPage : null;
+                    shown = mainPage == null ? null : PageUtilities.GetCurrentPage(mainPage);
+                });
+                if (shown != null && isExpected(shown))
+                    return shown;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
+        }
+
+        private sealed class FreshAssemblies : AssemblyLoadContext
+        {
+            private readonly string _folder = Path.GetDirectoryName(typeof(StartTests).Assembly.Location);
+
+            protected override Assembly Load(AssemblyName assemblyName)
+            {
+                var path = Path.Combine(_folder, assemblyName.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        private static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+    }
+}
