@@ -2,6 +2,7 @@ extern alias android;
 
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading.Tasks;
@@ -14,9 +15,11 @@ using Core.Helpers.AppEnvironment;
 using Core.Helpers.Cache;
 using Core.Helpers.GUI;
 using Core.Helpers.GUI.Agreement;
+using Core.Helpers.GUI.Servers;
 using Core.Helpers.Logging;
 using Core.Helpers.Network;
 using Core.Helpers.Settings;
+using Core.Helpers.Storage;
 using DryIoc;
 using Prism.Common;
 using Xamarin.Forms;
@@ -72,12 +75,7 @@ namespace Brirarel.Tests
 
         public static async Task FirstStartAsync()
         {
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-                application.OnCreate();
-                application.StartActivity(new Intent(application, typeof(MainActivity)));
-            });
+            StartTheApp();
 
             var shown = await PageOnScreenAsync(page => page is MetricaAgreementPage);
 
@@ -98,6 +96,40 @@ namespace Brirarel.Tests
 
             Assert.Equal(1, new FeedbackDialogPropertiesProvider(MainActivity.Instance).GetCountOfAppStart());
             Assert.False(new AppSettingsManager().GetSettings().IsFirstRun);
+        }
+
+        // A later start (jobs A1, A4): the agreement was answered on the first run, so App opens
+        // the server list, and the demo entry that the first start stored is still the one kept.
+        [Fact]
+        public async Task ALaterStartShowsTheServerListWithTheDemoServerKept()
+        {
+            await InNewProcessStateAsync(nameof(StartAsync));
+            await InNewProcessStateAsync(nameof(LaterStartAsync));
+        }
+
+        public static async Task StartAsync()
+        {
+            StartTheApp();
+            await PageOnScreenAsync(page => page is MetricaAgreementPage);
+        }
+
+        public static async Task LaterStartAsync()
+        {
+            StartTheApp();
+            await PageOnScreenAsync(page => page is ServersManagementPage);
+
+            var demoServers = App.AppContainer.Resolve<IServersStorage>().GetAllServers().Where(s => s.IsDemoServer).ToList();
+            Assert.Equal(new Guid("60ebf58b-2e4c-4b94-834d-46f8f67436f7"), Assert.Single(demoServers).ServersStorageId);
+        }
+
+        private static void StartTheApp()
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, typeof(MainActivity)));
+            });
         }
 
         /// <summary>
