@@ -68,6 +68,9 @@ namespace Android.App
 
     public class Activity : ContextThemeWrapper
     {
+        /// <summary>The last implicit intent started (a mail, a web page), as the system received it.</summary>
+        public static Intent LastImplicitIntent { get; private set; }
+
         /// <summary>Live activities, oldest first: the one task the app runs in.</summary>
         private static readonly List<Activity> Running = new List<Activity>();
 
@@ -228,12 +231,16 @@ namespace Android.App
         /// <summary>
         /// What Android does for startActivity: an explicit intent names the activity class; it is
         /// created and taken to the resumed state on the main thread. No activity here handles an
-        /// implicit intent (a browser, a mail app), so that throws as on a device without one.
+        /// implicit intent (a browser, a mail app), so that throws as on a device without one,
+        /// once the intent is kept as the last one the system received.
         /// </summary>
         internal static void Launch(Context from, Intent intent, int requestCode)
         {
             if (intent?.Component == null)
+            {
+                LastImplicitIntent = intent;
                 throw new ActivityNotFoundException("No Activity found to handle " + intent?.Action);
+            }
             if (!typeof(Activity).IsAssignableFrom(intent.Component))
                 throw new ActivityNotFoundException("Unable to find explicit activity class " + intent.Component.FullName);
             Looper.MainLooper.Enqueue(() =>

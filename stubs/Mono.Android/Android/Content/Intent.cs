@@ -58,6 +58,8 @@ namespace Android.Content
         public long GetLongExtra(string name, long defaultValue) => _extras == null ? defaultValue : _extras.GetLong(name, defaultValue);
 
         public Bundle GetBundleExtra(string name) => _extras?.GetBundle(name);
+
+        public Java.Lang.Object GetParcelableExtra(string name) => _extras?.GetParcelable(name);
     }
 
     /// <summary>Column values for an insert or update, in the order they were put.</summary>

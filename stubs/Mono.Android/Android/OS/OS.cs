@@ -41,6 +41,7 @@ namespace Android.OS
         public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
         public Bundle GetBundle(string key) => Get<Bundle>(key, null);
         public IList<string> GetStringArrayList(string key) => Get<IList<string>>(key, null);
+        public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
 
         private T Get<T>(string key, T defaultValue) =>
             key != null && _values.TryGetValue(key, out var value) && value is T typed ? typed : defaultValue;

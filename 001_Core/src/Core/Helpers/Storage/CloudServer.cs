@@ -88,10 +88,9 @@ namespace Core.Helpers.Storage
             // the whole connect.
             var servers = await Task.WhenAll(serversUrls.Select(serverUrl => GetCloudServerAsync(serverUrl, serverUserName, cancellationToken, connectionServerManager )));
 
+            InternalServers.Clear();
             foreach (var server in servers)
             {
-                // Appends without clearing, so a second Connect leaves duplicates in
-                // InternalServers.
                 InternalServers.Add((SelfManagedServer)server);
             }
 

@@ -1,0 +1,312 @@
+extern alias android;
+
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Core.Helpers;
+using Core.Helpers.AppEnvironment;
+using Core.Helpers.GUI;
+using Core.Helpers.GUI.Agreement;
+using Core.Helpers.GUI.Dialogs;
+using Core.Helpers.GUI.Servers;
+using Core.Helpers.GUI.Utils;
+using Core.Helpers.Logging;
+using Core.Helpers.Network;
+using Core.Helpers.Settings;
+using Core.Helpers.Storage;
+using Core.Helpers.Util;
+using DryIoc;
+using Prism.Common;
+using VideoServer;
+using Xamarin.Forms;
+using View = Xamarin.Forms.View;
+using Xunit;
+using BrirarelApp = android::Brirarel.BrirarelApp;
+using MainActivity = android::Brirarel.MainActivity;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The server list's jobs (issue 10), each on the app started as the host starts it (after a
+    /// first start that answered the agreement), driven through the pages' view models against
+    /// the stand-in video server started in-process.
+    /// </summary>
+    [Collection(AndroidHostDataFolder.Name)]
+    public class ServerListJobsTests : IDisposable
+    {
+        private static readonly string[] Variables =
+        {
+            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
+        };
+
+        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-servers-" + Guid.NewGuid().ToString("N"));
+
+        public ServerListJobsTests()
+        {
+            Directory.CreateDirectory(_dataFolder);
+            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
+        }
+
+        public void Dispose()
+        {
+            for (var i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
+        }
+
+        // Job A5/A7: a new self-managed server with the right password connects, is stored as the
+        // auto-connect one, and the main page opens on the stand-in's channels.
+        [Fact]
+        public Task AddingASelfManagedServerConnectsAndOpensTheMainPage() => RunAsync(nameof(AddAndConnectAsync));
+
+        public static async Task AddAndConnectAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var list = await ServerListAsync();
+
+            await OnMainThreadAsync(() => list.AddServerCommand.Execute(null));
+            var editor = (SelfManagedServerEditorVm)(await PageOnScreenAsync(p => p is SelfManagedServerEditorPage)).BindingContext;
+            await OnMainThreadAsync(() => FillEditor(editor, videoServer, "operator"));
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            var current = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer;
+            Assert.Equal(new[] { "Entrance", "Parking", "Warehouse" }, current.ServerConfig.ActiveChannels.Select(c => c.Name));
+            var stored = Assert.Single(StoredServers());
+            Assert.Equal((current.ServersStorageId, videoServer.Url), (stored.ServersStorageId, stored.IpAddress));
+            Assert.Equal(stored.ServersStorageId.ToString(), new AppSettingsManager().GetSettings().AutoConnectionServerId);
+        }
+
+        // A wrong password: the refusal comes back as the message dialog, nothing is stored and
+        // the app stays unconnected on the editor.
+        [Fact]
+        public Task AWrongPasswordShowsTheRefusalAndStoresNothing() => RunAsync(nameof(WrongPasswordAsync));
+
+        public static async Task WrongPasswordAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var list = await ServerListAsync();
+
+            await OnMainThreadAsync(() => list.AddServerCommand.Execute(null));
+            var editor = (SelfManagedServerEditorVm)(await PageOnScreenAsync(p => p is SelfManagedServerEditorPage)).BindingContext;
+            await OnMainThreadAsync(() => FillEditor(editor, videoServer, "0perator"));
+
+            var dialog = await DialogAsync();
+            Assert.Equal(ServerConnectionState.AuthenticationError.GetLocalizedDescription(), dialog.Message);
+            Assert.Empty(StoredServers());
+            Assert.Null(App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer);
+            await OnMainThreadAsync(() => dialog.CloseCommand.Execute(null));
+            await PageOnScreenAsync(p => p is SelfManagedServerEditorPage);
+        }
+
+        // Job A9: a stored server is deleted after the user confirms, from the storage and the list.
+        [Fact]
+        public Task DeletingAServerRemovesItAfterTheConfirmation() => RunAsync(nameof(DeleteAsync));
+
+        public static async Task DeleteAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            StoreServer(videoServer, false);
+            var list = await ServerListAsync();
+            var item = await UntilAsync(() => list.Servers.SingleOrDefault());
+
+            await OnMainThreadAsync(() => list.RemoveServerCommand.Execute(item));
+            var confirm = await DialogAsync();
+            Assert.True(confirm.IsYesNoStyle);
+            await OnMainThreadAsync(() => confirm.YesCommand.Execute(null));
+
+            await UntilAsync(() => list.Servers.Count == 0 ? list : null);
+            Assert.Empty(StoredServers());
+        }
+
+        // Job A8: a rename alone is saved without connecting and shows on the list.
+        [Fact]
+        public Task EditingAServersNameSavesItAndShowsItOnTheList() => RunAsync(nameof(EditNameAsync));
+
+        public static async Task EditNameAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var server = StoreServer(videoServer, false);
+            var list = await ServerListAsync();
+            var item = await UntilAsync(() => list.Servers.SingleOrDefault());
+
+            await OnMainThreadAsync(() => list.EditServerCommand.Execute(item));
+            var editor = (SelfManagedServerEditorVm)(await PageOnScreenAsync(p => p is SelfManagedServerEditorPage)).BindingContext;
+            await OnMainThreadAsync(() =>
+            {
+                editor.Name = "Warehouse";
+                editor.SaveServerCommand.Execute(null);
+            });
+
+            await PageOnScreenAsync(p => p is ServersManagementPage);
+            await UntilAsync(() => list.Servers.SingleOrDefault(s => s.ServerModel.Name == "Warehouse"));
+            var stored = Assert.Single(StoredServers());
+            Assert.Equal((server.ServersStorageId, "Warehouse", server.Password), (stored.ServersStorageId, stored.Name, stored.Password));
+            Assert.Null(App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer);
+        }
+
+        // Job A10: the stored server marked auto-connect connects on start and the main page opens.
+        [Fact]
+        public Task TheAutoConnectServerConnectsOnStart() => RunAsync(nameof(AutoConnectAsync));
+
+        public static async Task AutoConnectAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var server = StoreServer(videoServer, true);
+            StartTheApp();
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            var current = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer;
+            Assert.Equal(server.ServersStorageId, current.ServersStorageId);
+            Assert.Equal(3, current.ServerConfig.ActiveChannels.Count);
+        }
+
+        public static async Task FirstStartAsync()
+        {
+            StartTheApp();
+            await PageOnScreenAsync(page => page is MetricaAgreementPage);
+        }
+
+        /// <summary>A first start answers the agreement; the job then runs on a later start.</summary>
+        private static async Task RunAsync(string job)
+        {
+            await InNewProcessStateAsync(nameof(FirstStartAsync));
+            await InNewProcessStateAsync(job);
+        }
+
+        private static void FillEditor(SelfManagedServerEditorVm editor, VideoServerHost videoServer, string password)
+        {
+            editor.Host = "127.0.0.1";
+            editor.NetworkPort = new Uri(videoServer.Url).Port.ToString();
+            editor.UserName = "operator";
+            editor.Password = password;
+            editor.SaveServerCommand.Execute(null);
+        }
+
+        private static SelfManagedServer StoreServer(VideoServerHost videoServer, bool isAutoConnect)
+        {
+            var server = new SelfManagedServer
+            {
+                IpAddress = videoServer.Url,
+                Name = "Office",
+                User = "operator",
+                Password = Md5Hash.GetMd5Hash("operator"),
+                IsPushNotificationActive = true,
+                ServersStorageId = Guid.NewGuid()
+            };
+            new ServersStorage(AndroidLogger()).SaveServer(server);
+            if (isAutoConnect)
+            {
+                var settings = new AppSettingsManager();
+                var appSettings = settings.GetSettings();
+                appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
+                settings.SaveSettings(appSettings);
+            }
+            return server;
+        }
+
+        private static ILogger AndroidLogger() => android::Manager.AndroidApplicationManager.Log;
+
+        private static IServer[] StoredServers() =>
+            App.AppContainer.Resolve<IServersStorage>().GetAllServers().Where(s => !s.IsDemoServer).ToArray();
+
+        private static async Task<ServersListVm> ServerListAsync()
+        {
+            StartTheApp();
+            return (ServersListVm)(await PageOnScreenAsync(p => p is ServersManagementPage)).BindingContext;
+        }
+
+        /// <summary>The message dialog on top of the app's modal stack, once it is shown.</summary>
+        private static Task<MessageDialogVm> DialogAsync() => UntilAsync(() =>
+        {
+            var top = (Application.Current as App)?.MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
+            return (top?.Content as Layout<View>)?.Children.OfType<MessageDialogView>().FirstOrDefault()?.BindingContext as MessageDialogVm;
+        });
+
+        private static async Task<T> UntilAsync<T>(Func<T> found) where T : class
+        {
+            for (var tries = 0; tries < 200; tries++)
+            {
+                T result = null;
+                await OnMainThreadAsync(() => result = found());
+                if (result != null)
+                    return result;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException("Not reached in time");
+        }
+
+        private static void StartTheApp()
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, typeof(MainActivity)));
+            });
+        }
+
+        /// <summary>Runs a start in fresh copies of the assemblies, as a new process would.</summary>
+        private static Task InNewProcessStateAsync(string method)
+        {
+            var tests = new FreshAssemblies().LoadFromAssemblyName(typeof(ServerListJobsTests).Assembly.GetName());
+            return (Task)tests.GetType(typeof(ServerListJobsTests).FullName).GetMethod(method).Invoke(null, null);
+        }
+
+        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
+        {
+            Page shown = null;
+            for (var tries = 0; tries < 200; tries++)
+            {
+                await OnMainThreadAsync(() =>
+                {
+                    var mainPage = Application.Current is App app ? app.MainPage : null;
+                    shown = mainPage == null ? null : PageUtilities.GetCurrentPage(mainPage);
+                });
+                if (shown != null && isExpected(shown))
+                    return shown;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
+        }
+
+        private sealed class FreshAssemblies : AssemblyLoadContext
+        {
+            private readonly string _folder = Path.GetDirectoryName(typeof(ServerListJobsTests).Assembly.Location);
+
+            protected override Assembly Load(AssemblyName assemblyName)
+            {
+                var path = Path.Combine(_folder, assemblyName.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        private static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+    }
+}

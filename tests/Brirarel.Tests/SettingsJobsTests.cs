@@ -1,0 +1,288 @@
+extern alias android;
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Core.Helpers;
+using Core.Helpers.AppEnvironment;
+using Core.Helpers.Cache;
+using Core.Helpers.GUI.Agreement;
+using Core.Helpers.GUI.Dialogs;
+using Core.Helpers.GUI.Onboarding;
+using Core.Helpers.GUI.Settings;
+using Core.Helpers.GUI.Utils;
+using Core.Helpers.Helpers;
+using Core.Helpers.Localization;
+using Core.Helpers.Logging;
+using Core.Helpers.RatingReview;
+using Core.Helpers.Services;
+using Core.Helpers.Settings;
+using Core.Helpers.YandexMetrica;
+using DryIoc;
+using Prism.Common;
+using Prism.Events;
+using Prism.Navigation;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Xunit;
+using Activity = Android.App.Activity;
+using AndroidApplicationManager = android::Manager.AndroidApplicationManager;
+using AndroidFeedbackService = android::Brirarel.Storage.AndroidFeedbackService;
+using BrirarelApp = android::Brirarel.BrirarelApp;
+using FeedbackDialogPropertiesProvider = android::Brirarel.Util.RatingReview.FeedbackDialogPropertiesProvider;
+using MainActivity = android::Brirarel.MainActivity;
+using ObsoleteSqLiteDatabaseManager = android::Brirarel.Migration.ObsoleteSqLiteDatabaseManager;
+using RatingReviewInteractor = android::Brirarel.Util.RatingReviewInteractor;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The settings, feedback, rating and consent jobs on the app started as its host starts it,
+    /// its data in a temporary folder (also the personal folder).
+    /// </summary>
+    [Collection(AndroidHostDataFolder.Name)]
+    public class SettingsJobsTests : IDisposable
+    {
+        private static readonly string[] Variables = { "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR" };
+
+        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
+        private readonly IContainer _previousContainer = App.AppContainer;
+        private readonly Application _previousApplication = Application.Current;
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-settings-" + Guid.NewGuid().ToString("N"));
+
+        public SettingsJobsTests()
+        {
+            Directory.CreateDirectory(_dataFolder);
+            foreach (var variable in Variables)
+                Environment.SetEnvironmentVariable(variable, _dataFolder);
+        }
+
+        public void Dispose()
+        {
+            // As when the process ends: the app, its container and its database go.
+            ObsoleteSqLiteDatabaseManager.Instance.GetDatabase(Android.App.Application.Context)?.Close();
+            Permissions.RequestAnswer = PermissionStatus.Denied;
+            Application.Current = _previousApplication;
+            App.AppContainer = _previousContainer;
+            for (var i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
+        }
+
+        // The other language picked in the language dialog: the bound texts are refreshed at once
+        // in that language, and the choice is kept once the page is left.
+        [Fact]
+        public async Task PickingALanguageRefreshesTheTextsAndIsKept()
+        {
+            var container = await StartAppAsync();
+            var other = new AppSettingsManager().GetSettings().Language == Language.Ru ? Language.En : Language.Ru;
+            var dialogs = new User { Picks = items => items.Single(i => i.Text == EnumExtension.GetLocalizedDescription(other)) };
+            var settings = new ApplicationSettingsVm(container.Resolve<IAppSettingsManager>(), dialogs, container.Resolve<ILogger>(),
+                container.Resolve<ICacheStorage>(), container.Resolve<IEventAggregator>());
+            var text = (Binding)((IMarkupExtension<BindingBase>)new TranslateExtension { Key = "Cancel" }).ProvideValue(null);
+            var label = new Label();
+            label.SetBinding(Label.TextProperty, text);
+            var refreshed = 0;
+            ((LocalizationData)text.Source).PropertyChanged += (sender, e) => refreshed++;
+
+            try
+            {
+                await OnMainThreadAsync(() =>
+                {
+                    settings.Initialize(new NavigationParameters());
+                    settings.SelectLanguageCommand.Execute(null);
+                    settings.OnNavigatedFrom(new NavigationParameters());
+                });
+
+                Assert.Equal((1, other == Language.Ru ? "ru-RU" : "en-US", "Cancel"), (refreshed, LocalizationResource.Culture.Name, label.Text));
+                Assert.Equal(other, new AppSettingsManager().GetSettings().Language);
+            }
+            finally
+            {
+                LocalizationManager.Instance.SetLanguage(Language.En);
+            }
+        }
+
+        // "Give feedback" with storage access granted: the logs are zipped and the mail intent
+        // to support carries the zip; this host has no mail app, which the page then says.
+        [Fact]
+        public async Task TheFeedbackMailCarriesTheZippedLogs()
+        {
+            var container = await StartAppAsync();
+            // The app's logger as the host makes it, in this start's personal folder.
+            var log = new NLogLogger(Path.Combine(_dataFolder, "Logs"));
+            var marker = "feedback-" + Guid.NewGuid().ToString("N");
+            log.LogError("9c1e5f0a-2b7d-4e3a-8f61-0d4c2a9b7e15", marker);
+            Permissions.RequestAnswer = PermissionStatus.Granted;
+            var user = new User();
+            var feedbackService = new AndroidFeedbackService(log, user, container.Resolve<IEnvironmentService>());
+            var feedback = new FeedbackSettingsVm(container.Resolve<IAppSettingsManager>(), container.Resolve<INavigationService>(),
+                feedbackService, user, container.Resolve<ILogger>());
+
+            await OnMainThreadAsync(() => feedback.GiveFeedbackCommand.Execute(null));
+            await WaitAsync(() => user.Messages.Any(m => m.Type == MessageDialogType.Error));
+
+            var intent = Activity.LastImplicitIntent;
+            Assert.Equal(Intent.ActionSendto, intent.Action);
+            Assert.StartsWith("mailto:" + Core.Helpers.SharedLogic.Rebranding.SupportEmail + "?subject=", intent.Data.ToString());
+            var zip = new Uri(intent.GetParcelableExtra(Intent.ExtraStream).ToString()).LocalPath;
+            Assert.Equal(Path.Combine(container.Resolve<IEnvironmentService>().AppFolderPath, "Logs.zip"), zip);
+            using (var archive = ZipFile.OpenRead(zip))
+                Assert.Contains(archive.Entries, e => new StreamReader(e.Open()).ReadToEnd().Contains(marker));
+            Assert.Equal(LocalizationResource.MailServiceConnectionError, user.Messages.Last().Text);
+        }
+
+        // The automatic prompt over the stored state: it waits for five starts, three months after
+        // a rating (one after the dialog was closed), a version other than the rated one, and
+        // never comes back once the user said so. A prompt held back starts the count again.
+        [Fact]
+        public async Task TheAutomaticRatingPromptShowsOnlyWhenItsRulesAllow()
+        {
+            await StartAppAsync();
+            var stored = new FeedbackDialogPropertiesProvider(MainActivity.Instance);
+            var version = AppInfo.VersionString;
+
+            bool Shows(int starts, string ratedVersion, int daysAgo, bool closed = false, bool never = false)
+            {
+                stored.SetCountOfAppStart(starts);
+                stored.SetLastVersionWithFeedback(ratedVersion);
+                stored.SetTimeStampOfLastFeedback(DateTime.UtcNow.AddDays(-daysAgo));
+                stored.SetIsLastFeedbackDialogHidden(closed);
+                stored.SetDontRequestFeedback(never);
+                var view = new AlertView();
+                new AutomaticReviewAlertPresenter(stored, version, new RatingReviewInteractor(MainActivity.Instance), AndroidApplicationManager.Log,
+                    new YandexMetricaReporter()).ShowReviewAlertControllerIfNeeded(view);
+                return view.Shown;
+            }
+
+            Assert.Equal(1, stored.GetCountOfAppStart());
+            Assert.True(Shows(5, "0", 100));
+            Assert.False(Shows(4, "0", 100));
+            Assert.False(Shows(5, version, 100));
+            Assert.False(Shows(9, "0", 80));
+            Assert.Equal(0, stored.GetCountOfAppStart());
+            Assert.True(Shows(0, version, 35, closed: true));
+            Assert.False(Shows(9, "0", 25, closed: true));
+            Assert.False(Shows(9, "0", 100, never: true));
+        }
+
+        // The consent page of the first start: the answer is kept and applied to the analytics
+        // reporter, accepted then refused again from the settings.
+        [Fact]
+        public async Task TheConsentAnswerIsKeptAndSwitchesTheAnalytics()
+        {
+            var container = await StartAppAsync();
+            var page = await PageOnScreenAsync(p => p is MetricaAgreementPage);
+            var agreement = (MetricaAgreementVm)page.BindingContext;
+
+            await OnMainThreadAsync(() => agreement.AcceptCommand.Execute(null));
+            await PageOnScreenAsync(p => p is OnboardingPage);
+            Assert.True(new AppSettingsManager().GetSettings().IsYandexMetricaEnabled && YandexMetricaReporter.IsConsentGiven);
+
+            var fromSettings = new MetricaAgreementVm(container.Resolve<INavigationService>(), container.Resolve<IAppSettingsManager>(), container.Resolve<ILogger>());
+            await OnMainThreadAsync(() =>
+            {
+                fromSettings.Initialize(new NavigationParameters { { MetricaAgreementVm.IsNavigatedFromSettingsParamName, true } });
+                fromSettings.DenyCommand.Execute(null);
+            });
+            Assert.False(new AppSettingsManager().GetSettings().IsYandexMetricaEnabled || YandexMetricaReporter.IsConsentGiven);
+        }
+
+        /// <summary>
+        /// As the host starts the app: the Application, then its launcher activity, up to the
+        /// first start's consent page.
+        /// </summary>
+        private async Task<IContainer> StartAppAsync()
+        {
+            await OnMainThreadAsync(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, typeof(MainActivity)));
+            });
+            await WaitAsync(() => App.AppContainer != null && App.AppContainer != _previousContainer);
+            await PageOnScreenAsync(p => p is MetricaAgreementPage);
+            return App.AppContainer;
+        }
+
+        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
+        {
+            Page shown = null;
+            await WaitAsync(() =>
+            {
+                OnMainThreadAsync(() => shown = Application.Current is App app && app.MainPage != null ? PageUtilities.GetCurrentPage(app.MainPage) : null).Wait();
+                return shown != null && isExpected(shown);
+            });
+            return shown;
+        }
+
+        private static async Task WaitAsync(Func<bool> done)
+        {
+            for (var tries = 0; tries < 200 && !done(); tries++)
+                await Task.Delay(100);
+            Assert.True(done());
+        }
+
+        private static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+
+        /// <summary>The user answering the app's dialogs: picks an item, reads messages, waits.</summary>
+        private sealed class User : ICustomDialogService
+        {
+            public Func<IEnumerable<RadioButtonItem>, RadioButtonItem> Picks { get; set; }
+
+            public List<(MessageDialogType Type, string Text)> Messages { get; } = new List<(MessageDialogType, string)>();
+
+            public Task<RadioButtonItem> ShowRadioButtonsDialogAsync(IEnumerable<RadioButtonItem> radioItems) => Task.FromResult(Picks(radioItems));
+
+            public Task ShowMessageAsync(MessageDialogType messageType, string message)
+            {
+                lock (Messages)
+                    Messages.Add((messageType, message));
+                return Task.CompletedTask;
+            }
+
+            public Task ShowWaitOperationAsync(Func<CancellationToken, Task> longOperation, bool isCancellable, Func<Task> completionOperation = null) =>
+                longOperation(CancellationToken.None);
+
+            public Task<Core.Helpers.Services.MenuItem> ShowActionSheetDialogAsync(IEnumerable<Core.Helpers.Services.MenuItem> menuItems) => throw new NotSupportedException();
+
+            public Task<bool> ShowConfirmAsync(string message) => throw new NotSupportedException();
+
+            public Task<string> ShowPromptAsync(string title, string initialValue) => throw new NotSupportedException();
+
+            public void ShowToast(string message) => throw new NotSupportedException();
+        }
+
+        private sealed class AlertView : IReviewAlertView
+        {
+            public bool Shown { get; private set; }
+
+            public void Show() => Shown = true;
+        }
+    }
+}
