@@ -171,6 +171,61 @@ namespace Brirarel.Tests
             Assert.Equal(3, current.ServerConfig.ActiveChannels.Count);
         }
 
+        // Saving and restoring the app's state (job A39): the state MainActivity saves on the
+        // main page, given to a new process's MainActivity, brings back the main page for the
+        // same server.
+        [Fact]
+        public async Task ASavedStateRestoresTheMainPageForItsServer()
+        {
+            await InNewProcessStateAsync(nameof(FirstStartAsync));
+            await InNewProcessStateAsync(nameof(SaveStateAsync));
+            await InNewProcessStateAsync(nameof(RestoreStateAsync));
+        }
+
+        public static async Task SaveStateAsync()
+        {
+            await AutoConnectAsync();
+            var saved = new Bundle();
+            await OnMainThreadAsync(() => typeof(MainActivity)
+                .GetMethod("OnSaveInstanceState", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(MainActivity.Instance, new object[] { saved }));
+            File.WriteAllText(SavedStatePath, Newtonsoft.Json.JsonConvert.SerializeObject(BundleValues(saved)));
+        }
+
+        public static async Task RestoreStateAsync()
+        {
+            var saved = new Bundle();
+            var values = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, object>>(File.ReadAllText(SavedStatePath));
+            foreach (var value in values)
+                BundleValues(saved)[value.Key] = value.Value;
+            Assert.Equal("MainTabbedPage", saved.GetString("LastPageName"));
+            // Without the saved state, this start would stay on the server list.
+            var settings = new AppSettingsManager();
+            var appSettings = settings.GetSettings();
+            appSettings.AutoConnectionServerId = null;
+            settings.SaveSettings(appSettings);
+
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                // What Android does when it brings the activity back after the process was killed.
+                var activity = new MainActivity { Intent = new Intent(application, typeof(MainActivity)) };
+                typeof(MainActivity).GetMethod("OnCreate", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(Bundle) }, null)
+                    .Invoke(activity, new object[] { saved });
+            });
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            var current = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer;
+            Assert.Equal(saved.GetString("CurrentConnectionServer"), current.ServersStorageId.ToString());
+        }
+
+        private static string SavedStatePath => Path.Combine(Environment.GetEnvironmentVariable("BRIRAREL_DATA"), "saved-state.json");
+
+        private static System.Collections.Generic.IDictionary<string, object> BundleValues(Bundle bundle) =>
+            (System.Collections.Generic.IDictionary<string, object>) typeof(Bundle)
+                .GetField("_values", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bundle);
+
         public static async Task FirstStartAsync()
         {
             StartTheApp();
