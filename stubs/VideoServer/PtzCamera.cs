@@ -116,6 +116,18 @@ namespace VideoServer
             }
         }
 
+        /// <summary>
+        /// The head's position at that moment, as the commands answer it; for tests to read.
+        /// </summary>
+        public string StateAt(DateTime now)
+        {
+            lock (_lock)
+            {
+                Advance(now);
+                return State();
+            }
+        }
+
         private string Capabilities()
         {
             var caps = new XElement("PtzCapabilities",

@@ -32,6 +32,7 @@ namespace VideoServer
         private readonly TextWriter _log;
         private readonly ConcurrentDictionary<Guid, PtzCamera> _ptz = new ConcurrentDictionary<Guid, PtzCamera>();
         private readonly ConcurrentDictionary<string, PushSubscription> _push = new ConcurrentDictionary<string, PushSubscription>();
+        private readonly ConcurrentQueue<ScenarioRun> _scenarioRuns = new ConcurrentQueue<ScenarioRun>();
         private WebApplication _app;
         private bool _removeCertificateFile;
 
@@ -57,6 +58,15 @@ namespace VideoServer
         public string HttpsUrl { get; private set; }
 
         /// <summary>
+        /// The PTZ head's position on the channel as a command would answer it, or null before
+        /// the first command to it; for tests to read.
+        /// </summary>
+        public string PtzStateOf(Guid channelId)
+        {
+            return _ptz.TryGetValue(channelId, out var camera) ? camera.StateAt(DateTime.UtcNow) : null;
+        }
+
+        /// <summary>
         /// PEM of the self-signed certificate made at start for 127.0.0.1 and localhost, for a
         /// client run to trust through SSL_CERT_FILE; a file of the temporary folder, removed at
         /// the end, unless one is given.
@@ -67,6 +77,11 @@ namespace VideoServer
         /// Push subscriptions by device id.
         /// </summary>
         public IReadOnlyDictionary<string, PushSubscription> PushSubscriptions => _push;
+
+        /// <summary>
+        /// The user scenarios run so far, oldest first.
+        /// </summary>
+        public IReadOnlyCollection<ScenarioRun> ScenarioRuns => _scenarioRuns;
 
         /// <summary>
         /// Starts listening on 127.0.0.1; a port of 0 takes a free one. Each request is written to
@@ -169,12 +184,37 @@ namespace VideoServer
         /// </summary>
         private Task Command(HttpContext context, User user)
         {
+            if (context.Request.Query["type"] == "runuserscenario")
+            {
+                return RunUserScenario(context, user);
+            }
             if (context.Request.Query["type"] != "getprofiles" || !_data.Server.Capabilities.Profiles)
             {
                 return MediaStreams.Answer(context, 400, "Unknown request");
             }
             context.Response.ContentType = "application/json; charset=utf-8";
             return context.Response.WriteAsync(ConfigurationAnswers.Profiles(_data, user));
+        }
+
+        /// <summary>
+        /// One of the channel's user scenarios (scenarioid, channelid), for a user whose group may
+        /// run them and watch the channel: recorded, and answered "true".
+        /// </summary>
+        private Task RunUserScenario(HttpContext context, User user)
+        {
+            var query = context.Request.Query;
+            if (!Guid.TryParse(query["channelid"], out var channelId) || _data.FindChannel(channelId) is not Channel channel
+                || !Guid.TryParse(query["scenarioid"], out var scenarioId) || !channel.UserScenarios.Any(s => s.Id == scenarioId))
+            {
+                return MediaStreams.Answer(context, 404, "Unknown scenario");
+            }
+            var group = _data.GroupOf(user);
+            if (channel.IsDisabled || !group.CanRunUserScenarios || !group.MayWatch(channel))
+            {
+                return MediaStreams.Answer(context, 403, "Access denied");
+            }
+            _scenarioRuns.Enqueue(new ScenarioRun(channelId, scenarioId, user.Login, DateTime.UtcNow));
+            return MediaStreams.Answer(context, 200, "true");
         }
 
         /// <summary>
@@ -351,4 +391,9 @@ namespace VideoServer
             return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30));
         }
     }
+
+    /// <summary>
+    /// A user scenario run on a channel, by whom and when (UTC).
+    /// </summary>
+    public sealed record ScenarioRun(Guid ChannelId, Guid ScenarioId, string Login, DateTime Time);
 }

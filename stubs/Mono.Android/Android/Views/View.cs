@@ -67,6 +67,14 @@ namespace Android.Views
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
+        /// <summary>Raises Click as a tap on the view would; false when nothing listens.</summary>
+        public virtual bool PerformClick()
+        {
+            var click = Click;
+            click?.Invoke(this, EventArgs.Empty);
+            return click != null;
+        }
+
         public Context Context { get; }
 
         public Resources Resources => Context?.Resources ?? Resources.App;

@@ -62,8 +62,8 @@ namespace Core.Helpers.GUI
         {
             {NavigationTabs.MonitoringTab, 0},
             {NavigationTabs.ChannelsTab, 1},
-            {NavigationTabs.SettingsTab, 2},
-            {NavigationTabs.NotificationsTab, 3}
+            {NavigationTabs.SettingsTab, 3},
+            {NavigationTabs.NotificationsTab, 2}
         };
 
         private IterativeMessageStorage _messageStorage;

@@ -6,8 +6,8 @@ namespace Core.Helpers.Storage
     [System.Serializable]
     public class Resolution
     {
-        public readonly int Width;
-        public readonly int Height;
+        public int Width;
+        public int Height;
 
         public Resolution(int w, int h)
         {

@@ -330,7 +330,7 @@ namespace Core.Helpers.Storage
         }
 
         /// <summary>
-        /// Resolution keeps its size in readonly fields, which only the constructor can set.
+        /// Resolution has no parameterless constructor, so it is written and read as its size.
         /// </summary>
         sealed class ResolutionConverter : JsonConverter<Resolution>
         {

@@ -378,20 +378,28 @@ namespace Core.Helpers.SmartAssistant.Chat
                 ScrollUpdatingRequested?.Invoke(null, null);
                 await _smartAssistant.ConnectAsync();
 
-                var sayCloudKey = await _smartAssistant.GetSpeechServicesKeyAsync();
-                // The same key from the assistant creates both the recognizer and the synthesizer,
-                // so both depend on GetSpeechServicesKeyAsync succeeding.
-                _speechRecognizer = _speechServicesFactory.GetSpeechRecognizer(sayCloudKey);
-                _speechRecognizer.Recognizing += OnSpeechRecognizing;
-                _speechRecognizer.RecognitionCompleted += OnSpeechRecognitionCompleted;
-                _speechRecognizer.ErrorRecognitionConnecting += OnErrorRecognitionConnection;
-                _speechSynthesizer = _speechServicesFactory.GetSpeechSynthesizer(sayCloudKey);
-                _speechSynthesizer.SpeakingCompleted += OnAssistantSpeakingCompleted;
+                try
+                {
+                    var sayCloudKey = await _smartAssistant.GetSpeechServicesKeyAsync();
+                    // The same key from the assistant creates both the recognizer and the synthesizer,
+                    // so both depend on GetSpeechServicesKeyAsync succeeding.
+                    _speechRecognizer = _speechServicesFactory.GetSpeechRecognizer(sayCloudKey);
+                    _speechRecognizer.Recognizing += OnSpeechRecognizing;
+                    _speechRecognizer.RecognitionCompleted += OnSpeechRecognitionCompleted;
+                    _speechRecognizer.ErrorRecognitionConnecting += OnErrorRecognitionConnection;
+                    _speechSynthesizer = _speechServicesFactory.GetSpeechSynthesizer(sayCloudKey);
+                    _speechSynthesizer.SpeakingCompleted += OnAssistantSpeakingCompleted;
+                }
+                catch (Exception e)
+                {
+                    // Without the speech services the chat goes on by text.
+                    _logger.LogError(e, "5b0f6c2e-8d43-4a71-9e2a-3c7d1f4b6a90", "Couldn't set up the speech services");
+                }
 
                 IsLoading = false;
                 // Speech input is enabled before StartSessionAsync. Messages arriving from the
                 // session can then turn on the microphone through NeedTurnOnSpeechRecognition.
-                IsSpeechInputAllowed = true;
+                IsSpeechInputAllowed = _speechSynthesizer != null;
                 await _smartAssistant.StartSessionAsync();
             }
             catch (Exception e)

@@ -1,0 +1,292 @@
+extern alias android;
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Android.Content;
+using Android.OS;
+using Android.Support.V4.Content;
+using Android.Views;
+using Android.Widget;
+using Core.Helpers.Localization;
+using Core.Helpers.Logging;
+using Core.Helpers.Storage;
+using Core.Helpers.Util;
+using Plugin.CurrentActivity;
+using VideoServer;
+using Xunit;
+using AndroidApplication = Android.App.Application;
+using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
+using Resource = android::Brirarel.Resource;
+using OnFrameReceivedBroadcastReceiver = android::Brirarel.Util.OnFrameReceivedBroadcastReceiver;
+using VideoPlayerView = android::Brirarel.Views.VideoPlayerView;
+using View = Android.Views.View;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The fullscreen player's jobs beyond live video (PTZ, archive, user scenarios), each from
+    /// FullscreenActivity started with the intent the grid sends, against the stand-in video
+    /// server in-process, with the app's data in a temporary folder.
+    /// </summary>
+    [Collection(AndroidHostDataFolder.Name)]
+    public class FullscreenJobsTests : IAsyncLifetime
+    {
+        private const string DataVariable = "BRIRAREL_DATA";
+        private const string PersonalVariable = "XDG_DOCUMENTS_DIR";
+        private static readonly Guid Entrance = new Guid("5a9e8683-2899-4ceb-85ce-7624f13d4635");
+        private static readonly Guid OpenTheGate = new Guid("156ff9b2-c92a-4bdc-8938-f10b74b4c54f");
+        private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
+
+        private readonly string _previousDataFolder = Environment.GetEnvironmentVariable(DataVariable);
+        private readonly string _previousPersonal = Environment.GetEnvironmentVariable(PersonalVariable);
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-fullscreen-jobs-" + Guid.NewGuid().ToString("N"));
+        private VideoServerHost _videoServer;
+
+        public Task InitializeAsync()
+        {
+            Directory.CreateDirectory(_dataFolder);
+            Environment.SetEnvironmentVariable(DataVariable, _dataFolder);
+            Environment.SetEnvironmentVariable(PersonalVariable, _dataFolder);
+            _videoServer = VideoServerHost.Start();
+            return Task.CompletedTask;
+        }
+
+        public async Task DisposeAsync()
+        {
+            await _videoServer.DisposeAsync();
+            Environment.SetEnvironmentVariable(DataVariable, _previousDataFolder);
+            Environment.SetEnvironmentVariable(PersonalVariable, _previousPersonal);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
+        }
+
+        // The administrator opens the PTZ bar from the live bar. With move-to on, a tap at
+        // three quarters across and three eighths down the picture turns the head by that much
+        // of its 60x34 degree view (the capabilities' 1920x1080 goes into the request); then the
+        // presets menu's second entry turns it to "Lobby".
+        [Fact]
+        public async Task ThePtzBarTurnsTheStandInsCameraByMoveToAndPreset()
+        {
+            var activity = await StartFullscreenAsync("root", string.Empty, Entrance);
+            try
+            {
+                await WaitForAsync(() => Visible(activity, Resource.Id.button_ptz), "the live bar's PTZ button");
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_ptz).PerformClick());
+                await WaitForAsync(() => Visible(activity, Resource.Id.button_ptz_move_to) && Visible(activity, Resource.Id.button_ptz_presets),
+                    "the PTZ bar's move-to and presets buttons");
+
+                await OnMainThreadAsync(() =>
+                {
+                    activity.FindViewById<View>(Resource.Id.button_ptz_move_to).PerformClick();
+                    activity.OnSingleTap(new System.Drawing.Point(480, 135), new System.Drawing.Size(640, 360));
+                });
+                var moved = await WaitForPtzAsync(state => (double)state.Attribute("Pan") != 0);
+                Assert.Equal((15.0, 4.25), ((double)moved.Attribute("Pan"), (double)moved.Attribute("Tilt")));
+
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_ptz_presets).PerformClick());
+                // Nobody picks from a menu on the stand-in: the pick's handler is the presenter's.
+                var fragment = Field(activity, "_toolbarFragment");
+                var presenter = Field(fragment, "_presenter");
+                presenter.GetType().GetMethod("OnGoToPreset").Invoke(presenter, new object[] { 1 });
+                var preset = await WaitForPtzAsync(state => (string)state.Attribute("Preset") != string.Empty);
+                Assert.Equal(("Lobby", 40.0, 1.5), ((string)preset.Attribute("Preset"), (double)preset.Attribute("Pan"), (double)preset.Attribute("Zoom")));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // Opened by the grid at an archive moment a few seconds back (Parking recorded around
+        // the clock here), the player asks the stand-in for the archive from that moment: its
+        // first frame carries that time. Played faster from the archive bar, the recording runs
+        // out at "now" and the page shows the end-of-archive state.
+        [Fact]
+        public async Task AnArchiveStartedAtAnAskedTimePlaysFromItToTheEndOfTheArchive()
+        {
+            await RestartVideoServerAsync(channels => channels.Replace("{ \"From\": \"06:00:00\", \"To\": \"22:00:00\" }", "{ \"From\": \"00:00:00\", \"To\": \"24:00:00\" }"));
+            var asked = DateTime.UtcNow.AddSeconds(-3);
+            asked = asked.AddTicks(-(asked.Ticks % TimeSpan.TicksPerSecond));
+            var frames = new List<DateTime>();
+            var receiver = new OnFrameReceivedBroadcastReceiver();
+            receiver.FrameReceived += (sender, time) => frames.Add(time.ToUniversalTime());
+            LocalBroadcastManager.GetInstance(AndroidApplication.Context).RegisterReceiver(receiver, new IntentFilter(OnFrameReceivedBroadcastReceiver.FrameReceivedAction));
+            var activity = await StartFullscreenAsync("operator", "operator", Parking, asked.ToLocalTime());
+            try
+            {
+                await WaitForAsync(() => frames.Count > 0 && Visible(activity, Resource.Id.button_archive_forward), "the first archive frame");
+                Assert.InRange(frames[0], asked, asked.AddSeconds(1));
+                for (var i = 0; i < 3; i++)
+                {
+                    await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_archive_forward).PerformClick());
+                    await Task.Delay(300);
+                }
+
+                TextView placeholder = null;
+                await WaitForAsync(() =>
+                {
+                    placeholder = FindPage(activity.Window.DecorView) is VideoPlayerView page ? (TextView)Field(page, "_placeholder") : null;
+                    return placeholder?.Visibility == ViewStates.Visible && placeholder.Text == LocalizationResource.ArchiveEnded;
+                }, "the end-of-archive state");
+
+                Assert.All(frames, time => Assert.InRange(time, asked, DateTime.UtcNow));
+            }
+            finally
+            {
+                LocalBroadcastManager.GetInstance(AndroidApplication.Context).UnregisterReceiver(receiver);
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // With one scenario on the camera, the live bar's scenarios button runs it at once: the
+        // stand-in records the administrator's run of "Open the gate" on the Entrance camera.
+        [Fact]
+        public async Task TheScenariosButtonRunsTheCamerasOnlyScenarioOnTheStandIn()
+        {
+            await RestartVideoServerAsync(channels => channels.Replace(",\n      { \"Id\": \"63aa0dd4-1a46-48a4-8412-0e61ce5e6036\", \"Name\": \"Lights on\" }", string.Empty));
+            var activity = await StartFullscreenAsync("root", string.Empty, Entrance);
+            try
+            {
+                await WaitForAsync(() => Visible(activity, Resource.Id.button_user_scenarios), "the live bar's scenarios button");
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_user_scenarios).PerformClick());
+                await WaitForAsync(() => _videoServer.ScenarioRuns.Count > 0, "a scenario run");
+
+                var run = Assert.Single(_videoServer.ScenarioRuns);
+                Assert.Equal((Entrance, OpenTheGate, "root"), (run.ChannelId, run.ScenarioId, run.Login));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        /// <summary>
+        /// The stand-in again, on a copy of its data with channels.json changed.
+        /// </summary>
+        private async Task RestartVideoServerAsync(Func<string, string> changeChannels)
+        {
+            await _videoServer.DisposeAsync();
+            var data = Path.Combine(_dataFolder, "server");
+            foreach (var file in Directory.GetFiles(VideoServerHost.DefaultDataFolder, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(data, Path.GetRelativePath(VideoServerHost.DefaultDataFolder, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            var channels = Path.Combine(data, "channels.json");
+            File.WriteAllText(channels, changeChannels(File.ReadAllText(channels)));
+            _videoServer = VideoServerHost.Start(data);
+        }
+
+        private async Task<FullscreenActivity> StartFullscreenAsync(string user, string password, Guid camera, DateTime? archiveTime = null)
+        {
+            var server = new SelfManagedServer
+            {
+                Name = "Office",
+                IpAddress = _videoServer.Url,
+                User = user,
+                Password = password.Length == 0 ? string.Empty : Md5Hash.GetMd5Hash(password),
+                ServersStorageId = Guid.NewGuid()
+            };
+            new ServersStorage(new NoLogger()).SaveServer(server);
+
+            var context = AndroidApplication.Context;
+            var intent = new Intent(context, typeof(FullscreenActivity));
+            intent.PutExtra(FullscreenActivity.ServerIdBundleKey, server.ServersStorageId.ToString());
+            intent.PutExtra(FullscreenActivity.CameraIdBundleKey, camera.ToString());
+            if (archiveTime.HasValue)
+                intent.PutExtra(FullscreenActivity.ArchiveTimestampBundleKey, archiveTime.Value.ToBinary());
+            context.StartActivity(intent);
+            FullscreenActivity activity = null;
+            await WaitForAsync(() => (activity = CrossCurrentActivity.Current.Activity as FullscreenActivity) != null, "the activity");
+            return activity;
+        }
+
+        private async Task<XElement> WaitForPtzAsync(Func<XElement, bool> reached)
+        {
+            XElement state = null;
+            await WaitForAsync(() =>
+            {
+                var text = _videoServer.PtzStateOf(Entrance);
+                state = text == null ? null : XElement.Parse(text);
+                return state != null && reached(state);
+            }, "the camera's PTZ state");
+            return state;
+        }
+
+        private static VideoPlayerView FindPage(View view)
+        {
+            if (view is VideoPlayerView page)
+                return page;
+            if (!(view is ViewGroup group))
+                return null;
+            return Enumerable.Range(0, group.ChildCount).Select(i => FindPage(group.GetChildAt(i))).FirstOrDefault(p => p != null);
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        private static bool Visible(Android.App.Activity activity, int id)
+        {
+            return activity.FindViewById<View>(id)?.Visibility == ViewStates.Visible;
+        }
+
+        private static async Task WaitForAsync(Func<bool> done, string what)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            var reached = false;
+            while (!reached && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(100);
+                await OnMainThreadAsync(() => reached = done());
+            }
+            Assert.True(reached, "Waited in vain for " + what);
+        }
+
+        private static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        }
+
+        private sealed class NoLogger : ILogger
+        {
+            public Task PackLogsToZipFileAsync(string destinationLogFileFullName) => Task.CompletedTask;
+
+            public void LogError(Exception ex, string typeId, string info, bool isVisibleForUser = false)
+            {
+            }
+
+            public void LogError(string typeId, string errorMessage)
+            {
+            }
+
+            public void LogInfo(string info)
+            {
+            }
+
+            public void LogSysInfo(string sysInfo)
+            {
+            }
+        }
+    }
+}

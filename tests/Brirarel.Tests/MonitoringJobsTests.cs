@@ -1,0 +1,292 @@
+extern alias android;
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Core.Helpers;
+using Core.Helpers.AppEnvironment;
+using Core.Helpers.GUI;
+using Core.Helpers.GUI.SearchTab;
+using Core.Helpers.GUI.Settings;
+using Core.Helpers.GUI.TreesAndSearch;
+using Core.Helpers.GUI.VideoMonitoring;
+using Core.Helpers.GUI.Views;
+using Core.Helpers.Network;
+using Core.Helpers.Settings;
+using Core.Helpers.Storage;
+using Core.Helpers.Util;
+using DryIoc;
+using Plugin.CurrentActivity;
+using Prism.Common;
+using Sharpnado.Presentation.Forms.CustomViews.Tabs;
+using VideoServer;
+using Xamarin.Forms;
+using Xunit;
+using BrirarelApp = android::Brirarel.BrirarelApp;
+using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
+using GridMultipictureNativeView = android::Brirarel.Fragments.GridMultipictureNativeView;
+using MainActivity = android::Brirarel.MainActivity;
+using MultipictureCell = android::Brirarel.Views.Multipicture.MultipictureCell;
+using Path = System.IO.Path;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The main screen's jobs (issue 11), each on the app started as the host starts it and
+    /// connected on start to the stand-in video server, driven through the tabs' view models.
+    /// </summary>
+    [Collection(AndroidHostDataFolder.Name)]
+    public class MonitoringJobsTests : IDisposable
+    {
+        private static readonly string[] Variables =
+        {
+            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
+        };
+
+        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-monitoring-" + Guid.NewGuid().ToString("N"));
+
+        public MonitoringJobsTests()
+        {
+            Directory.CreateDirectory(_dataFolder);
+            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
+        }
+
+        public void Dispose()
+        {
+            for (var i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
+        }
+
+        // Job A11/A12: after the connect the monitoring tab shows the server's current view as the
+        // native grid, and every camera's cell shows frames from the stand-in's live stream, one
+        // after another (MultipictureTests covers the list view and its frame receiver alone).
+        [Fact]
+        public Task TheMonitoringTabsCellsShowTheCamerasLiveFrames() => RunAsync(nameof(MonitoringFramesAsync));
+
+        public static async Task MonitoringFramesAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var main = await ConnectedMainPageAsync(videoServer);
+            var monitoring = (VideoMonitoringVm)Tab<VideoMonitoringView>(main).BindingContext;
+            var native = await UntilAsync(() => monitoring.MultipictureView as GridMultipictureNativeView);
+
+            var channels = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer.ServerConfig.ActiveChannels.Select(c => c.CameraId);
+            var shown = channels.ToDictionary(id => id, id => new List<Bitmap>());
+            for (var tries = 0; tries < 300 && shown.Values.Any(frames => frames.Count < 2); tries++)
+            {
+                await OnMainThreadAsync(() =>
+                {
+                    var renderer = Xamarin.Forms.Platform.Android.Platform.GetRenderer(native);
+                    foreach (var cell in Cells(renderer?.View).Where(c => shown.ContainsKey(c.CameraId)))
+                    {
+                        var bitmap = (cell.Frame.Drawable as BitmapDrawable)?.Bitmap;
+                        if (bitmap != null && !shown[cell.CameraId].Contains(bitmap))
+                            shown[cell.CameraId].Add(bitmap);
+                    }
+                });
+                await Task.Delay(100);
+            }
+            Assert.Equal(3, shown.Count);
+            Assert.All(shown.Values, frames => Assert.True(frames.Count >= 2));
+        }
+
+        private static IEnumerable<MultipictureCell> Cells(Android.Views.View view) =>
+            view is MultipictureCell cell ? new[] { cell }
+            : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Cells(group.GetChildAt(i)))
+            : Enumerable.Empty<MultipictureCell>();
+
+        // Job A16: a view made in the editor (a name, one camera ticked) shows in the views list;
+        // selecting it there makes it the current view and goes back to the monitoring tab.
+        [Fact]
+        public Task AViewMadeInTheEditorIsListedAndBecomesCurrentWhenSelected() => RunAsync(nameof(MakeAndSelectViewAsync));
+
+        public static async Task MakeAndSelectViewAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var main = await ConnectedMainPageAsync(videoServer);
+            var settings = (SettingsVm)Tab<SettingsView>(main).BindingContext;
+
+            await OnMainThreadAsync(() => settings.ShowViewsCommand.Execute(null));
+            var list = (ViewsListVm)(await PageOnScreenAsync(p => p is ViewsListPage)).BindingContext;
+            await OnMainThreadAsync(() => list.AddViewCommand.Execute(null));
+            var editor = (ViewEditorVm)(await PageOnScreenAsync(p => p is ViewEditorPage)).BindingContext;
+            var parking = await UntilAsync(() => editor.IsLoading ? null
+                : editor.AllChannels?.OfType<CheckableChannelsTreeNodeVm>().FirstOrDefault(n => n.Text == "Parking"));
+            await OnMainThreadAsync(() =>
+            {
+                parking.IsChecked = true;
+                editor.ViewName = "Yard";
+                editor.SaveViewCommand.Execute(null);
+            });
+
+            await PageOnScreenAsync(p => p is ViewsListPage);
+            var made = await UntilAsync(() => list.ViewsList?.SingleOrDefault(v => v.ViewName == "Yard"));
+            Assert.Equal(new[] { parking.ChannelId }, made.ChannelsIds);
+            // A new view is made current at once: another one is selected first.
+            await OnMainThreadAsync(() => list.SelectViewCommand.Execute(list.ViewsList.First(v => v != made)));
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            Assert.NotEqual(made.View.ViewId, App.AppContainer.Resolve<ICurrentViewController>().CurrentView.ViewId);
+
+            await OnMainThreadAsync(() => settings.ShowViewsCommand.Execute(null));
+            list = (ViewsListVm)(await PageOnScreenAsync(p => p is ViewsListPage)).BindingContext;
+            made = await UntilAsync(() => list.ViewsList?.SingleOrDefault(v => v.ViewName == "Yard"));
+            await OnMainThreadAsync(() => list.SelectViewCommand.Execute(made));
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            var current = App.AppContainer.Resolve<ICurrentViewController>().CurrentView;
+            Assert.Equal((made.View.ViewId, "Yard"), (current.ViewId, current.ViewName));
+            Assert.Equal(0, ((MainTabbedVm)main.BindingContext).SelectedTabIndex);
+        }
+
+        // Job A18: a search by part of a camera's name finds it in the search tab; opening the
+        // result asks for that camera in the fullscreen activity.
+        [Fact]
+        public Task ASearchFindsACameraByPartOfItsNameAndOpensItFullscreen() => RunAsync(nameof(SearchAndOpenAsync));
+
+        public static async Task SearchAndOpenAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var main = await ConnectedMainPageAsync(videoServer);
+            var search = (ChannelSelectorVm)Tab<ChannelSelector>(main).BindingContext;
+            await UntilAsync(() => search.AllChannels?.Count > 0 ? search : null);
+
+            await OnMainThreadAsync(() => search.SearchText = "arki");
+            var found = Assert.Single(search.SearchedItems);
+            Assert.Equal("Parking", found.Header);
+            await OnMainThreadAsync(() => search.TapCommand.Execute(found));
+
+            var fullscreen = await UntilAsync(() => CrossCurrentActivity.Current.Activity as FullscreenActivity);
+            var parking = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer.ServerConfig.ActiveChannels.Single(c => c.Name == "Parking");
+            Assert.Equal(found.ChannelOrFolderId.ToString(), fullscreen.Intent.GetStringExtra(FullscreenActivity.CameraIdBundleKey));
+            Assert.Equal(parking.CameraId, found.ChannelOrFolderId);
+        }
+
+        public static async Task FirstStartAsync()
+        {
+            StartTheApp();
+            await PageOnScreenAsync(page => page is Core.Helpers.GUI.Agreement.MetricaAgreementPage);
+        }
+
+        /// <summary>A first start answers the agreement; the job then runs on a later start.</summary>
+        private static async Task RunAsync(string job)
+        {
+            await InNewProcessStateAsync(nameof(FirstStartAsync));
+            await InNewProcessStateAsync(job);
+        }
+
+        /// <summary>Starts the app with a stored auto-connect server; the main page once it opens.</summary>
+        private static async Task<MainTabbedPage> ConnectedMainPageAsync(VideoServerHost videoServer)
+        {
+            var server = new SelfManagedServer
+            {
+                IpAddress = videoServer.Url,
+                Name = "Office",
+                User = "operator",
+                Password = Md5Hash.GetMd5Hash("operator"),
+                ServersStorageId = Guid.NewGuid()
+            };
+            new ServersStorage(android::Manager.AndroidApplicationManager.Log).SaveServer(server);
+            var settings = new AppSettingsManager();
+            var appSettings = settings.GetSettings();
+            appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
+            settings.SaveSettings(appSettings);
+            StartTheApp();
+            return (MainTabbedPage)await PageOnScreenAsync(p => p is MainTabbedPage);
+        }
+
+        private static T Tab<T>(MainTabbedPage main) where T : Xamarin.Forms.View =>
+            main.FindByName<ViewSwitcher>("Switcher").Children.OfType<T>().Single();
+
+        private static async Task<T> UntilAsync<T>(Func<T> found) where T : class
+        {
+            for (var tries = 0; tries < 200; tries++)
+            {
+                T result = null;
+                await OnMainThreadAsync(() => result = found());
+                if (result != null)
+                    return result;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException("Not reached in time");
+        }
+
+        private static void StartTheApp()
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, typeof(MainActivity)));
+            });
+        }
+
+        /// <summary>Runs a start in fresh copies of the assemblies, as a new process would.</summary>
+        private static Task InNewProcessStateAsync(string method)
+        {
+            var tests = new FreshAssemblies().LoadFromAssemblyName(typeof(MonitoringJobsTests).Assembly.GetName());
+            return (Task)tests.GetType(typeof(MonitoringJobsTests).FullName).GetMethod(method).Invoke(null, null);
+        }
+
+        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
+        {
+            Page shown = null;
+            for (var tries = 0; tries < 200; tries++)
+            {
+                await OnMainThreadAsync(() =>
+                {
+                    var mainPage = Application.Current is App app ? app.MainPage : null;
+                    shown = mainPage == null ? null : PageUtilities.GetCurrentPage(mainPage);
+                });
+                if (shown != null && isExpected(shown))
+                    return shown;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
+        }
+
+        private sealed class FreshAssemblies : AssemblyLoadContext
+        {
+            private readonly string _folder = Path.GetDirectoryName(typeof(MonitoringJobsTests).Assembly.Location);
+
+            protected override Assembly Load(AssemblyName assemblyName)
+            {
+                var path = Path.Combine(_folder, assemblyName.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        private static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+    }
+}

@@ -1,0 +1,299 @@
+extern alias android;
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Core.Helpers;
+using Core.Helpers.AppEnvironment;
+using Core.Helpers.GUI;
+using Core.Helpers.GUI.Agreement;
+using Core.Helpers.GUI.Dialogs;
+using Core.Helpers.GUI.Notifications;
+using Core.Helpers.GUI.Settings;
+using Core.Helpers.Localization;
+using Core.Helpers.Network;
+using Core.Helpers.PushNotification;
+using Core.Helpers.Settings;
+using Core.Helpers.Storage;
+using Core.Helpers.Util;
+using DryIoc;
+using Firebase.Messaging;
+using Prism.Common;
+using VideoServer;
+using Xamarin.Forms;
+using View = Xamarin.Forms.View;
+using Xunit;
+using BrirarelApp = android::Brirarel.BrirarelApp;
+using MainActivity = android::Brirarel.MainActivity;
+using PushNotificationsReceiverService = android::Brirarel.Notifications.PushNotificationsReceiverService;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The push jobs (issue 13) on the app started as the host starts it and connected to the
+    /// stand-in video server: alarms handed to the receiver service as FCM would, the
+    /// notifications tab, and the push settings.
+    /// </summary>
+    [Collection(AndroidHostDataFolder.Name)]
+    public class PushJobsTests : IDisposable
+    {
+        private static readonly string[] Variables =
+        {
+            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
+        };
+
+        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-pushjobs-" + Guid.NewGuid().ToString("N"));
+
+        public PushJobsTests()
+        {
+            Directory.CreateDirectory(_dataFolder);
+            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
+        }
+
+        public void Dispose()
+        {
+            for (var i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
+        }
+
+        // Job A26/A27: alarms for the connected server, handed to the receiver service, appear in
+        // the notifications tab with the newest on top.
+        [Fact]
+        public Task AnAlarmAppearsInTheNotificationsTabNewestFirst() => RunAsync(nameof(AlarmInTabAsync));
+
+        public static async Task AlarmInTabAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var serverId = await ConnectAsync(videoServer, true);
+            var notifications = await TabViewModelAsync<NotificationsView>();
+
+            var service = new PushNotificationsReceiverService();
+            service.OnMessageReceived(Push(serverId, "Motion detected", new DateTime(2026, 3, 14, 9, 0, 0, DateTimeKind.Utc)));
+            service.OnMessageReceived(Push(serverId, "Door opened", new DateTime(2026, 3, 14, 10, 0, 0, DateTimeKind.Utc)));
+
+            var shown = await UntilAsync(() =>
+            {
+                var list = Listed(notifications);
+                return list.Count == 2 ? list : null;
+            });
+            Assert.Equal(new[] { "Door opened", "Motion detected" }, shown.Select(n => n.Message));
+            Assert.All(shown, n => Assert.Equal(("Entrance", "Office"), (n.ChannelName, n.SenderName)));
+        }
+
+        // Job A28: a time filter set on its page hides the notifications received before its start.
+        [Fact]
+        public Task ATimeFilterHidesOlderNotifications() => RunAsync(nameof(TimeFilterAsync));
+
+        public static async Task TimeFilterAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var serverId = await ConnectAsync(videoServer, true);
+            var notifications = await TabViewModelAsync<NotificationsView>();
+            var service = new PushNotificationsReceiverService();
+            service.OnMessageReceived(Push(serverId, "Motion detected", new DateTime(2020, 3, 14, 9, 0, 0, DateTimeKind.Utc)));
+            service.OnMessageReceived(Push(serverId, "Door opened", DateTime.UtcNow));
+            await UntilAsync(() => Listed(notifications).Count == 2 ? notifications : null);
+
+            await OnMainThreadAsync(() => ((System.Windows.Input.ICommand)notifications.GetType().GetProperty("ShowFiltersCommand").GetValue(notifications)).Execute(null));
+            var menu = await UntilAsync(() =>
+            {
+                var top = ((App)Application.Current).MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
+                return (top?.Content as Layout<View>)?.Children.OfType<MenuDialogView>().FirstOrDefault()?.BindingContext as MenuDialogVm;
+            });
+            await OnMainThreadAsync(() => menu.SelectMenuActionCommand.Execute(menu.MenuItems.Single(i => i.Text == LocalizationResource.Time)));
+            var time = (NotificationFilterTimeVm)(await PageOnScreenAsync(p => p is NotificationFilterTime)).BindingContext;
+            await OnMainThreadAsync(() =>
+            {
+                time.DateTimeStartSelected = true;
+                time.DateStart = DateTime.Today.AddDays(-1);
+                time.TimeStart = TimeSpan.Zero;
+                time.SaveFilterCommand.Execute(null);
+            });
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            var shown = await UntilAsync(() =>
+            {
+                var list = Listed(notifications);
+                return list.Count == 1 ? list : null;
+            });
+            Assert.Equal("Door opened", shown[0].Message);
+        }
+
+        // Job A29: push turned on for the connected server subscribes this device on the server,
+        // turned off unsubscribes it, and the choice is stored.
+        [Fact]
+        public Task TurningPushOffUnsubscribesTheServer() => RunAsync(nameof(PushOffAsync));
+
+        public static async Task PushOffAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            await ConnectAsync(videoServer, false);
+            // The host has no Play services, so no token arrives: the test hands one over as FCM would.
+            ((PushTokenProcessor)App.AppContainer.Resolve<IPushTokenProcessor>()).SetPushToken("fcm-token-" + Guid.NewGuid().ToString("N"));
+            var settings = await TabViewModelAsync<SettingsView>();
+            await OnMainThreadAsync(() => ((SettingsVm)settings).ShowPushSettingsCommand.Execute(null));
+            var push = (PushSettingsVm)(await PageOnScreenAsync(p => p is PushSettingsPage)).BindingContext;
+            var item = await UntilAsync(() => push.Servers.SingleOrDefault());
+
+            await OnMainThreadAsync(() => item.IsPushEnabled = true);
+            await UntilAsync(() => videoServer.PushSubscriptions.Count == 1 ? push : null);
+            await OnMainThreadAsync(() => item.IsPushEnabled = false);
+
+            await UntilAsync(() => videoServer.PushSubscriptions.Count == 0 ? push : null);
+            await UntilAsync(() => App.AppContainer.Resolve<IServersStorage>().GetAllServers()
+                .SingleOrDefault(s => !s.IsDemoServer && !s.IsPushNotificationActive));
+        }
+
+        public static async Task FirstStartAsync()
+        {
+            StartTheApp();
+            await PageOnScreenAsync(page => page is MetricaAgreementPage);
+        }
+
+        /// <summary>A first start answers the agreement; the job then runs on a later start.</summary>
+        private static async Task RunAsync(string job)
+        {
+            await InNewProcessStateAsync(nameof(FirstStartAsync));
+            await InNewProcessStateAsync(job);
+        }
+
+        /// <summary>Stores the stand-in as the auto-connect server, starts the app and waits for the main page.</summary>
+        private static async Task<Guid> ConnectAsync(VideoServerHost videoServer, bool isPushActive)
+        {
+            var server = new SelfManagedServer
+            {
+                IpAddress = videoServer.Url,
+                Name = "Office",
+                User = "operator",
+                Password = Md5Hash.GetMd5Hash("operator"),
+                IsPushNotificationActive = isPushActive,
+                ServersStorageId = Guid.NewGuid()
+            };
+            new ServersStorage(android::Manager.AndroidApplicationManager.Log).SaveServer(server);
+            var settings = new AppSettingsManager();
+            var appSettings = settings.GetSettings();
+            appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
+            settings.SaveSettings(appSettings);
+
+            StartTheApp();
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            return App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer.ServerConfig.ServerId;
+        }
+
+        /// <summary>The data of a video server's alarm push on the stand-in's first channel.</summary>
+        private static RemoteMessage Push(Guid serverId, string text, DateTime sent) =>
+            new RemoteMessage.Builder("brirarel")
+                .AddData("NotificationType", "CctvServer")
+                .AddData("ServerId", serverId.ToString())
+                .AddData("ChannelId", Guid.NewGuid().ToString())
+                .AddData("ChannelName", "Entrance")
+                .AddData("MessageText", text)
+                .AddData("UserName", "operator")
+                .AddData("DateTime", sent.ToBinary().ToString())
+                .Build();
+
+        /// <summary>The list the notifications tab binds (its view model is internal to the app).</summary>
+        private static List<NotificationVm> Listed(object notificationsVm) =>
+            ((IEnumerable)notificationsVm.GetType().GetProperty("Notifications").GetValue(notificationsVm)).Cast<NotificationVm>().ToList();
+
+        /// <summary>The view model of a tab of the main page, found among its views.</summary>
+        private static Task<object> TabViewModelAsync<TView>() where TView : Element => UntilAsync(() =>
+        {
+            var main = PageUtilities.GetCurrentPage(((App)Application.Current).MainPage);
+            return Descendants(main).OfType<TView>().FirstOrDefault()?.BindingContext;
+        });
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
+        private static async Task<T> UntilAsync<T>(Func<T> found) where T : class
+        {
+            for (var tries = 0; tries < 200; tries++)
+            {
+                T result = null;
+                await OnMainThreadAsync(() => result = found());
+                if (result != null)
+                    return result;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException("Not reached in time");
+        }
+
+        private static void StartTheApp()
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, typeof(MainActivity)));
+            });
+        }
+
+        /// <summary>Runs a start in fresh copies of the assemblies, as a new process would.</summary>
+        private static Task InNewProcessStateAsync(string method)
+        {
+            var tests = new FreshAssemblies().LoadFromAssemblyName(typeof(PushJobsTests).Assembly.GetName());
+            return (Task)tests.GetType(typeof(PushJobsTests).FullName).GetMethod(method).Invoke(null, null);
+        }
+
+        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
+        {
+            Page shown = null;
+            for (var tries = 0; tries < 200; tries++)
+            {
+                await OnMainThreadAsync(() =>
+                {
+                    var mainPage = Application.Current is App app ? app.MainPage : null;
+                    shown = mainPage == null ? null : PageUtilities.GetCurrentPage(mainPage);
+                });
+                if (shown != null && isExpected(shown))
+                    return shown;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
+        }
+
+        private sealed class FreshAssemblies : AssemblyLoadContext
+        {
+            private readonly string _folder = Path.GetDirectoryName(typeof(PushJobsTests).Assembly.Location);
+
+            protected override Assembly Load(AssemblyName assemblyName)
+            {
+                var path = Path.Combine(_folder, assemblyName.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        private static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+    }
+}

@@ -1,0 +1,314 @@
+extern alias android;
+
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Speech;
+using Core.Helpers;
+using Core.Helpers.AppEnvironment;
+using Core.Helpers.GUI;
+using Core.Helpers.GUI.Agreement;
+using Core.Helpers.Network;
+using Core.Helpers.Settings;
+using Core.Helpers.SmartAssistant.Chat;
+using Core.Helpers.SmartAssistant.Communication;
+using Core.Helpers.SmartAssistant.Model;
+using Core.Helpers.Storage;
+using Core.Helpers.Util;
+using DryIoc;
+using Prism.Common;
+using SmartAssistantHub;
+using VideoServer;
+using Xamarin.Forms;
+using Xunit;
+using BrirarelApp = android::Brirarel.BrirarelApp;
+using MainActivity = android::Brirarel.MainActivity;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The smart assistant's jobs (issue 15) on the app started as its host starts it, connected
+    /// to the stand-in video server (its capabilities enable the assistant) and the stand-in hub.
+    /// The test host trusts the hub's certificate through Brirarel.Tests.runsettings (SSL_CERT_DIR).
+    /// </summary>
+    [Collection(AndroidHostDataFolder.Name)]
+    public class SmartAssistantJobsTests : IDisposable
+    {
+        /// <summary>
+        /// The hub's certificate, in the folder the runsettings add to SSL_CERT_DIR: one file per
+        /// test host, since test runs may overlap and each makes its own certificate.
+        /// </summary>
+        private static readonly string CertificatePemPath = $"/tmp/brirarel-test-certs/smart-assistant-hub-{Environment.ProcessId}.pem";
+
+        private static readonly string[] Variables = { "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable };
+
+        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-assistant-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// Writes the hub's certificate when the test host loads this assembly, before any test
+        /// builds a certificate chain: .NET reads the SSL_CERT_DIR folders once per process. Fresh
+        /// copies of this assembly leave it alone.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void TrustTheHub()
+        {
+            if (AssemblyLoadContext.GetLoadContext(typeof(SmartAssistantJobsTests).Assembly) != AssemblyLoadContext.Default)
+                return;
+            SmartAssistantHubHost.WriteCertificatePem(CertificatePemPath);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(CertificatePemPath);
+        }
+
+        public SmartAssistantJobsTests()
+        {
+            Directory.CreateDirectory(_dataFolder);
+            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
+        }
+
+        public void Dispose()
+        {
+            for (var i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
+            try
+            {
+                Directory.Delete(_dataFolder, true);
+            }
+            catch (IOException)
+            {
+                // The app's log may still be writing there; it is a temp folder.
+            }
+        }
+
+        // A35: a typed message reaches the hub; the hub's answer is shown and both are stored.
+        [Fact]
+        public Task ATypedMessageIsSentAndItsAnswerShownAndStored() => RunAsync(nameof(TypedMessageAsync));
+
+        public static async Task TypedMessageAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+
+            await OnMainThreadAsync(() =>
+            {
+                chat.TextMessage = "What can you do?";
+                chat.SendTextMessageCommand.Execute(null);
+            });
+
+            await UntilAsync(() => SentTexts(hub).Contains("What can you do?") ? hub : null);
+            var answer = await UntilAsync(() => chat.Messages.OfType<MessageVm>()
+                .FirstOrDefault(m => m.Author == MessageAuthor.Assistant && m.Text == "Here is what you can ask me."));
+            var stored = App.AppContainer.Resolve<ISqLite>().GetSqLiteConnection().QueryScalars<string>("SELECT Text FROM MessageRowDb");
+            Assert.Contains("What can you do?", stored);
+            Assert.Contains(answer.Text, stored);
+        }
+
+        // A37: "show view" with a view's name is answered with ShowView, which makes it current.
+        [Fact]
+        public Task AShowViewActionChangesTheCurrentView() => RunAsync(nameof(ShowViewAsync));
+
+        public static async Task ShowViewAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            var views = App.AppContainer.Resolve<ICurrentViewController>();
+            var other = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer.Views
+                .First(v => v.ViewId != views.CurrentView?.ViewId);
+
+            await OnMainThreadAsync(() =>
+            {
+                chat.TextMessage = "Show view " + other.ViewName;
+                chat.SendTextMessageCommand.Execute(null);
+            });
+
+            await UntilAsync(() => views.CurrentView?.ViewId == other.ViewId ? views : null);
+        }
+
+        // A37: a quick command sends its phrase.
+        [Fact]
+        public Task AQuickCommandSendsItsPhrase() => RunAsync(nameof(QuickCommandAsync));
+
+        public static async Task QuickCommandAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            var command = chat.QuickCommandsPanelVm.NavigationQuickCommands.First();
+
+            await OnMainThreadAsync(() => command.QuickCommand.Execute(command));
+
+            await UntilAsync(() => SentTexts(hub).Contains(command.Text) ? hub : null);
+        }
+
+        // A36: the phrase the device recognises is sent as a message.
+        [Fact]
+        public Task ARecognisedPhraseIsSent() => RunAsync(nameof(RecognisedPhraseAsync));
+
+        public static async Task RecognisedPhraseAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            SpeechRecognizer.NextPhrase = "Report about the system";
+
+            await OnMainThreadAsync(() => chat.StartPhraseRecognitionCommand.Execute(null));
+
+            await UntilAsync(() => SentTexts(hub).Contains("Report about the system") ? hub : null);
+        }
+
+        public static async Task FirstStartAsync()
+        {
+            StartTheApp();
+            await PageOnScreenAsync(page => page is MetricaAgreementPage);
+        }
+
+        /// <summary>A first start answers the agreement; the job then runs on a later start.</summary>
+        private static async Task RunAsync(string job)
+        {
+            await InNewProcessStateAsync(nameof(FirstStartAsync));
+            await InNewProcessStateAsync(job);
+        }
+
+        /// <summary>
+        /// The hub, its certificate written where the runsettings let the test host trust it, and
+        /// its address where the app reads it at start.
+        /// </summary>
+        private static async Task<SmartAssistantHubHost> StartHubAsync()
+        {
+            var hub = await SmartAssistantHubHost.StartAsync(0, CertificatePemPath);
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, hub.Address);
+            return hub;
+        }
+
+        /// <summary>
+        /// Starts the app on the stored auto-connect server, taps the robot button and waits for the
+        /// session's start to reach the hub, the views to be sent and the greeting to be spoken.
+        /// </summary>
+        private static async Task<(MainTabbedVm, SmartAssistantChatVm)> OpenChatAsync(SmartAssistantHubHost hub, VideoServerHost videoServer)
+        {
+            StoreAutoConnectServer(videoServer);
+            StartTheApp();
+            var main = (MainTabbedVm)(await PageOnScreenAsync(p => p is MainTabbedPage)).BindingContext;
+
+            await OnMainThreadAsync(() => main.ShowSmartAssistantChatCommand.Execute(null));
+
+            await UntilAsync(() => SentTexts(hub).Contains("/start") && hub.Calls.Any(c => c.Method == "SendViews") ? hub : null);
+            var chat = main.SmartAssistantChatVm;
+            // The greeting has been answered and spoken: the assistant waits for the user.
+            await UntilAsync(() => chat.Messages.OfType<MessageVm>().Any(m => m.Author == MessageAuthor.Assistant)
+                && chat.RobotStatus == SmartAssistantStatus.Standby ? chat : null);
+            return (main, chat);
+        }
+
+        /// <summary>The texts of the messages the hub was sent, as JSON strings are compared.</summary>
+        private static string[] SentTexts(SmartAssistantHubHost hub) => hub.Calls
+            .Where(c => c.Method == "SendMessageToSmartAssistant")
+            .Select(c => (string)System.Text.Json.Nodes.JsonNode.Parse(c.Arguments)[0]["Text"])
+            .ToArray();
+
+        private static void StoreAutoConnectServer(VideoServerHost videoServer)
+        {
+            var server = new SelfManagedServer
+            {
+                IpAddress = videoServer.Url,
+                Name = "Office",
+                User = "operator",
+                Password = Md5Hash.GetMd5Hash("operator"),
+                ServersStorageId = Guid.NewGuid()
+            };
+            new ServersStorage(android::Manager.AndroidApplicationManager.Log).SaveServer(server);
+            var settings = new AppSettingsManager();
+            var appSettings = settings.GetSettings();
+            appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
+            settings.SaveSettings(appSettings);
+        }
+
+        private static async Task<T> UntilAsync<T>(Func<T> found) where T : class
+        {
+            for (var tries = 0; tries < 200; tries++)
+            {
+                T result = null;
+                await OnMainThreadAsync(() => result = found());
+                if (result != null)
+                    return result;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException("Not reached in time");
+        }
+
+        private static void StartTheApp()
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, typeof(MainActivity)));
+            });
+        }
+
+        /// <summary>Runs a start in fresh copies of the assemblies, as a new process would.</summary>
+        private static Task InNewProcessStateAsync(string method)
+        {
+            var tests = new FreshAssemblies().LoadFromAssemblyName(typeof(SmartAssistantJobsTests).Assembly.GetName());
+            return (Task)tests.GetType(typeof(SmartAssistantJobsTests).FullName).GetMethod(method).Invoke(null, null);
+        }
+
+        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
+        {
+            Page shown = null;
+            for (var tries = 0; tries < 200; tries++)
+            {
+                await OnMainThreadAsync(() =>
+                {
+                    var mainPage = Application.Current is App app ? app.MainPage : null;
+                    shown = mainPage == null ? null : PageUtilities.GetCurrentPage(mainPage);
+                });
+                if (shown != null && isExpected(shown))
+                    return shown;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
+        }
+
+        /// <summary>
+        /// Fresh copies of all but the hub's assembly: the test host trusts one certificate, made
+        /// once per loaded hub assembly.
+        /// </summary>
+        private sealed class FreshAssemblies : AssemblyLoadContext
+        {
+            private readonly string _folder = Path.GetDirectoryName(typeof(SmartAssistantJobsTests).Assembly.Location);
+
+            protected override Assembly Load(AssemblyName assemblyName)
+            {
+                var path = Path.Combine(_folder, assemblyName.Name + ".dll");
+                return assemblyName.Name != "SmartAssistantHub" && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        private static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+    }
+}
