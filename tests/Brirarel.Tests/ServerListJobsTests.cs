@@ -29,6 +29,7 @@ using View = Xamarin.Forms.View;
 using Xunit;
 using BrirarelApp = android::Brirarel.BrirarelApp;
 using MainActivity = android::Brirarel.MainActivity;
+using static Brirarel.Tests.HostStart;
 
 namespace Brirarel.Tests
 {
@@ -301,67 +302,6 @@ namespace Brirarel.Tests
             throw new Xunit.Sdk.XunitException("Not reached in time");
         }
 
-        private static void StartTheApp()
-        {
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-                application.OnCreate();
-                application.StartActivity(new Intent(application, typeof(MainActivity)));
-            });
-        }
-
-        /// <summary>Runs a start in fresh copies of the assemblies, as a new process would.</summary>
-        private static Task InNewProcessStateAsync(string method)
-        {
-            var tests = new FreshAssemblies().LoadFromAssemblyName(typeof(ServerListJobsTests).Assembly.GetName());
-            return (Task)tests.GetType(typeof(ServerListJobsTests).FullName).GetMethod(method).Invoke(null, null);
-        }
-
-        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
-        {
-            Page shown = null;
-            for (var tries = 0; tries < 200; tries++)
-            {
-                await OnMainThreadAsync(() =>
-                {
-                    var mainPage = Application.Current is App app ? app.MainPage : null;
-                    shown = mainPage == null ? null : PageUtilities.GetCurrentPage(mainPage);
-                });
-                if (shown != null && isExpected(shown))
-                    return shown;
-                await Task.Delay(100);
-            }
-            throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
-        }
-
-        private sealed class FreshAssemblies : AssemblyLoadContext
-        {
-            private readonly string _folder = Path.GetDirectoryName(typeof(ServerListJobsTests).Assembly.Location);
-
-            protected override Assembly Load(AssemblyName assemblyName)
-            {
-                var path = Path.Combine(_folder, assemblyName.Name + ".dll");
-                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
-            }
-        }
-
-        private static Task OnMainThreadAsync(Action action)
-        {
-            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                try
-                {
-                    action();
-                    done.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        }
+        private static Task InNewProcessStateAsync(string method) => HostStart.InNewProcessStateAsync(typeof(ServerListJobsTests), method);
     }
 }

@@ -31,6 +31,7 @@ using BaseContentPageRenderer = android::Brirarel.GUI.Renderers.BaseContentPageR
 using BrirarelApp = android::Brirarel.BrirarelApp;
 using FeedbackDialogPropertiesProvider = android::Brirarel.Util.RatingReview.FeedbackDialogPropertiesProvider;
 using MainActivity = android::Brirarel.MainActivity;
+using static Brirarel.Tests.HostStart;
 
 namespace Brirarel.Tests
 {
@@ -122,72 +123,6 @@ namespace Brirarel.Tests
             Assert.Equal(new Guid("60ebf58b-2e4c-4b94-834d-46f8f67436f7"), Assert.Single(demoServers).ServersStorageId);
         }
 
-        private static void StartTheApp()
-        {
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-                application.OnCreate();
-                application.StartActivity(new Intent(application, typeof(MainActivity)));
-            });
-        }
-
-        /// <summary>
-        /// Runs a start in fresh copies of the assemblies, as a new process would: Xamarin.Forms,
-        /// the Android stand-in and the app keep their state in statics, which an earlier start or
-        /// another test's activity in this process has set already.
-        /// </summary>
-        private static Task InNewProcessStateAsync(string startMethod)
-        {
-            var tests = new FreshAssemblies().LoadFromAssemblyName(typeof(StartTests).Assembly.GetName());
-            return (Task)tests.GetType(typeof(StartTests).FullName).GetMethod(startMethod).Invoke(null, null);
-        }
-
-        /// <summary>The page the app has on screen, once it is the one looked for.</summary>
-        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
-        {
-            Page shown = null;
-            for (var tries = 0; tries < 200; tries++)
-            {
-                await OnMainThreadAsync(() =>
-                {
-                    var mainPage = Application.Current is App app ? app.MainPage : null;
-                    shown = mainPage == null ? null : PageUtilities.GetCurrentPage(mainPage);
-                });
-                if (shown != null && isExpected(shown))
-                    return shown;
-                await Task.Delay(100);
-            }
-            throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
-        }
-
-        private sealed class FreshAssemblies : AssemblyLoadContext
-        {
-            private readonly string _folder = Path.GetDirectoryName(typeof(StartTests).Assembly.Location);
-
-            protected override Assembly Load(AssemblyName assemblyName)
-            {
-                var path = Path.Combine(_folder, assemblyName.Name + ".dll");
-                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
-            }
-        }
-
-        private static Task OnMainThreadAsync(Action action)
-        {
-            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                try
-                {
-                    action();
-                    done.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        }
+        private static Task InNewProcessStateAsync(string method) => HostStart.InNewProcessStateAsync(typeof(StartTests), method);
     }
 }

@@ -1,0 +1,89 @@
+extern alias android;
+
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Core.Helpers;
+using Prism.Common;
+using Xamarin.Forms;
+using BrirarelApp = android::Brirarel.BrirarelApp;
+using MainActivity = android::Brirarel.MainActivity;
+
+namespace Brirarel.Tests
+{
+    /// <summary>
+    /// The app started as the host starts it, each start in fresh copies of the assemblies as a new
+    /// process would: Xamarin.Forms, the Android stand-in and the app keep their state in statics.
+    /// </summary>
+    internal static class HostStart
+    {
+        public static void StartTheApp()
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, typeof(MainActivity)));
+            });
+        }
+
+        /// <summary>Runs a test class's public static start method in fresh copies of the assemblies.</summary>
+        public static Task InNewProcessStateAsync(Type testClass, string method)
+        {
+            var tests = new FreshAssemblies().LoadFromAssemblyName(testClass.Assembly.GetName());
+            return (Task)tests.GetType(testClass.FullName).GetMethod(method).Invoke(null, null);
+        }
+
+        /// <summary>The page the app has on screen, once it is the one looked for.</summary>
+        public static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
+        {
+            Page shown = null;
+            for (var tries = 0; tries < 200; tries++)
+            {
+                await OnMainThreadAsync(() =>
+                {
+                    var mainPage = Application.Current is App app ? app.MainPage : null;
+                    shown = mainPage == null ? null : PageUtilities.GetCurrentPage(mainPage);
+                });
+                if (shown != null && isExpected(shown))
+                    return shown;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
+        }
+
+        public static Task OnMainThreadAsync(Action action)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+
+        private sealed class FreshAssemblies : AssemblyLoadContext
+        {
+            private readonly string _folder = Path.GetDirectoryName(typeof(HostStart).Assembly.Location);
+
+            protected override Assembly Load(AssemblyName assemblyName)
+            {
+                var path = Path.Combine(_folder, assemblyName.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+    }
+}
