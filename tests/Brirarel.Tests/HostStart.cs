@@ -9,6 +9,7 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Core.Helpers;
+using Core.Helpers.AppEnvironment;
 using Prism.Common;
 using Xamarin.Forms;
 using BrirarelApp = android::Brirarel.BrirarelApp;
@@ -84,6 +85,39 @@ namespace Brirarel.Tests
                 var path = Path.Combine(_folder, assemblyName.Name + ".dll");
                 return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
             }
+        }
+    }
+
+    /// <summary>
+    /// A test's own data folder for the app (also the personal folder, XDG_DOCUMENTS_DIR here), and
+    /// its web services pointed at local addresses; the environment is put back afterwards.
+    /// </summary>
+    public abstract class AppDataFolder : IDisposable
+    {
+        private static readonly string[] Variables =
+        {
+            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
+        };
+
+        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
+        private readonly string _dataFolder;
+
+        protected AppDataFolder(string prefix)
+        {
+            _dataFolder = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_dataFolder);
+            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
+        }
+
+        public void Dispose()
+        {
+            for (var i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
+            if (Directory.Exists(_dataFolder))
+                Directory.Delete(_dataFolder, true);
         }
     }
 }

@@ -47,31 +47,10 @@ namespace Brirarel.Tests
     /// connected on start to the stand-in video server, driven through the tabs' view models.
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
-    public class MonitoringJobsTests : IDisposable
+    public class MonitoringJobsTests : AppDataFolder
     {
-        private static readonly string[] Variables =
+        public MonitoringJobsTests() : base("brirarel-monitoring-")
         {
-            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
-        };
-
-        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-monitoring-" + Guid.NewGuid().ToString("N"));
-
-        public MonitoringJobsTests()
-        {
-            Directory.CreateDirectory(_dataFolder);
-            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
-            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
-            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
-        }
-
-        public void Dispose()
-        {
-            for (var i = 0; i < Variables.Length; i++)
-                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
-            if (Directory.Exists(_dataFolder))
-                Directory.Delete(_dataFolder, true);
         }
 
         // Job A11/A12: after the connect the monitoring tab shows the server's current view as the

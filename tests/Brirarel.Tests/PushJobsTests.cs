@@ -44,31 +44,10 @@ namespace Brirarel.Tests
     /// notifications tab, and the push settings.
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
-    public class PushJobsTests : IDisposable
+    public class PushJobsTests : AppDataFolder
     {
-        private static readonly string[] Variables =
+        public PushJobsTests() : base("brirarel-pushjobs-")
         {
-            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
-        };
-
-        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-pushjobs-" + Guid.NewGuid().ToString("N"));
-
-        public PushJobsTests()
-        {
-            Directory.CreateDirectory(_dataFolder);
-            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
-            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
-            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
-        }
-
-        public void Dispose()
-        {
-            for (var i = 0; i < Variables.Length; i++)
-                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
-            if (Directory.Exists(_dataFolder))
-                Directory.Delete(_dataFolder, true);
         }
 
         // Job A26/A27: alarms for the connected server, handed to the receiver service, appear in

@@ -39,31 +39,10 @@ namespace Brirarel.Tests
     /// the stand-in video server started in-process.
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
-    public class ServerListJobsTests : IDisposable
+    public class ServerListJobsTests : AppDataFolder
     {
-        private static readonly string[] Variables =
+        public ServerListJobsTests() : base("brirarel-servers-")
         {
-            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
-        };
-
-        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-servers-" + Guid.NewGuid().ToString("N"));
-
-        public ServerListJobsTests()
-        {
-            Directory.CreateDirectory(_dataFolder);
-            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
-            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
-            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
-        }
-
-        public void Dispose()
-        {
-            for (var i = 0; i < Variables.Length; i++)
-                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
-            if (Directory.Exists(_dataFolder))
-                Directory.Delete(_dataFolder, true);
         }
 
         // Job A5/A7: a new self-managed server with the right password connects, is stored as the

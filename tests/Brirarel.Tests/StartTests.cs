@@ -40,31 +40,10 @@ namespace Brirarel.Tests
     /// folder, XDG_DOCUMENTS_DIR here), its web services pointed at local addresses.
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
-    public class StartTests : IDisposable
+    public class StartTests : AppDataFolder
     {
-        private static readonly string[] Variables =
+        public StartTests() : base("brirarel-start-")
         {
-            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
-        };
-
-        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-start-" + Guid.NewGuid().ToString("N"));
-
-        public StartTests()
-        {
-            Directory.CreateDirectory(_dataFolder);
-            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
-            Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, "127.0.0.1:5443/signalr");
-            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
-        }
-
-        public void Dispose()
-        {
-            for (var i = 0; i < Variables.Length; i++)
-                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
-            if (Directory.Exists(_dataFolder))
-                Directory.Delete(_dataFolder, true);
         }
 
         // First start (job A1): the host creates the application, then the launcher activity,
