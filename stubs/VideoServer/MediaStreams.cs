@@ -16,9 +16,10 @@ namespace VideoServer
 
         /// <summary>
         /// Answers {url}/videodata or {url}/mobile with the query ChannelConnectionParams,
-        /// ArchiveConnectionParams or FrameLoader build.
+        /// ArchiveConnectionParams or FrameLoader build; each sound part sent goes to soundSent.
         /// </summary>
-        public static async Task ServeAsync(HttpContext context, ServerData data, User user, bool transcoded, CancellationToken stopping)
+        public static async Task ServeAsync(HttpContext context, ServerData data, User user, bool transcoded, CancellationToken stopping,
+            Action<byte[]> soundSent)
         {
             var query = context.Request.Query;
             if (!Guid.TryParse(query["channelid"], out var channelId) || data.FindChannel(channelId) is not Channel channel)
@@ -60,7 +61,7 @@ namespace VideoServer
             using var cancel = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, stopping);
             try
             {
-                await StreamAsync(context.Response.Body, channel, stream, h264, archive, start, speed, forward, fps, sound, cancel.Token);
+                await StreamAsync(context.Response.Body, channel, stream, h264, archive, start, speed, forward, fps, sound ? soundSent : null, cancel.Token);
             }
             catch (Exception e) when (e is OperationCanceledException || e is IOException)
             {
@@ -76,7 +77,7 @@ namespace VideoServer
         /// which the connection stays open until the client closes it.
         /// </summary>
         private static async Task StreamAsync(Stream body, Channel channel, StreamSettings stream, bool h264, bool archive,
-            DateTime start, double speed, bool forward, int fps, bool sound, CancellationToken token)
+            DateTime start, double speed, bool forward, int fps, Action<byte[]> sound, CancellationToken token)
         {
             var frameByFrame = h264 && (!archive || forward && speed <= 1);
             var clock = start;
@@ -113,9 +114,11 @@ namespace VideoServer
                     await WritePartAsync(body, "image/jpeg", PictureAt(channel.Jpegs, stream.Fps, time), time, token);
                     mediaStep = speed / fps;
                 }
-                if (sound)
+                if (sound != null)
                 {
-                    await WritePartAsync(body, AudioType, Tone(time, (int)Math.Round(SampleRate * mediaStep / speed)), time, token);
+                    var samples = Tone(time, (int)Math.Round(SampleRate * mediaStep / speed));
+                    await WritePartAsync(body, AudioType, samples, time, token);
+                    sound(samples);
                 }
                 await Task.Delay(TimeSpan.FromSeconds(mediaStep / speed), token);
                 clock = time.AddSeconds(forward ? mediaStep : -mediaStep);

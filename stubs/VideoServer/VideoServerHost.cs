@@ -33,6 +33,7 @@ namespace VideoServer
         private readonly ConcurrentDictionary<Guid, PtzCamera> _ptz = new ConcurrentDictionary<Guid, PtzCamera>();
         private readonly ConcurrentDictionary<string, PushSubscription> _push = new ConcurrentDictionary<string, PushSubscription>();
         private readonly ConcurrentQueue<ScenarioRun> _scenarioRuns = new ConcurrentQueue<ScenarioRun>();
+        private readonly ConcurrentQueue<byte[]> _soundSent = new ConcurrentQueue<byte[]>();
         private WebApplication _app;
         private bool _removeCertificateFile;
 
@@ -82,6 +83,11 @@ namespace VideoServer
         /// The user scenarios run so far, oldest first.
         /// </summary>
         public IReadOnlyCollection<ScenarioRun> ScenarioRuns => _scenarioRuns;
+
+        /// <summary>
+        /// The G.711 sound parts sent in the streams so far, oldest first.
+        /// </summary>
+        public IReadOnlyCollection<byte[]> SoundSent => _soundSent;
 
         /// <summary>
         /// Starts listening on 127.0.0.1; a port of 0 takes a free one. Each request is written to
@@ -149,8 +155,8 @@ namespace VideoServer
             {
                 "/configex" => (c, u) => Xml(c, ConfigurationAnswers.Configuration(_data, u).ToString()),
                 "/command" => Command,
-                "/videodata" => (c, u) => MediaStreams.ServeAsync(c, _data, u, false, _app.Lifetime.ApplicationStopping),
-                "/mobile" => (c, u) => MediaStreams.ServeAsync(c, _data, u, true, _app.Lifetime.ApplicationStopping),
+                "/videodata" => (c, u) => MediaStreams.ServeAsync(c, _data, u, false, _app.Lifetime.ApplicationStopping, _soundSent.Enqueue),
+                "/mobile" => (c, u) => MediaStreams.ServeAsync(c, _data, u, true, _app.Lifetime.ApplicationStopping, _soundSent.Enqueue),
                 "/archivefragments" => ArchiveFragments,
                 "/ptz" => Ptz,
                 "/mobilepush" => MobilePush,

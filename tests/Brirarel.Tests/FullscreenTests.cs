@@ -4,12 +4,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
+using Android.Media;
 using Android.OS;
 using Android.Views;
+using Common.Sound.G711U;
 using Core.Helpers.Logging;
 using Core.Helpers.Storage;
 using Core.Helpers.Util;
@@ -17,6 +20,7 @@ using Plugin.CurrentActivity;
 using VideoServer;
 using Xunit;
 using AndroidApplication = Android.App.Application;
+using AndroidApplicationManager = android::Manager.AndroidApplicationManager;
 using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using Resource = android::Brirarel.Resource;
 using VideoPlayerView = android::Brirarel.Views.VideoPlayerView;
@@ -35,6 +39,7 @@ namespace Brirarel.Tests
         private const string DataVariable = "BRIRAREL_DATA";
         private const string PersonalVariable = "XDG_DOCUMENTS_DIR";
         private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
+        private static readonly Guid Warehouse = new Guid("3b6d3bf1-5662-4f25-b8c2-8ccfc156d9a1");
 
         private readonly string _previousDataFolder = Environment.GetEnvironmentVariable(DataVariable);
         private readonly string _previousPersonal = Environment.GetEnvironmentVariable(PersonalVariable);
@@ -114,6 +119,77 @@ namespace Brirarel.Tests
             {
                 activity?.Finish();
             }
+        }
+
+        // Job A23: the Sound menu item turns the camera's sound on, and the stand-in's G.711
+        // parts come out at the audio track as the PCM the project's µ-law decoder gives for them,
+        // in the order they were sent.
+        [Fact]
+        public async Task SoundFramesComeOutAsThePcmTheCodecGives()
+        {
+            var activity = await StartFullscreenAsync(Warehouse);
+            try
+            {
+                IMenuItem sound = null;
+                await WaitForAsync(() => (sound = OptionsMenu(activity).FindItem(Resource.Id.option_toggle_sound)) != null, "the Sound menu item");
+                await OnMainThreadAsync(() => activity.OnOptionsItemSelected(sound));
+                Assert.Equal(1.0f, AndroidApplicationManager.AudioPlayerKeeper.Volume);
+
+                AudioTrack track = null;
+                await WaitForAsync(() => (track = Field(Field(AndroidApplicationManager.AudioPlayerKeeper, "_audioPlayer"), "_audioTrack") as AudioTrack)?.Written.Length > 3200,
+                    "PCM at the audio track");
+                var played = track.Written;
+                var decoded = _videoServer.SoundSent.SelectMany(part => new MuLawDecodingStrategy().Decode(part)).ToArray();
+                Assert.Equal(decoded.Take(played.Length), played);
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        private async Task<FullscreenActivity> StartFullscreenAsync(Guid camera)
+        {
+            var server = new SelfManagedServer
+            {
+                Name = "Office",
+                IpAddress = _videoServer.Url,
+                User = "root",
+                Password = string.Empty,
+                ServersStorageId = Guid.NewGuid()
+            };
+            new ServersStorage(new NoLogger()).SaveServer(server);
+
+            var context = AndroidApplication.Context;
+            var intent = new Intent(context, typeof(FullscreenActivity));
+            intent.PutExtra(FullscreenActivity.ServerIdBundleKey, server.ServersStorageId.ToString());
+            intent.PutExtra(FullscreenActivity.CameraIdBundleKey, camera.ToString());
+            context.StartActivity(intent);
+            FullscreenActivity activity = null;
+            await WaitForAsync(() => (activity = CrossCurrentActivity.Current.Activity as FullscreenActivity) != null, "the activity");
+            return activity;
+        }
+
+        private static IMenu OptionsMenu(Android.App.Activity activity)
+        {
+            return (IMenu)typeof(Android.App.Activity).GetField("_optionsMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(activity);
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return owner?.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        private static async Task WaitForAsync(Func<bool> done, string what)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            var reached = false;
+            while (!reached && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(100);
+                await OnMainThreadAsync(() => reached = done());
+            }
+            Assert.True(reached, "Waited in vain for " + what);
         }
 
         private static VideoPlayerView FindPage(View view)

@@ -1,5 +1,5 @@
 // Stands in for Android.Media of Mono.Android. There is no sound device, decoder or microphone on
-// this host: an audio track takes what is written and plays it to no one; a codec takes its input
+// this host: an audio track keeps what is written (for tests to read) and plays it to no one; a codec takes its input
 // buffers and gives no output ("try again later"); a media player's clip ends as soon as it
 // starts; a recorder without a microphone answers reads with ERROR_INVALID_OPERATION.
 using System;
@@ -107,8 +107,16 @@ namespace Android.Media
 
     public class AudioTrack : Java.Lang.Object
     {
+        private readonly System.IO.MemoryStream _written = new System.IO.MemoryStream();
+
         private AudioTrack()
         {
+        }
+
+        /// <summary>The PCM written so far, in order: what a device would have played.</summary>
+        public byte[] Written
+        {
+            get { lock (_written) return _written.ToArray(); }
         }
 
         public void Play()
@@ -130,8 +138,13 @@ namespace Android.Media
         public TrackStatus SetVolume(float gain) => TrackStatus.Ok;
 
         /// <summary>Takes all it is given, as a device that plays at once would.</summary>
-        public int Write(byte[] audioData, int offsetInBytes, int sizeInBytes) =>
-            offsetInBytes < 0 || sizeInBytes < 0 || offsetInBytes + sizeInBytes > audioData.Length ? (int)TrackStatus.ErrorBadValue : sizeInBytes;
+        public int Write(byte[] audioData, int offsetInBytes, int sizeInBytes)
+        {
+            if (offsetInBytes < 0 || sizeInBytes < 0 || offsetInBytes + sizeInBytes > audioData.Length)
+                return (int)TrackStatus.ErrorBadValue;
+            lock (_written) _written.Write(audioData, offsetInBytes, sizeInBytes);
+            return sizeInBytes;
+        }
 
         public class Builder : Java.Lang.Object
         {
