@@ -148,6 +148,30 @@ namespace Brirarel.Tests
             }
         }
 
+        // Job A24: the live bar's screenshot button saves the picture on screen as a JPEG file
+        // under the app's data folder, named after the camera.
+        [Fact]
+        public async Task AScreenshotFileAppears()
+        {
+            var activity = await StartFullscreenAsync(Warehouse);
+            try
+            {
+                await WaitForAsync(() => FindPage(activity.Window.DecorView)?.GetSnapshotOfMjpegView() != null
+                    && activity.FindViewById<View>(Resource.Id.button_screenshot)?.Visibility == ViewStates.Visible, "a picture and the screenshot button");
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_screenshot).PerformClick());
+
+                string[] files = null;
+                await WaitForAsync(() => (files = Directory.GetFiles(_dataFolder, "Warehouse_*.jpg", SearchOption.AllDirectories)).Length > 0, "a screenshot file");
+                var bytes = File.ReadAllBytes(Assert.Single(files));
+                var picture = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
+                Assert.Equal((64, 48), (picture.Width, picture.Height));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
         private async Task<FullscreenActivity> StartFullscreenAsync(Guid camera)
         {
             var server = new SelfManagedServer

@@ -1,7 +1,8 @@
 // Stands in for Android.Graphics and Android.Graphics.Drawables of Mono.Android. Colours hold their
 // ARGB value; paints, drawables and canvases take what they are given and draw nothing.
 // BitmapFactory reads a JPEG's (or PNG's) size from its header and gives a bitmap of that size
-// holding no pixels.
+// holding no pixels; a bitmap decoded at full size keeps the image it came from, which Compress
+// writes again when asked for that image's format (no pixels to encode anew).
 using System;
 using Android.Content.Res;
 
@@ -56,10 +57,13 @@ namespace Android.Graphics
 
     public class Bitmap : Java.Lang.Object
     {
-        internal Bitmap(int width, int height)
+        private readonly byte[] _encoded;
+
+        internal Bitmap(int width, int height, byte[] encoded)
         {
             Width = width;
             Height = height;
+            _encoded = encoded;
         }
 
         public int Width { get; }
@@ -70,8 +74,17 @@ namespace Android.Graphics
 
         public void Recycle() => IsRecycled = true;
 
-        /// <summary>False, writing nothing: this bitmap holds no pixels to encode.</summary>
-        public bool Compress(CompressFormat format, int quality, System.IO.Stream stream) => false;
+        /// <summary>
+        /// Writes the JPEG (or PNG) this bitmap was decoded from when asked for that format; false,
+        /// writing nothing, otherwise: this bitmap holds no pixels to encode.
+        /// </summary>
+        public bool Compress(CompressFormat format, int quality, System.IO.Stream stream)
+        {
+            if (_encoded == null || (format == CompressFormat.Jpeg) != (_encoded[0] == 0xFF))
+                return false;
+            stream.Write(_encoded, 0, _encoded.Length);
+            return true;
+        }
 
         public sealed class CompressFormat : Java.Lang.Object
         {
@@ -118,7 +131,7 @@ namespace Android.Graphics
                 opts.OutHeight = height;
                 if (opts.InJustDecodeBounds) return null;
             }
-            return new Bitmap(width, height);
+            return new Bitmap(width, height, sample == 1 ? data.AsSpan(offset, length).ToArray() : null);
         }
 
         /// <summary>A drawable resource's image; null for a drawable that is XML, as on Android.</summary>
