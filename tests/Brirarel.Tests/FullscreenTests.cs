@@ -11,6 +11,7 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Media;
 using Android.OS;
+using Android.Support.V7.Widget;
 using Android.Views;
 using Common.Sound.G711U;
 using Core.Helpers.Logging;
@@ -23,6 +24,7 @@ using AndroidApplication = Android.App.Application;
 using AndroidApplicationManager = android::Manager.AndroidApplicationManager;
 using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using Resource = android::Brirarel.Resource;
+using UserScenariosDialogFragment = android::Brirarel.UIControls.Dialogs.UserScenariosDialogFragment;
 using VideoPlayerView = android::Brirarel.Views.VideoPlayerView;
 using View = Android.Views.View;
 
@@ -38,6 +40,8 @@ namespace Brirarel.Tests
     {
         private const string DataVariable = "BRIRAREL_DATA";
         private const string PersonalVariable = "XDG_DOCUMENTS_DIR";
+        private static readonly Guid Entrance = new Guid("5a9e8683-2899-4ceb-85ce-7624f13d4635");
+        private static readonly Guid LightsOn = new Guid("63aa0dd4-1a46-48a4-8412-0e61ce5e6036");
         private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
         private static readonly Guid Warehouse = new Guid("3b6d3bf1-5662-4f25-b8c2-8ccfc156d9a1");
 
@@ -170,6 +174,36 @@ namespace Brirarel.Tests
             {
                 await OnMainThreadAsync(() => activity.Finish());
             }
+        }
+
+        // Job A25: with two scenarios on the camera, the live bar's scenarios button lists them in
+        // the scenarios sheet; picking the second runs "Lights on" on the stand-in and closes the sheet.
+        [Fact]
+        public async Task TheScenariosSheetRunsThePickedScenarioOnTheStandIn()
+        {
+            var activity = await StartFullscreenAsync(Entrance);
+            try
+            {
+                await WaitForAsync(() => activity.FindViewById<View>(Resource.Id.button_user_scenarios)?.Visibility == ViewStates.Visible, "the scenarios button");
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_user_scenarios).PerformClick());
+                RecyclerView list = null;
+                await WaitForAsync(() => (list = ScenariosSheet(activity)?.View?.FindViewById<RecyclerView>(Resource.Id.RecyclerViewUserScenarios))?.ChildCount == 2,
+                    "the two scenarios listed");
+                await OnMainThreadAsync(() => list.GetChildAt(1).FindViewById<View>(Resource.Id.RecyclerItemLayout).PerformClick());
+                await WaitForAsync(() => _videoServer.ScenarioRuns.Count > 0 && ScenariosSheet(activity) == null, "the run and the sheet closed");
+
+                var run = Assert.Single(_videoServer.ScenarioRuns);
+                Assert.Equal((Entrance, LightsOn, "root"), (run.ChannelId, run.ScenarioId, run.Login));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        private static UserScenariosDialogFragment ScenariosSheet(FullscreenActivity activity)
+        {
+            return activity.SupportFragmentManager.FindFragmentByTag("Custom Scenario Dialog") as UserScenariosDialogFragment;
         }
 
         private async Task<FullscreenActivity> StartFullscreenAsync(Guid camera)

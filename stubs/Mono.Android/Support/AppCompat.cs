@@ -117,6 +117,9 @@ namespace Android.Support.V4.App
         {
         }
 
+        private FragmentManager _manager;
+        private string _tag;
+
         public Dialog Dialog { get; private set; }
 
         public bool Cancelable { get; set; } = true;
@@ -126,6 +129,8 @@ namespace Android.Support.V4.App
         /// <summary>Attached on the main thread as the manager commits it; its dialog is then shown.</summary>
         public void Show(FragmentManager manager, string tag) => manager.Post(() =>
         {
+            (_manager, _tag) = (manager, tag);
+            manager.Tagged[tag ?? string.Empty] = this;
             Attach(manager.Context, null);
             Dialog.SetCancelable(Cancelable);
             if (View != null)
@@ -140,6 +145,7 @@ namespace Android.Support.V4.App
         {
             Dialog?.Dismiss();
             Detach();
+            _manager?.Tagged.Remove(_tag ?? string.Empty);
         }
     }
 
@@ -154,7 +160,12 @@ namespace Android.Support.V4.App
 
         internal Context Context { get; }
 
+        /// <summary>The dialog fragments shown and not dismissed, by their tag.</summary>
+        internal Dictionary<string, Fragment> Tagged { get; } = new Dictionary<string, Fragment>();
+
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
+
+        public Fragment FindFragmentByTag(string tag) => Tagged.TryGetValue(tag ?? string.Empty, out var fragment) ? fragment : null;
 
         internal void Post(Action action) => Looper.MainLooper.Enqueue(action);
 
