@@ -406,6 +406,8 @@ namespace Brirarel
 			public const int button_user_scenarios = 2131169037;
 			// aapt resource value: 0x7F070F0E
 			public const int ptz_manipulators_container = 2131169038;
+			// aapt resource value: 0x7F070F0F
+			public const int timeline_view_container = 2131169039;
 		}
 		public partial class Menu
 		{

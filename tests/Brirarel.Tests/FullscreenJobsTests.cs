@@ -21,8 +21,10 @@ using VideoServer;
 using Xunit;
 using AndroidApplication = Android.App.Application;
 using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
+using FullscreenPresenter = android::Brirarel.Presenters.FullscreenPresenter;
 using Resource = android::Brirarel.Resource;
 using OnFrameReceivedBroadcastReceiver = android::Brirarel.Util.OnFrameReceivedBroadcastReceiver;
+using TimelineStripView = android::Brirarel.Views.ArchiveTimeline.TimelineStripView;
 using VideoPlayerView = android::Brirarel.Views.VideoPlayerView;
 using View = Android.Views.View;
 
@@ -143,6 +145,42 @@ namespace Brirarel.Tests
             }
         }
 
+        // Opened in the archive, the bar's timeline shows a day around the archive moment holding
+        // just what the stand-in answers for that day of Parking (recorded 06:00 to 22:00, up to
+        // now), as of the end of its last fragment. A tap at the strip's middle asks the player for
+        // the archive at the day's middle.
+        [Fact]
+        public async Task TheArchiveTimelineHoldsTheStandInsFragmentsOfTheShownDayAndATapAsksForItsTime()
+        {
+            var activity = await StartFullscreenAsync("operator", "operator", Parking, DateTime.Now.AddMinutes(-1));
+            try
+            {
+                TimelineStripView strip = null;
+                await WaitForAsync(() => (strip = activity.FindViewById<TimelineStripView>(Resource.Id.timeline_strip))?.Fragments.Count > 0, "the timeline's fragments");
+                var parking = ServerData.Load(VideoServerHost.DefaultDataFolder).FindChannel(Parking);
+                await OnMainThreadAsync(() =>
+                {
+                    var shown = strip.Fragments.Select(f => (f.Id, f.FromTime, f.ToTime)).ToList();
+                    var answer = ConfigurationAnswers.ArchiveFragments(parking, ToMilliseconds(strip.FromTime), ToMilliseconds(strip.ToTime), shown.Last().ToTime);
+                    Assert.Equal(TimeSpan.FromDays(1), strip.TimeScale);
+                    Assert.Equal(answer.Root.Element("Fragments").Elements().Select(e => ((Guid)e.Element("Id"), (DateTime)e.Element("FromTime"), (DateTime)e.Element("ToTime"))), shown);
+                });
+
+                var middle = DateTime.MinValue;
+                await OnMainThreadAsync(() =>
+                {
+                    middle = strip.FromTime.AddHours(12);
+                    strip.OnSingleTapUp(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 3500, 10, 0));
+                });
+                var presenter = (FullscreenPresenter)Field(activity, "_presenter");
+                Assert.InRange(presenter.CurrentArchiveParams.StartTime, middle.AddSeconds(-1), middle.AddSeconds(1));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
         // With one scenario on the camera, the live bar's scenarios button runs it at once: the
         // stand-in records the administrator's run of "Open the gate" on the Entrance camera.
         [Fact]
@@ -217,6 +255,11 @@ namespace Brirarel.Tests
                 return state != null && reached(state);
             }, "the camera's PTZ state");
             return state;
+        }
+
+        private static DateTime ToMilliseconds(DateTime time)
+        {
+            return time.AddTicks(-(time.Ticks % TimeSpan.TicksPerMillisecond));
         }
 
         private static VideoPlayerView FindPage(View view)

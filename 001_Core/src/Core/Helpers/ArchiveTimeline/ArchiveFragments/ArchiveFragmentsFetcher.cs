@@ -1,10 +1,11 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using Core.Helpers.Network;
 
 namespace Core.Helpers.ArchiveTimeline.ArchiveFragments
 {
-    public class ArchiveFragmentsFetcher
+    public class ArchiveFragmentsFetcher : IArchiveFragmentsProvider
     {
         #region Private Fields
 
@@ -51,6 +52,25 @@ namespace Core.Helpers.ArchiveTimeline.ArchiveFragments
                                                         isWindowsAuth,
                                                         MimeType.NotSpecified);
             });
+        }
+
+        /// <summary>
+        /// The server's answer for the range read as a fragments list; an answer that is no
+        /// fragments list fails. requestTime stands in for a request time the answer lacks.
+        /// </summary>
+        public async Task<FragmentsList> GetArchiveFragmentsAsync(DateTime fromTime,
+                                                                  DateTime toTime,
+                                                                  DateTime requestTime)
+        {
+            var xmlStr = await FetchArchiveFragmentsAsync(fromTime, toTime);
+            var fragmentsList = string.IsNullOrEmpty(xmlStr) ? null : new ArchiveFragmentsDeserializer(xmlStr).Deserialize();
+            if (fragmentsList == null)
+                throw new InvalidDataException($"No archive fragments in the server's answer: {xmlStr}");
+
+            if (fragmentsList.FragmentsRequestTime == default(DateTime))
+                fragmentsList.FragmentsRequestTime = requestTime;
+
+            return fragmentsList;
         }
 
         #endregion
