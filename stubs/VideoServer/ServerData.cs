@@ -434,7 +434,7 @@ namespace VideoServer
 
     /// <summary>
     /// A cloud user: e-mail and password, the login its servers know it by, and their addresses
-    /// ("self" is this stand-in's HTTPS address).
+    /// ("self" is this stand-in's HTTPS address; another name, one of VideoServerHost.OtherServers).
     /// </summary>
     public sealed class CloudAccount
     {

@@ -28,6 +28,12 @@ namespace VideoServer
     {
         private static readonly string[] ArchiveTimeFormats = { "dd.MM.yyyy H:mm:ss.fff", "dd.MM.yyyy H:mm:ss" };
 
+        /// <summary>
+        /// One certificate for every server a process starts, so that a client in the process can
+        /// trust it once (.NET reads its trusted certificates at the first check).
+        /// </summary>
+        private static readonly Lazy<X509Certificate2> ProcessCertificate = new Lazy<X509Certificate2>(CreateCertificate);
+
         private readonly ServerData _data;
         private readonly TextWriter _log;
         private readonly ConcurrentDictionary<Guid, PtzCamera> _ptz = new ConcurrentDictionary<Guid, PtzCamera>();
@@ -74,6 +80,12 @@ namespace VideoServer
         public string CertificateFile { get; private set; }
 
         /// <summary>
+        /// HTTPS addresses of other stand-ins by the names cloud.json gives them, for a cloud
+        /// account whose servers run beside this one (data/second-site is one).
+        /// </summary>
+        public IDictionary<string, string> OtherServers { get; } = new ConcurrentDictionary<string, string>();
+
+        /// <summary>
         /// Push subscriptions by device id.
         /// </summary>
         public IReadOnlyDictionary<string, PushSubscription> PushSubscriptions => _push;
@@ -90,7 +102,7 @@ namespace VideoServer
         public static VideoServerHost Start(string dataFolder = null, int port = 0, int httpsPort = 0, string certificateFile = null, TextWriter log = null)
         {
             var host = new VideoServerHost(ServerData.Load(dataFolder ?? DefaultDataFolder), log);
-            var certificate = CreateCertificate();
+            var certificate = ProcessCertificate.Value;
             // Written before the server starts: a client in this process reads its trusted
             // certificates once, at the first certificate check (the HTTPS listener makes one).
             host.CertificateFile = certificateFile
@@ -115,6 +127,15 @@ namespace VideoServer
             host.Url = addresses.First(a => a.StartsWith("http:", StringComparison.Ordinal));
             host.HttpsUrl = addresses.First(a => a.StartsWith("https:", StringComparison.Ordinal));
             return host;
+        }
+
+        /// <summary>
+        /// Writes the PEM of the certificate every server of this process shows, without starting
+        /// one, e.g. into a folder that SSL_CERT_DIR lists.
+        /// </summary>
+        public static void WriteCertificatePem(string file)
+        {
+            WriteCertificate(file, ProcessCertificate.Value);
         }
 
         public async ValueTask DisposeAsync()
@@ -325,7 +346,7 @@ namespace VideoServer
             return context.Response.WriteAsync(JsonSerializer.Serialize(new
             {
                 serverLogin = account.ServerLogin,
-                serversUrls = account.ServersUrls.Select(u => u == "self" ? HttpsUrl : u)
+                serversUrls = account.ServersUrls.Select(u => u == "self" ? HttpsUrl : OtherServers.TryGetValue(u, out var other) ? other : u)
             }));
         }
 

@@ -83,7 +83,8 @@ namespace Brirarel.Tests
             protected override Assembly Load(AssemblyName assemblyName)
             {
                 var path = Path.Combine(_folder, assemblyName.Name + ".dll");
-                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+                // The stand-in server is not part of the app: it keeps the certificate the test host trusts.
+                return assemblyName.Name != "VideoServer" && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
             }
         }
     }

@@ -41,8 +41,28 @@ namespace Brirarel.Tests
     [Collection(AndroidHostDataFolder.Name)]
     public class ServerListJobsTests : AppDataFolder
     {
+        /// <summary>
+        /// The stand-in video server's certificate, in the folder the runsettings add to
+        /// SSL_CERT_DIR: one file per test host, as the hub's (SmartAssistantJobsTests).
+        /// </summary>
+        private static readonly string CertificatePemPath = $"/tmp/brirarel-test-certs/video-server-{Environment.ProcessId}.pem";
+
         public ServerListJobsTests() : base("brirarel-servers-")
         {
+        }
+
+        /// <summary>
+        /// Writes the video server's certificate when the test host loads this assembly, before
+        /// any certificate chain is built; the fresh copies share the server's assembly and so
+        /// its certificate.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void TrustTheVideoServer()
+        {
+            if (AssemblyLoadContext.GetLoadContext(typeof(ServerListJobsTests).Assembly) != AssemblyLoadContext.Default)
+                return;
+            VideoServerHost.WriteCertificatePem(CertificatePemPath);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(CertificatePemPath);
         }
 
         // Job A5/A7: a new self-managed server with the right password connects, is stored as the
@@ -150,6 +170,62 @@ namespace Brirarel.Tests
             Assert.Equal(server.ServersStorageId, current.ServersStorageId);
             Assert.Equal(3, current.ServerConfig.ActiveChannels.Count);
         }
+
+        // Job A6/A8: a cloud account added in its editor connects to its two servers and the main
+        // page opens on their channels merged, the one both servers report kept once; the next
+        // start reconnects it without adding any, the list showing the account's preview frame.
+        [Fact]
+        public async Task ACloudAccountConnectsToItsServersWithTheirChannelsMergedOnce()
+        {
+            await using var secondSite = VideoServerHost.Start(Path.Combine(VideoServerHost.DefaultDataFolder, "second-site"));
+            await using var videoServer = VideoServerHost.Start();
+            videoServer.OtherServers["second-site"] = secondSite.HttpsUrl;
+            File.WriteAllText(CloudAddressPath, videoServer.HttpsUrl + "/api/v1/connection");
+
+            await InNewProcessStateAsync(nameof(FirstStartAsync));
+            await InNewProcessStateAsync(nameof(AddCloudAccountAsync));
+            await InNewProcessStateAsync(nameof(ReconnectCloudAccountAsync));
+        }
+
+        public static async Task AddCloudAccountAsync()
+        {
+            var list = await ServerListAsync();
+
+            await OnMainThreadAsync(() => list.AddCloudServerCommand.Execute(null));
+            var editor = (CloudServerEditorVm)(await PageOnScreenAsync(p => p is CloudServerEditorPage)).BindingContext;
+            await OnMainThreadAsync(() =>
+            {
+                editor.UserName = "owner@example.com";
+                editor.Password = "operator";
+                // The brand's cloud service, here on the stand-in.
+                ((IServer)typeof(BaseServerEditorVm).GetProperty("EditingServerCopy", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(editor)).IpAddress = File.ReadAllText(CloudAddressPath);
+                editor.SaveServerCommand.Execute(null);
+            });
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            AssertChannelsMergedOnce();
+        }
+
+        public static async Task ReconnectCloudAccountAsync()
+        {
+            StartTheApp();
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            AssertChannelsMergedOnce();
+            var list = await UntilAsync(() => ((Application.Current as App)?.MainPage as NavigationPage)?.Navigation.NavigationStack
+                .OfType<ServersManagementPage>().SingleOrDefault()?.BindingContext as ServersListVm);
+            Assert.NotNull(Assert.Single(list.CloudServers).Preview);
+        }
+
+        private static void AssertChannelsMergedOnce()
+        {
+            var account = Assert.IsType<CloudServer>(App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer);
+            Assert.Equal(2, account.InternalServers.Count);
+            Assert.Equal(new[] { "Entrance", "Parking", "Warehouse", "Gate" }, account.ServerConfig.ActiveChannels.Select(c => c.Name));
+        }
+
+        private static string CloudAddressPath => Path.Combine(Environment.GetEnvironmentVariable("BRIRAREL_DATA"), "cloud-address.txt");
 
         // Saving and restoring the app's state (job A39): the state MainActivity saves on the
         // main page, given to a new process's MainActivity, brings back the main page for the
