@@ -227,6 +227,28 @@ namespace Brirarel.Tests
 
         private static string CloudAddressPath => Path.Combine(Environment.GetEnvironmentVariable("BRIRAREL_DATA"), "cloud-address.txt");
 
+        // Job A9: "Watch demo" connects the demo entry the first start stored, wherever its stored
+        // address points (here the stand-in's cloud service), and opens the main page.
+        [Fact]
+        public Task WatchingTheDemoOpensTheMainPageOnItsChannels() => RunAsync(nameof(WatchDemoAsync));
+
+        public static async Task WatchDemoAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var storage = new ServersStorage(AndroidLogger());
+            var demo = storage.GetAllServers().Single(s => s.IsDemoServer);
+            demo.IpAddress = videoServer.HttpsUrl + "/api/v1/connection";
+            storage.SaveServer(demo);
+            var list = await ServerListAsync();
+
+            await OnMainThreadAsync(() => list.WatchDemoCommand.Execute(null));
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            var current = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer;
+            Assert.Equal((demo.ServersStorageId, true), (current.ServersStorageId, current.IsDemoServer));
+            Assert.Equal(new[] { "Entrance", "Parking", "Warehouse" }, current.ServerConfig.ActiveChannels.Select(c => c.Name));
+        }
+
         // Saving and restoring the app's state (job A39): the state MainActivity saves on the
         // main page, given to a new process's MainActivity, brings back the main page for the
         // same server.
