@@ -8,10 +8,14 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Android.Content;
-using Android.OS;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Media;
 using Android.Support.V4.Content;
+using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
+using Common.Sound.G711U;
 using Core.Helpers.Localization;
 using Core.Helpers.Logging;
 using Core.Helpers.Storage;
@@ -20,19 +24,22 @@ using Plugin.CurrentActivity;
 using VideoServer;
 using Xunit;
 using AndroidApplication = Android.App.Application;
+using AndroidApplicationManager = android::Manager.AndroidApplicationManager;
 using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using FullscreenPresenter = android::Brirarel.Presenters.FullscreenPresenter;
-using Resource = android::Brirarel.Resource;
 using OnFrameReceivedBroadcastReceiver = android::Brirarel.Util.OnFrameReceivedBroadcastReceiver;
+using Resource = android::Brirarel.Resource;
 using TimelineStripView = android::Brirarel.Views.ArchiveTimeline.TimelineStripView;
+using UserScenariosDialogFragment = android::Brirarel.UIControls.Dialogs.UserScenariosDialogFragment;
 using VideoPlayerView = android::Brirarel.Views.VideoPlayerView;
 using View = Android.Views.View;
+using static Brirarel.Tests.HostStart;
 
 namespace Brirarel.Tests
 {
     /// <summary>
-    /// The fullscreen player's jobs beyond live video (PTZ, archive, user scenarios), each from
-    /// FullscreenActivity started with the intent the grid sends, against the stand-in video
+    /// The fullscreen player's jobs (live video, sound, screenshot, PTZ, archive, user scenarios),
+    /// each from FullscreenActivity started with the intent the grid sends, against the stand-in video
     /// server in-process, with the app's data in a temporary folder.
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
@@ -41,8 +48,10 @@ namespace Brirarel.Tests
         private const string DataVariable = "BRIRAREL_DATA";
         private const string PersonalVariable = "XDG_DOCUMENTS_DIR";
         private static readonly Guid Entrance = new Guid("5a9e8683-2899-4ceb-85ce-7624f13d4635");
+        private static readonly Guid LightsOn = new Guid("63aa0dd4-1a46-48a4-8412-0e61ce5e6036");
         private static readonly Guid OpenTheGate = new Guid("156ff9b2-c92a-4bdc-8938-f10b74b4c54f");
         private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
+        private static readonly Guid Warehouse = new Guid("3b6d3bf1-5662-4f25-b8c2-8ccfc156d9a1");
 
         private readonly string _previousDataFolder = Environment.GetEnvironmentVariable(DataVariable);
         private readonly string _previousPersonal = Environment.GetEnvironmentVariable(PersonalVariable);
@@ -65,6 +74,121 @@ namespace Brirarel.Tests
             Environment.SetEnvironmentVariable(PersonalVariable, _previousPersonal);
             if (Directory.Exists(_dataFolder))
                 Directory.Delete(_dataFolder, true);
+        }
+
+        // Started for an MJPEG camera of a stored server it isn't connected to, the activity
+        // connects, opens the camera's live stream and shows its frames one after another in the
+        // player page's picture, decoded at their size (the server's pictures are 64x48). Its live
+        // bar offers what this operator may do with the camera: its archive, but no PTZ.
+        [Fact]
+        public async Task AStartedFullscreenActivityShowsTheCamerasLiveFrames()
+        {
+            var activity = await StartFullscreenAsync("operator", "operator", Parking);
+            var shown = new List<Bitmap>();
+            try
+            {
+                var archiveButton = ViewStates.Gone;
+                var ptzButton = ViewStates.Visible;
+                var deadline = DateTime.UtcNow.AddSeconds(30);
+                while (shown.Count < 2 && DateTime.UtcNow < deadline)
+                {
+                    await Task.Delay(100);
+                    await OnMainThreadAsync(() =>
+                    {
+                        var page = FindPage(activity.Window.DecorView);
+                        var bitmap = (page?.MjpegDisplay.Drawable as BitmapDrawable)?.Bitmap;
+                        if (bitmap != null && !shown.Contains(bitmap))
+                            shown.Add(bitmap);
+                        archiveButton = activity.FindViewById<View>(Resource.Id.button_archive)?.Visibility ?? ViewStates.Gone;
+                        ptzButton = activity.FindViewById<View>(Resource.Id.button_ptz)?.Visibility ?? ViewStates.Visible;
+                    });
+                }
+
+                Assert.Equal("Parking", activity.Title);
+                Assert.Equal(2, shown.Count);
+                Assert.All(shown, bitmap => Assert.Equal((64, 48), (bitmap.Width, bitmap.Height)));
+                Assert.Equal((ViewStates.Visible, ViewStates.Gone), (archiveButton, ptzButton));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // Job A23: the Sound menu item turns the camera's sound on, and the stand-in's G.711
+        // parts come out at the audio track as the PCM the project's µ-law decoder gives for them,
+        // in the order they were sent.
+        [Fact]
+        public async Task SoundFramesComeOutAsThePcmTheCodecGives()
+        {
+            var activity = await StartFullscreenAsync("root", string.Empty, Warehouse);
+            try
+            {
+                IMenuItem sound = null;
+                await WaitForAsync(() => (sound = OptionsMenu(activity).FindItem(Resource.Id.option_toggle_sound)) != null, "the Sound menu item");
+                await OnMainThreadAsync(() => activity.OnOptionsItemSelected(sound));
+                Assert.Equal(1.0f, AndroidApplicationManager.AudioPlayerKeeper.Volume);
+
+                AudioTrack track = null;
+                await WaitForAsync(() => (track = Field(Field(AndroidApplicationManager.AudioPlayerKeeper, "_audioPlayer"), "_audioTrack") as AudioTrack)?.Written.Length > 3200,
+                    "PCM at the audio track");
+                var played = track.Written;
+                var decoded = _videoServer.SoundSent.SelectMany(part => new MuLawDecodingStrategy().Decode(part)).ToArray();
+                Assert.Equal(decoded.Take(played.Length), played);
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // Job A24: the live bar's screenshot button saves the picture on screen as a JPEG file
+        // under the app's data folder, named after the camera.
+        [Fact]
+        public async Task AScreenshotFileAppears()
+        {
+            var activity = await StartFullscreenAsync("root", string.Empty, Warehouse);
+            try
+            {
+                await WaitForAsync(() => FindPage(activity.Window.DecorView)?.GetSnapshotOfMjpegView() != null
+                    && activity.FindViewById<View>(Resource.Id.button_screenshot)?.Visibility == ViewStates.Visible, "a picture and the screenshot button");
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_screenshot).PerformClick());
+
+                string[] files = null;
+                await WaitForAsync(() => (files = Directory.GetFiles(_dataFolder, "Warehouse_*.jpg", SearchOption.AllDirectories)).Length > 0, "a screenshot file");
+                var bytes = File.ReadAllBytes(Assert.Single(files));
+                var picture = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
+                Assert.Equal((64, 48), (picture.Width, picture.Height));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // Job A25: with two scenarios on the camera, the live bar's scenarios button lists them in
+        // the scenarios sheet; picking the second runs "Lights on" on the stand-in and closes the sheet.
+        [Fact]
+        public async Task TheScenariosSheetRunsThePickedScenarioOnTheStandIn()
+        {
+            var activity = await StartFullscreenAsync("root", string.Empty, Entrance);
+            try
+            {
+                await WaitForAsync(() => activity.FindViewById<View>(Resource.Id.button_user_scenarios)?.Visibility == ViewStates.Visible, "the scenarios button");
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_user_scenarios).PerformClick());
+                RecyclerView list = null;
+                await WaitForAsync(() => (list = ScenariosSheet(activity)?.View?.FindViewById<RecyclerView>(Resource.Id.RecyclerViewUserScenarios))?.ChildCount == 2,
+                    "the two scenarios listed");
+                await OnMainThreadAsync(() => list.GetChildAt(1).FindViewById<View>(Resource.Id.RecyclerItemLayout).PerformClick());
+                await WaitForAsync(() => _videoServer.ScenarioRuns.Count > 0 && ScenariosSheet(activity) == null, "the run and the sheet closed");
+
+                var run = Assert.Single(_videoServer.ScenarioRuns);
+                Assert.Equal((Entrance, LightsOn, "root"), (run.ChannelId, run.ScenarioId, run.Login));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
         }
 
         // The administrator opens the PTZ bar from the live bar. With move-to on, a tap at
@@ -203,6 +327,16 @@ namespace Brirarel.Tests
             }
         }
 
+        private static UserScenariosDialogFragment ScenariosSheet(FullscreenActivity activity)
+        {
+            return activity.SupportFragmentManager.FindFragmentByTag("Custom Scenario Dialog") as UserScenariosDialogFragment;
+        }
+
+        private static IMenu OptionsMenu(Android.App.Activity activity)
+        {
+            return (IMenu)typeof(Android.App.Activity).GetField("_optionsMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(activity);
+        }
+
         /// <summary>
         /// The stand-in again, on a copy of its data with channels.json changed.
         /// </summary>
@@ -273,7 +407,7 @@ namespace Brirarel.Tests
 
         private static object Field(object owner, string name)
         {
-            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+            return owner?.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         private static bool Visible(Android.App.Activity activity, int id)
@@ -291,24 +425,6 @@ namespace Brirarel.Tests
                 await OnMainThreadAsync(() => reached = done());
             }
             Assert.True(reached, "Waited in vain for " + what);
-        }
-
-        private static Task OnMainThreadAsync(Action action)
-        {
-            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                try
-                {
-                    action();
-                    done.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task.WaitAsync(TimeSpan.FromSeconds(30));
         }
 
         private sealed class NoLogger : ILogger
