@@ -86,6 +86,44 @@ namespace Brirarel.Tests
             Assert.All(shown.Values, frames => Assert.True(frames.Count >= 2));
         }
 
+        // Job A14: server views are read-only, so a local view is made as the editor makes it;
+        // its first cell dragged onto its third swaps their cameras, and the server's view as
+        // stored, read again as a later start reads it, holds the two channels swapped.
+        [Fact]
+        public Task SwappingTwoCellsIsSavedInTheServersView() => RunAsync(nameof(SwapCellsAsync));
+
+        public static async Task SwapCellsAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var main = await ConnectedMainPageAsync(videoServer);
+            var monitoring = (VideoMonitoringVm)Tab<VideoMonitoringView>(main).BindingContext;
+            await UntilAsync(() => monitoring.MultipictureView as GridMultipictureNativeView);
+            var server = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer;
+            var ids = server.ServerConfig.ActiveChannels.Select(c => c.CameraId).Reverse().ToList();
+            var yard = new GridView("Yard") { GridType = Core.Helpers.Helpers.GridType.Four, Cameras = ids.Select((id, i) => (id, i)).ToDictionary(c => c.i, c => c.id) };
+            await OnMainThreadAsync(() => App.AppContainer.Resolve<IViewsConfigManager>().SaveView(yard));
+            var cells = await UntilAsync(() => Cells(Xamarin.Forms.Platform.Android.Platform.GetRenderer(monitoring.MultipictureView)?.View).ToList() is var shown
+                && shown.Take(3).Select(c => c.CameraId).SequenceEqual(ids) ? shown : null);
+
+            await OnMainThreadAsync(() =>
+            {
+                // The grid's layout pass (none runs on the stand-in): two cells a row.
+                for (var i = 0; i < cells.Count; i++)
+                    cells[i].Layout(i % 2 * 100, i / 2 * 100, i % 2 * 100 + 100, i / 2 * 100 + 100);
+                // The drag helper hands the finger's capture, move and release to the view's callback.
+                var grid = cells[0].Parent;
+                var drag = (Android.Support.V4.Widget.ViewDragHelper.Callback)grid.GetType()
+                    .GetField("_dragCallback", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
+                drag.OnViewCaptured(cells[0], 0);
+                cells[0].SetX(10);
+                cells[0].SetY(90);
+                drag.OnViewReleased(cells[0], 0, 0);
+            });
+
+            var stored = new ServersStorage(android::Manager.AndroidApplicationManager.Log).GetServer(server.ServersStorageId).Views.Single(v => v.ViewId == yard.ViewId);
+            Assert.Equal((ids[2], ids[1], ids[0]), (stored.Cameras[0], stored.Cameras[1], stored.Cameras[2]));
+        }
+
         private static IEnumerable<MultipictureCell> Cells(Android.Views.View view) =>
             view is MultipictureCell cell ? new[] { cell }
             : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Cells(group.GetChildAt(i)))
