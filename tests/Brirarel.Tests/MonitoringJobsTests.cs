@@ -124,7 +124,7 @@ namespace Brirarel.Tests
             Assert.Equal((ids[2], ids[1], ids[0]), (stored.Cameras[0], stored.Cameras[1], stored.Cameras[2]));
         }
 
-        private static IEnumerable<MultipictureCell> Cells(Android.Views.View view) =>
+        internal static IEnumerable<MultipictureCell> Cells(Android.Views.View view) =>
             view is MultipictureCell cell ? new[] { cell }
             : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Cells(group.GetChildAt(i)))
             : Enumerable.Empty<MultipictureCell>();
@@ -209,7 +209,7 @@ namespace Brirarel.Tests
         }
 
         /// <summary>Starts the app with a stored auto-connect server; the main page once it opens.</summary>
-        private static async Task<MainTabbedPage> ConnectedMainPageAsync(VideoServerHost videoServer)
+        internal static async Task<MainTabbedPage> ConnectedMainPageAsync(VideoServerHost videoServer)
         {
             var server = new SelfManagedServer
             {
@@ -228,7 +228,7 @@ namespace Brirarel.Tests
             return (MainTabbedPage)await PageOnScreenAsync(p => p is MainTabbedPage);
         }
 
-        private static T Tab<T>(MainTabbedPage main) where T : Xamarin.Forms.View =>
+        internal static T Tab<T>(MainTabbedPage main) where T : Xamarin.Forms.View =>
             main.FindByName<ViewSwitcher>("Switcher").Children.OfType<T>().Single();
 
         private static async Task<T> UntilAsync<T>(Func<T> found) where T : class

@@ -13,11 +13,13 @@ using Android.Runtime;
 using Core.Helpers;
 using Core.Helpers.AppEnvironment;
 using Core.Helpers.Cache;
+using Core.Helpers.GUI;
 using Core.Helpers.GUI.Agreement;
 using Core.Helpers.GUI.Dialogs;
 using Core.Helpers.GUI.Onboarding;
 using Core.Helpers.GUI.Settings;
 using Core.Helpers.GUI.Utils;
+using Core.Helpers.GUI.VideoMonitoring;
 using Core.Helpers.Helpers;
 using Core.Helpers.Localization;
 using Core.Helpers.Logging;
@@ -26,9 +28,11 @@ using Core.Helpers.Services;
 using Core.Helpers.Settings;
 using Core.Helpers.YandexMetrica;
 using DryIoc;
+using Plugin.CurrentActivity;
 using Prism.Common;
 using Prism.Events;
 using Prism.Navigation;
+using VideoServer;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -37,8 +41,13 @@ using Activity = Android.App.Activity;
 using AndroidApplicationManager = android::Manager.AndroidApplicationManager;
 using AndroidFeedbackService = android::Brirarel.Storage.AndroidFeedbackService;
 using BrirarelApp = android::Brirarel.BrirarelApp;
+using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using FeedbackDialogPropertiesProvider = android::Brirarel.Util.RatingReview.FeedbackDialogPropertiesProvider;
 using MainActivity = android::Brirarel.MainActivity;
+using MotionEvent = Android.Views.MotionEvent;
+using MotionEventActions = Android.Views.MotionEventActions;
+using MultipictureCell = android::Brirarel.Views.Multipicture.MultipictureCell;
+using MultipictureView = android::Brirarel.Views.Multipicture.MultipictureView;
 using ObsoleteSqLiteDatabaseManager = android::Brirarel.Migration.ObsoleteSqLiteDatabaseManager;
 using RatingReviewInteractor = android::Brirarel.Util.RatingReviewInteractor;
 
@@ -195,6 +204,58 @@ namespace Brirarel.Tests
                 fromSettings.DenyCommand.Execute(null);
             });
             Assert.False(new AppSettingsManager().GetSettings().IsYandexMetricaEnabled || YandexMetricaReporter.IsConsentGiven);
+        }
+
+        // Job A31: a fullscreen fps changed in the video settings (settings tab, Video, then back)
+        // is the fps of the live stream the fullscreen player asks the stand-in for, once a
+        // camera of the grid is tapped.
+        [Fact]
+        public async Task AFpsChangedInVideoSettingsIsWhatTheFullscreenPlayerAsksFor()
+        {
+            await HostStart.InNewProcessStateAsync(typeof(MonitoringJobsTests), nameof(MonitoringJobsTests.FirstStartAsync));
+            await HostStart.InNewProcessStateAsync(typeof(SettingsJobsTests), nameof(FullscreenFpsAsync));
+        }
+
+        public static async Task FullscreenFpsAsync()
+        {
+            // The stand-in writes each request it gets to its log, under the log's lock.
+            var log = new StringWriter();
+            var requests = TextWriter.Synchronized(log);
+            string Requests()
+            {
+                lock (requests)
+                    return log.ToString();
+            }
+            await using var videoServer = VideoServerHost.Start(log: requests);
+            var main = await MonitoringJobsTests.ConnectedMainPageAsync(videoServer);
+            var settings = (SettingsVm)MonitoringJobsTests.Tab<SettingsView>(main).BindingContext;
+            await OnMainThreadAsync(() => settings.ShowVideoSettingsCommand.Execute(null));
+            var video = (VideoSettingsVm)(await PageOnScreenAsync(p => p is VideoSettingsPage)).BindingContext;
+            await OnMainThreadAsync(() =>
+            {
+                video.FpsFullscreen = 7;
+                Application.Current.MainPage.SendBackButtonPressed();
+            });
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+
+            var monitoring = (VideoMonitoringVm)MonitoringJobsTests.Tab<VideoMonitoringView>(main).BindingContext;
+            MultipictureCell cell = null;
+            await WaitAsync(() =>
+            {
+                OnMainThreadAsync(() => cell = MonitoringJobsTests.Cells(Xamarin.Forms.Platform.Android.Platform.GetRenderer(monitoring.MultipictureView)?.View).FirstOrDefault()).Wait();
+                return cell != null;
+            });
+            var camera = cell.CameraId;
+            var before = Requests().Length;
+            // No touch arrives on the stand-in: the tap goes to the grid's gesture listener.
+            await OnMainThreadAsync(() => ((MultipictureView)cell.Parent).OnSingleTapUp(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 1, 1, 0)));
+
+            Activity fullscreen = null;
+            await WaitAsync(() => (fullscreen = CrossCurrentActivity.Current.Activity as FullscreenActivity) != null
+                && Requests().Substring(before).Contains("channelid=" + camera));
+            await OnMainThreadAsync(() => fullscreen.Finish());
+            var asked = Requests().Substring(before).Split('\n').First(r => r.Contains("channelid=" + camera));
+            Assert.Contains("&fps=7", asked);
         }
 
         /// <summary>
