@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
+using Common.Helpers;
 using Core.Helpers;
 using Core.Helpers.AppEnvironment;
 using Core.Helpers.GUI;
@@ -26,12 +27,14 @@ using Core.Helpers.Storage;
 using Core.Helpers.Util;
 using DryIoc;
 using Firebase.Messaging;
+using Plugin.CurrentActivity;
 using Prism.Common;
 using VideoServer;
 using Xamarin.Forms;
 using View = Xamarin.Forms.View;
 using Xunit;
 using BrirarelApp = android::Brirarel.BrirarelApp;
+using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using MainActivity = android::Brirarel.MainActivity;
 using PushNotificationsReceiverService = android::Brirarel.Notifications.PushNotificationsReceiverService;
 using static Brirarel.Tests.HostStart;
@@ -46,6 +49,8 @@ namespace Brirarel.Tests
     [Collection(AndroidHostDataFolder.Name)]
     public class PushJobsTests : AppDataFolder
     {
+        private static readonly Guid Entrance = new Guid("5a9e8683-2899-4ceb-85ce-7624f13d4635");
+
         public PushJobsTests() : base("brirarel-pushjobs-")
         {
         }
@@ -72,6 +77,27 @@ namespace Brirarel.Tests
             });
             Assert.Equal(new[] { "Door opened", "Motion detected" }, shown.Select(n => n.Message));
             Assert.All(shown, n => Assert.Equal(("Entrance", "Office"), (n.ChannelName, n.SenderName)));
+        }
+
+        // Job A27: "open archive" on an alarm in the notifications tab starts the fullscreen activity
+        // in archive mode at the alarm's time, through the monitoring tab.
+        [Fact]
+        public Task OpeningAnAlarmsArchiveStartsFullscreenAtItsTime() => RunAsync(nameof(OpenArchiveAsync));
+
+        public static async Task OpenArchiveAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var serverId = await ConnectAsync(videoServer, true);
+            var notifications = await TabViewModelAsync<NotificationsView>();
+            var sent = new DateTime(2026, 3, 14, 9, 0, 0, DateTimeKind.Utc);
+            new PushNotificationsReceiverService().OnMessageReceived(Push(serverId, "Motion detected", sent));
+            var alarm = await UntilAsync(() => Listed(notifications).SingleOrDefault());
+
+            await OnMainThreadAsync(() => ((System.Windows.Input.ICommand)notifications.GetType().GetProperty("OpenArchiveCommand").GetValue(notifications)).Execute(alarm));
+
+            var fullscreen = await UntilAsync(() => CrossCurrentActivity.Current.Activity as FullscreenActivity);
+            Assert.Equal(VideoModeTypes.Archive, fullscreen.CurrentMode);
+            Assert.Equal(sent, DateTime.FromBinary(fullscreen.Intent.GetLongExtra(FullscreenActivity.ArchiveTimestampBundleKey, 0)).ToUniversalTime());
         }
 
         // Job A28: a time filter set on its page hides the notifications received before its start.
@@ -179,7 +205,7 @@ namespace Brirarel.Tests
             new RemoteMessage.Builder("brirarel")
                 .AddData("NotificationType", "CctvServer")
                 .AddData("ServerId", serverId.ToString())
-                .AddData("ChannelId", Guid.NewGuid().ToString())
+                .AddData("ChannelId", Entrance.ToString())
                 .AddData("ChannelName", "Entrance")
                 .AddData("MessageText", text)
                 .AddData("UserName", "operator")
