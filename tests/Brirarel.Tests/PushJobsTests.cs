@@ -50,6 +50,7 @@ namespace Brirarel.Tests
     public class PushJobsTests : AppDataFolder
     {
         private static readonly Guid Entrance = new Guid("5a9e8683-2899-4ceb-85ce-7624f13d4635");
+        private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
 
         public PushJobsTests() : base("brirarel-pushjobs-")
         {
@@ -114,13 +115,7 @@ namespace Brirarel.Tests
             service.OnMessageReceived(Push(serverId, "Door opened", DateTime.UtcNow));
             await UntilAsync(() => Listed(notifications).Count == 2 ? notifications : null);
 
-            await OnMainThreadAsync(() => ((System.Windows.Input.ICommand)notifications.GetType().GetProperty("ShowFiltersCommand").GetValue(notifications)).Execute(null));
-            var menu = await UntilAsync(() =>
-            {
-                var top = ((App)Application.Current).MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
-                return (top?.Content as Layout<View>)?.Children.OfType<MenuDialogView>().FirstOrDefault()?.BindingContext as MenuDialogVm;
-            });
-            await OnMainThreadAsync(() => menu.SelectMenuActionCommand.Execute(menu.MenuItems.Single(i => i.Text == LocalizationResource.Time)));
+            await ChooseFilterAsync(notifications, LocalizationResource.Time);
             var time = (NotificationFilterTimeVm)(await PageOnScreenAsync(p => p is NotificationFilterTime)).BindingContext;
             await OnMainThreadAsync(() =>
             {
@@ -137,6 +132,37 @@ namespace Brirarel.Tests
                 return list.Count == 1 ? list : null;
             });
             Assert.Equal("Door opened", shown[0].Message);
+        }
+
+        // Job A28: a camera unchecked on the camera filter's page hides its notifications.
+        [Fact]
+        public Task ACameraFilterHidesAnUncheckedCamerasNotifications() => RunAsync(nameof(CameraFilterAsync));
+
+        public static async Task CameraFilterAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var serverId = await ConnectAsync(videoServer, true);
+            var notifications = await TabViewModelAsync<NotificationsView>();
+            var service = new PushNotificationsReceiverService();
+            service.OnMessageReceived(Push(serverId, "Motion detected", DateTime.UtcNow));
+            service.OnMessageReceived(Push(serverId, "Car parked", DateTime.UtcNow, Parking));
+            await UntilAsync(() => Listed(notifications).Count == 2 ? notifications : null);
+
+            await ChooseFilterAsync(notifications, LocalizationResource.MenuCamerasTitle);
+            var tree = (NotificationTreeFilterVm)(await PageOnScreenAsync(p => p is NotificationTreeFilter)).BindingContext;
+            await OnMainThreadAsync(() =>
+            {
+                tree.Items.OfType<NotificationFilterNodeVm>().Single(n => n.Id == Parking).IsChecked = false;
+                tree.SaveFilterCommand.Execute(null);
+            });
+
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+            var shown = await UntilAsync(() =>
+            {
+                var list = Listed(notifications);
+                return list.Count == 1 ? list : null;
+            });
+            Assert.Equal("Motion detected", shown[0].Message);
         }
 
         // Job A29: push turned on for the connected server subscribes this device on the server,
@@ -200,17 +226,29 @@ namespace Brirarel.Tests
             return App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer.ServerConfig.ServerId;
         }
 
-        /// <summary>The data of a video server's alarm push on the stand-in's first channel.</summary>
-        private static RemoteMessage Push(Guid serverId, string text, DateTime sent) =>
+        /// <summary>The data of a video server's alarm push on one of the stand-in's channels (Entrance unless told).</summary>
+        private static RemoteMessage Push(Guid serverId, string text, DateTime sent, Guid? channel = null) =>
             new RemoteMessage.Builder("brirarel")
                 .AddData("NotificationType", "CctvServer")
                 .AddData("ServerId", serverId.ToString())
-                .AddData("ChannelId", Entrance.ToString())
-                .AddData("ChannelName", "Entrance")
+                .AddData("ChannelId", (channel ?? Entrance).ToString())
+                .AddData("ChannelName", channel == Parking ? "Parking" : "Entrance")
                 .AddData("MessageText", text)
                 .AddData("UserName", "operator")
                 .AddData("DateTime", sent.ToBinary().ToString())
                 .Build();
+
+        /// <summary>Opens the notifications tab's filter menu and chooses one of its items.</summary>
+        private static async Task ChooseFilterAsync(object notificationsVm, string item)
+        {
+            await OnMainThreadAsync(() => ((System.Windows.Input.ICommand)notificationsVm.GetType().GetProperty("ShowFiltersCommand").GetValue(notificationsVm)).Execute(null));
+            var menu = await UntilAsync(() =>
+            {
+                var top = ((App)Application.Current).MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
+                return (top?.Content as Layout<View>)?.Children.OfType<MenuDialogView>().FirstOrDefault()?.BindingContext as MenuDialogVm;
+            });
+            await OnMainThreadAsync(() => menu.SelectMenuActionCommand.Execute(menu.MenuItems.Single(i => i.Text == item)));
+        }
 
         /// <summary>The list the notifications tab binds (its view model is internal to the app).</summary>
         private static List<NotificationVm> Listed(object notificationsVm) =>
