@@ -33,6 +33,7 @@ using VideoServer;
 using Xamarin.Forms;
 using View = Xamarin.Forms.View;
 using Xunit;
+using AndroidApplication = Android.App.Application;
 using BrirarelApp = android::Brirarel.BrirarelApp;
 using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using MainActivity = android::Brirarel.MainActivity;
@@ -78,6 +79,27 @@ namespace Brirarel.Tests
             });
             Assert.Equal(new[] { "Door opened", "Motion detected" }, shown.Select(n => n.Message));
             Assert.All(shown, n => Assert.Equal(("Entrance", "Office"), (n.ChannelName, n.SenderName)));
+        }
+
+        // Job A26: an alarm shows its banner; a tap on it starts the fullscreen activity in archive
+        // mode at the alarm's time.
+        [Fact]
+        public Task AnAlarmsBannerOpensItsArchiveInFullscreen() => RunAsync(nameof(AlarmBannerAsync));
+
+        public static async Task AlarmBannerAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var serverId = await ConnectAsync(videoServer, true);
+            var sent = new DateTime(2026, 3, 14, 9, 0, 0, DateTimeKind.Utc);
+            new PushNotificationsReceiverService().OnMessageReceived(Push(serverId, "Motion detected", sent));
+
+            var manager = (Android.App.NotificationManager)AndroidApplication.Context.GetSystemService(Context.NotificationService);
+            var banner = Assert.Single(manager.GetActiveNotifications());
+            await OnMainThreadAsync(() => banner.Notification.ContentIntent.Send());
+
+            var fullscreen = await UntilAsync(() => CrossCurrentActivity.Current.Activity as FullscreenActivity);
+            Assert.Equal(VideoModeTypes.Archive, fullscreen.CurrentMode);
+            Assert.Equal(sent, DateTime.FromBinary(fullscreen.Intent.GetLongExtra(FullscreenActivity.ArchiveTimestampBundleKey, 0)).ToUniversalTime());
         }
 
         // Job A27: "open archive" on an alarm in the notifications tab starts the fullscreen activity

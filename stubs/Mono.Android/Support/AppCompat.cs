@@ -209,6 +209,8 @@ namespace Android.Support.V4.App
 
         public class Builder : Java.Lang.Object
         {
+            private PendingIntent _contentIntent;
+
             public Builder(Context context, string channelId)
             {
             }
@@ -217,7 +219,12 @@ namespace Android.Support.V4.App
             public Builder SetContentText(string text) => this;
 
             public Builder SetAutoCancel(bool autoCancel) => this;
-            public Builder SetContentIntent(PendingIntent intent) => this;
+            public Builder SetContentIntent(PendingIntent intent)
+            {
+                _contentIntent = intent;
+                return this;
+            }
+
             public Builder SetDefaults(int defaults) => this;
             public Builder SetLargeIcon(Bitmap icon) => this;
             public Builder SetPriority(int pri) => this;
@@ -225,7 +232,7 @@ namespace Android.Support.V4.App
             public Builder SetStyle(Style style) => this;
             public Builder SetVibrate(long[] pattern) => this;
 
-            public Notification Build() => new Notification();
+            public Notification Build() => new Notification { ContentIntent = _contentIntent };
         }
     }
 }

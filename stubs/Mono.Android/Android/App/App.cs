@@ -1,8 +1,10 @@
 // Stands in for the rest of Android.App in Mono.Android: dialogs (the first show runs OnCreate;
 // nothing is drawn, and no one picks an item or presses a button), notifications (the manager keeps
-// its channels and the notifications posted), pending intents, services and the manifest attributes.
+// its channels and the notifications posted), pending intents (sent, they start their activity),
+// services and the manifest attributes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -164,6 +166,9 @@ namespace Android.App
         internal Notification()
         {
         }
+
+        /// <summary>What a tap on the notification starts.</summary>
+        public PendingIntent ContentIntent { get; set; }
     }
 
     public enum NotificationImportance
@@ -218,6 +223,12 @@ namespace Android.App
             lock (_posted)
                 _posted[id] = notification;
         }
+
+        public Android.Service.Notification.StatusBarNotification[] GetActiveNotifications()
+        {
+            lock (_posted)
+                return _posted.Select(p => new Android.Service.Notification.StatusBarNotification(p.Key, p.Value)).ToArray();
+        }
     }
 
     [Flags]
@@ -230,11 +241,19 @@ namespace Android.App
     /// <summary>An intent the system would start later, when the user taps the notification.</summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
-        private PendingIntent()
+        private readonly Context _context;
+        private readonly Intent _intent;
+
+        private PendingIntent(Context context, Intent intent)
         {
+            _context = context;
+            _intent = intent;
         }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent();
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent);
+
+        /// <summary>Starts the activity as its creator would.</summary>
+        public void Send() => _context.StartActivity(_intent);
     }
 
     [AttributeUsage(AttributeTargets.Class)]
