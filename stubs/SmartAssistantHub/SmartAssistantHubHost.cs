@@ -123,7 +123,7 @@ namespace SmartAssistantHub
             {
                 var certificates = new X509Certificate2Collection();
                 certificates.ImportFromPemFile(path);
-                return certificates.Count == 1 && certificates[0].Subject == SubjectName;
+                return certificates.Count == 1 && certificates[0].Subject.StartsWith(SubjectName, StringComparison.Ordinal);
             }
             catch (CryptographicException)
             {
@@ -134,11 +134,13 @@ namespace SmartAssistantHub
         /// <summary>
         /// A self-signed server certificate for 127.0.0.1 and localhost, valid from a day ago for a
         /// year, its public part written as PEM to a file of this process under the temp folder.
+        /// Its subject is its own: OpenSSL takes the first trusted certificate of the same subject as
+        /// the issuer, so another process's hub certificate in the same folder would make it untrusted.
         /// </summary>
         private static (X509Certificate2, string) CreateCertificate()
         {
             using var key = RSA.Create(2048);
-            var request = new CertificateRequest(SubjectName, key, HashAlgorithmName.SHA256,
+            var request = new CertificateRequest($"{SubjectName} {Guid.NewGuid():N}", key, HashAlgorithmName.SHA256,
                 RSASignaturePadding.Pkcs1);
             var names = new SubjectAlternativeNameBuilder();
             names.AddIpAddress(IPAddress.Loopback);
