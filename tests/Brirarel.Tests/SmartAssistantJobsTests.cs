@@ -14,6 +14,8 @@ using Core.Helpers;
 using Core.Helpers.AppEnvironment;
 using Core.Helpers.GUI;
 using Core.Helpers.GUI.Agreement;
+using Core.Helpers.GUI.Dialogs;
+using Core.Helpers.Localization;
 using Core.Helpers.Network;
 using Core.Helpers.Settings;
 using Core.Helpers.SmartAssistant.Chat;
@@ -163,6 +165,31 @@ namespace Brirarel.Tests
             await OnMainThreadAsync(() => chat.StartPhraseRecognitionCommand.Execute(null));
 
             await UntilAsync(() => SentTexts(hub).Contains("Report about the system") ? hub : null);
+        }
+
+        // A35: "clear history" in the chat menu empties the chat, the list on screen and the stored history.
+        [Fact]
+        public Task ClearingTheHistoryEmptiesTheChatAndTheStore() => RunAsync(nameof(ClearHistoryAsync));
+
+        public static async Task ClearHistoryAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            var page = await PageOnScreenAsync(p => p is MainTabbedPage);
+            var list = page.FindByName<SmartAssistantChatView>("SmartAssistantChatView").FindByName<MessagesListView>("MessagesView");
+
+            await OnMainThreadAsync(() => chat.ShowChatMenuCommand.Execute(null));
+            var menu = await UntilAsync(() =>
+            {
+                var top = ((App)Application.Current).MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
+                return (top?.Content as Layout<Xamarin.Forms.View>)?.Children.OfType<MenuDialogView>().FirstOrDefault()?.BindingContext as MenuDialogVm;
+            });
+            await OnMainThreadAsync(() => menu.SelectMenuActionCommand.Execute(menu.MenuItems.Single(i => i.Text == LocalizationResource.ClearMessagesHistory)));
+
+            await UntilAsync(() => chat.Messages.Count == 0 ? chat : null);
+            await OnMainThreadAsync(() => Assert.Empty(list.ItemsSource.Cast<object>()));
+            Assert.Empty(App.AppContainer.Resolve<ISqLite>().GetSqLiteConnection().QueryScalars<string>("SELECT Text FROM MessageRowDb"));
         }
 
         public static async Task FirstStartAsync()

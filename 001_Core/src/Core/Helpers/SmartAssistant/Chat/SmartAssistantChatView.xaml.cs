@@ -30,8 +30,6 @@ namespace Core.Helpers.SmartAssistant.Chat
 				if ( bcChatVm.RobotStatus == SmartAssistantStatus.Speaking )
 					MessagesView.ScrollToBottom();
 
-				MessagesView.ItemsSource = bcChatVm.Messages;
-
 				var box = SelfView.Parent as BoxView;
 				if ( box == null )
 					return;
