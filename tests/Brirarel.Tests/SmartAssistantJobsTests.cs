@@ -24,6 +24,7 @@ using Core.Helpers.SmartAssistant.Model;
 using Core.Helpers.Storage;
 using Core.Helpers.Util;
 using DryIoc;
+using Plugin.Media;
 using Prism.Common;
 using SmartAssistantHub;
 using VideoServer;
@@ -190,6 +191,33 @@ namespace Brirarel.Tests
             await UntilAsync(() => chat.Messages.Count == 0 ? chat : null);
             await OnMainThreadAsync(() => Assert.Empty(list.ItemsSource.Cast<object>()));
             Assert.Empty(App.AppContainer.Resolve<ISqLite>().GetSqLiteConnection().QueryScalars<string>("SELECT Text FROM MessageRowDb"));
+        }
+
+        // A37: a question about a person is answered with OpenPhoto: the photo taken is sent and shown,
+        // opens full screen when tapped, and names the person, whom ClearContext then puts aside.
+        [Fact]
+        public Task APhotoAskedForNamesThePersonAndClearContextPutsThemAside() => RunAsync(nameof(PersonPhotoAsync));
+
+        public static async Task PersonPhotoAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            CrossMedia.NextPhoto = File.ReadAllBytes(Path.Combine(VideoServerHost.DefaultDataFolder, "frames", "parking", "0.jpg"));
+
+            await OnMainThreadAsync(() =>
+            {
+                chat.TextMessage = "Who is this person?";
+                chat.SendTextMessageCommand.Execute(null);
+            });
+
+            var photo = await UntilAsync(() => chat.Messages.OfType<MessageVm>().FirstOrDefault(m => m.Author == MessageAuthor.User && m.AttachedImage != null));
+            await UntilAsync(() => chat.PersonContextFullName?.StartsWith("Person ") == true ? chat : null);
+            await OnMainThreadAsync(() => chat.ResetPersonContextCommand.Execute(null));
+            await UntilAsync(() => chat.PersonContextFullName == null ? chat : null);
+            await OnMainThreadAsync(() => photo.OpenPhotoFullScreenCommand.Execute(null));
+            var fullScreen = await PageOnScreenAsync(p => p is SmartAssistantFullScreen);
+            Assert.Same(photo.AttachedImage, ((SmartAssistantFullScreenVm)fullScreen.BindingContext).FullSceenImage);
         }
 
         public static async Task FirstStartAsync()
