@@ -14,6 +14,8 @@ using Core.Helpers;
 using Core.Helpers.AppEnvironment;
 using Core.Helpers.GUI;
 using Core.Helpers.GUI.Agreement;
+using Core.Helpers.GUI.Dialogs;
+using Core.Helpers.Localization;
 using Core.Helpers.Network;
 using Core.Helpers.Settings;
 using Core.Helpers.SmartAssistant.Chat;
@@ -22,6 +24,7 @@ using Core.Helpers.SmartAssistant.Model;
 using Core.Helpers.Storage;
 using Core.Helpers.Util;
 using DryIoc;
+using Plugin.Media;
 using Prism.Common;
 using SmartAssistantHub;
 using VideoServer;
@@ -163,6 +166,58 @@ namespace Brirarel.Tests
             await OnMainThreadAsync(() => chat.StartPhraseRecognitionCommand.Execute(null));
 
             await UntilAsync(() => SentTexts(hub).Contains("Report about the system") ? hub : null);
+        }
+
+        // A35: "clear history" in the chat menu empties the chat, the list on screen and the stored history.
+        [Fact]
+        public Task ClearingTheHistoryEmptiesTheChatAndTheStore() => RunAsync(nameof(ClearHistoryAsync));
+
+        public static async Task ClearHistoryAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            var page = await PageOnScreenAsync(p => p is MainTabbedPage);
+            var list = page.FindByName<SmartAssistantChatView>("SmartAssistantChatView").FindByName<MessagesListView>("MessagesView");
+
+            await OnMainThreadAsync(() => chat.ShowChatMenuCommand.Execute(null));
+            var menu = await UntilAsync(() =>
+            {
+                var top = ((App)Application.Current).MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
+                return (top?.Content as Layout<Xamarin.Forms.View>)?.Children.OfType<MenuDialogView>().FirstOrDefault()?.BindingContext as MenuDialogVm;
+            });
+            await OnMainThreadAsync(() => menu.SelectMenuActionCommand.Execute(menu.MenuItems.Single(i => i.Text == LocalizationResource.ClearMessagesHistory)));
+
+            await UntilAsync(() => chat.Messages.Count == 0 ? chat : null);
+            await OnMainThreadAsync(() => Assert.Empty(list.ItemsSource.Cast<object>()));
+            Assert.Empty(App.AppContainer.Resolve<ISqLite>().GetSqLiteConnection().QueryScalars<string>("SELECT Text FROM MessageRowDb"));
+        }
+
+        // A37: a question about a person is answered with OpenPhoto: the photo taken is sent and shown,
+        // opens full screen when tapped, and names the person, whom ClearContext then puts aside.
+        [Fact]
+        public Task APhotoAskedForNamesThePersonAndClearContextPutsThemAside() => RunAsync(nameof(PersonPhotoAsync));
+
+        public static async Task PersonPhotoAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            CrossMedia.NextPhoto = File.ReadAllBytes(Path.Combine(VideoServerHost.DefaultDataFolder, "frames", "parking", "0.jpg"));
+
+            await OnMainThreadAsync(() =>
+            {
+                chat.TextMessage = "Who is this person?";
+                chat.SendTextMessageCommand.Execute(null);
+            });
+
+            var photo = await UntilAsync(() => chat.Messages.OfType<MessageVm>().FirstOrDefault(m => m.Author == MessageAuthor.User && m.AttachedImage != null));
+            await UntilAsync(() => chat.PersonContextFullName?.StartsWith("Person ") == true ? chat : null);
+            await OnMainThreadAsync(() => chat.ResetPersonContextCommand.Execute(null));
+            await UntilAsync(() => chat.PersonContextFullName == null ? chat : null);
+            await OnMainThreadAsync(() => photo.OpenPhotoFullScreenCommand.Execute(null));
+            var fullScreen = await PageOnScreenAsync(p => p is SmartAssistantFullScreen);
+            Assert.Same(photo.AttachedImage, ((SmartAssistantFullScreenVm)fullScreen.BindingContext).FullSceenImage);
         }
 
         public static async Task FirstStartAsync()
