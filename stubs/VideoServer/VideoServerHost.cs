@@ -404,10 +404,14 @@ namespace VideoServer
             public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Its subject is its own: OpenSSL takes the first trusted certificate of the same subject as
+        /// the issuer, so another process's certificate in the same folder would make it untrusted.
+        /// </summary>
         private static X509Certificate2 CreateCertificate()
         {
             using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-            var request = new CertificateRequest("CN=VideoServer stand-in", key, HashAlgorithmName.SHA256);
+            var request = new CertificateRequest($"CN=VideoServer stand-in {Guid.NewGuid():N}", key, HashAlgorithmName.SHA256);
             var names = new SubjectAlternativeNameBuilder();
             names.AddIpAddress(IPAddress.Loopback);
             names.AddDnsName("localhost");
