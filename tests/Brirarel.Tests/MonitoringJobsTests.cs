@@ -195,6 +195,38 @@ namespace Brirarel.Tests
             Assert.Equal(parking.CameraId, found.ChannelOrFolderId);
         }
 
+        // Job A14: in a local view shown after the server's view, a tap on an empty cell asks the
+        // search tab for its camera; the camera tapped there goes into the cell, saved in the view.
+        [Fact]
+        public Task ACameraChosenForAnEmptyCellIsSavedInTheServersView() => RunAsync(nameof(ChooseCameraForCellAsync));
+
+        public static async Task ChooseCameraForCellAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var main = await ConnectedMainPageAsync(videoServer);
+            var monitoring = (VideoMonitoringVm)Tab<VideoMonitoringView>(main).BindingContext;
+            await UntilAsync(() => monitoring.MultipictureView as GridMultipictureNativeView);
+            var server = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer;
+            var yard = new GridView("Yard") { GridType = Core.Helpers.Helpers.GridType.Four, Cameras = new Dictionary<int, Guid>() };
+            await OnMainThreadAsync(() => App.AppContainer.Resolve<IViewsConfigManager>().SaveView(yard));
+            var cell = await UntilAsync(() => Cells(Xamarin.Forms.Platform.Android.Platform.GetRenderer(monitoring.MultipictureView)?.View).ToList() is var shown
+                && shown.Count > 0 && shown.All(c => c.CameraId == Guid.Empty) ? shown[0] : null);
+
+            await OnMainThreadAsync(() =>
+            {
+                cell.Layout(0, 0, 100, 100);
+                ((android::Brirarel.Views.Multipicture.MultipictureView)cell.Parent).OnSingleTapUp(Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Up, 50, 50, 0));
+            });
+            var tabs = (MainTabbedVm)main.BindingContext;
+            var search = await UntilAsync(() => tabs.SelectedTabIndex == 1 ? (ChannelSelectorVm)Tab<ChannelSelector>(main).BindingContext : null);
+            var parking = search.AllChannels.OfType<CheckableChannelsTreeNodeVm>().First(n => n.Text == "Parking");
+            await OnMainThreadAsync(() => search.OpenCameraCommand.Execute(parking));
+
+            await UntilAsync(() => tabs.SelectedTabIndex == 0 && cell.CameraId == parking.ChannelId ? cell : null);
+            var stored = new ServersStorage(android::Manager.AndroidApplicationManager.Log).GetServer(server.ServersStorageId).Views.Single(v => v.ViewId == yard.ViewId);
+            Assert.Equal(parking.ChannelId, stored.Cameras[0]);
+        }
+
         public static async Task FirstStartAsync()
         {
             StartTheApp();

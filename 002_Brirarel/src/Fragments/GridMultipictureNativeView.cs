@@ -670,12 +670,12 @@ namespace Brirarel.Fragments
         }
 
         /// <summary>
-        /// This is gated on _initialView rather than the current grid. The cell lookup must
-        /// succeed, because its CameraId is read without a null check.
+        /// Server views are read-only. The cell lookup must succeed, because its CameraId is read
+        /// without a null check.
         /// </summary>
         private void OnChoosePopupMenuItemClicked(int cellPosition)
         {
-            if (_initialView.IsServerView)
+            if (_multipicturePresenter.CurrentGrid.IsServerView)
             {
                 return;
             }
