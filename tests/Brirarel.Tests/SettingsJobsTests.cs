@@ -258,6 +258,51 @@ namespace Brirarel.Tests
             Assert.Contains("&fps=7", asked);
         }
 
+        // Job A31: resetting the video settings puts the grid back at the default frame rate: once
+        // back on the monitoring tab, the stand-in is asked for the cameras at 4 fps, not the 2 set.
+        [Fact]
+        public async Task ResettingTheVideoSettingsRestartsTheGridAtTheDefaultFps()
+        {
+            await HostStart.InNewProcessStateAsync(typeof(MonitoringJobsTests), nameof(MonitoringJobsTests.FirstStartAsync));
+            await HostStart.InNewProcessStateAsync(typeof(SettingsJobsTests), nameof(ResetVideoSettingsAsync));
+        }
+
+        public static async Task ResetVideoSettingsAsync()
+        {
+            var log = new StringWriter();
+            var requests = TextWriter.Synchronized(log);
+            string Requests()
+            {
+                lock (requests)
+                    return log.ToString();
+            }
+            await using var videoServer = VideoServerHost.Start(log: requests);
+            var stored = new AppSettingsManager();
+            var videoSettings = stored.GetVideoSettings();
+            videoSettings.FpsMultipicture = 2;
+            stored.SaveVideoSettings(videoSettings);
+            var main = await MonitoringJobsTests.ConnectedMainPageAsync(videoServer);
+            await WaitAsync(() => Requests().Contains("&fps=2"));
+            var settings = (SettingsVm)MonitoringJobsTests.Tab<SettingsView>(main).BindingContext;
+            await OnMainThreadAsync(() => settings.ShowVideoSettingsCommand.Execute(null));
+            var video = (VideoSettingsVm)(await PageOnScreenAsync(p => p is VideoSettingsPage)).BindingContext;
+
+            await OnMainThreadAsync(() => video.ResetSettingsCommand.Execute(null));
+            MessageDialogVm confirm = null;
+            await WaitAsync(() =>
+            {
+                OnMainThreadAsync(() => confirm = ((Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() as ContentPage)?.Content as Layout<Xamarin.Forms.View>)
+                    ?.Children.OfType<MessageDialogView>().FirstOrDefault()?.BindingContext as MessageDialogVm).Wait();
+                return confirm != null;
+            });
+            var before = Requests().Length;
+            await OnMainThreadAsync(() => confirm.YesCommand.Execute(null));
+            await OnMainThreadAsync(() => Application.Current.MainPage.SendBackButtonPressed());
+            await PageOnScreenAsync(p => p is MainTabbedPage);
+
+            await WaitAsync(() => Requests().Substring(before).Contains("&fps=4"));
+        }
+
         /// <summary>
         /// As the host starts the app: the Application, then its launcher activity, up to the
         /// first start's consent page.

@@ -125,8 +125,8 @@ namespace Core.Helpers.GUI.Settings
         }
 
         /// <summary>
-        /// The defaults are written at once after a confirmation and shown again; leaving the page
-        /// then saves them like any other change.
+        /// The defaults are written at once after a confirmation and shown again; the reset writes
+        /// them without VideoSettingsChanged, so they are saved again to raise it.
         /// </summary>
         private async void ResetSettings()
         {
@@ -138,6 +138,7 @@ namespace Core.Helpers.GUI.Settings
                 }
 
                 _appSettingsManager.ResetVideoSettings();
+                _appSettingsManager.SaveVideoSettings(_appSettingsManager.GetVideoSettings());
                 LoadSettings();
             }
             catch (Exception ex)
