@@ -1,6 +1,7 @@
 extern alias android;
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -320,6 +321,62 @@ namespace Brirarel.Tests
 
                 var run = Assert.Single(_videoServer.ScenarioRuns);
                 Assert.Equal((Entrance, OpenTheGate, "root"), (run.ChannelId, run.ScenarioId, run.Login));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // Job A20: paused ten seconds or more into the archive, the archive bar's play goes on from
+        // the paused moment, not from the moment the archive was opened at.
+        [Fact]
+        public async Task PlayAfterPauseGoesOnFromThePausedMoment()
+        {
+            await RestartVideoServerAsync(channels => channels.Replace("{ \"From\": \"06:00:00\", \"To\": \"22:00:00\" }", "{ \"From\": \"00:00:00\", \"To\": \"24:00:00\" }"));
+            var asked = DateTime.UtcNow.AddMinutes(-3);
+            var frames = new ConcurrentQueue<DateTime>();
+            var receiver = new OnFrameReceivedBroadcastReceiver();
+            receiver.FrameReceived += (sender, time) => frames.Enqueue(time.ToUniversalTime());
+            LocalBroadcastManager.GetInstance(AndroidApplication.Context).RegisterReceiver(receiver, new IntentFilter(OnFrameReceivedBroadcastReceiver.FrameReceivedAction));
+            var activity = await StartFullscreenAsync("operator", "operator", Parking, asked.ToLocalTime());
+            try
+            {
+                await WaitForAsync(() => frames.LastOrDefault() > asked.AddSeconds(10) && Visible(activity, Resource.Id.button_archive_pause), "ten seconds of the archive");
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_archive_pause).PerformClick());
+                await Task.Delay(500);
+                var paused = frames.Last();
+                var count = frames.Count;
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_archive_pause).PerformClick());
+                await WaitForAsync(() => frames.Count > count, "a frame after play");
+
+                Assert.InRange(frames.ElementAt(count), paused.AddSeconds(-1), paused.AddSeconds(2));
+            }
+            finally
+            {
+                LocalBroadcastManager.GetInstance(AndroidApplication.Context).UnregisterReceiver(receiver);
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // Job A19: at high quality the Entrance camera's H.264 main stream is played on the page's
+        // surface: the H.264 player sizes it to the stream's 64x48 pictures, and the decoder takes
+        // the frames (it draws nothing here).
+        [Fact]
+        public async Task AnH264StreamGoesToTheDecoderOnThePagesSurface()
+        {
+            var settings = new Core.Helpers.Settings.AppSettingsManager();
+            var video = settings.GetVideoSettings();
+            video.LastSelectedStreamType = Common.Helpers.StreamType.highres;
+            settings.SaveVideoSettings(video);
+            var activity = await StartFullscreenAsync("root", string.Empty, Entrance);
+            try
+            {
+                object decoder = null;
+                await WaitForAsync(() => (decoder = Field(Field(Field(Field(activity, "_playerController"), "_h264PlayerController"), "_decoderHelper"), "_decoder")) != null
+                    && FindPage(activity.Window.DecorView).H264FrameSize == new System.Drawing.Size(64, 48), "the H.264 decoder for 64x48 pictures");
+                var statistics = Field(decoder, "_decoderStatictics");
+                await WaitForAsync(() => ((string)statistics.GetType().GetMethod("GetInputStatistics").Invoke(statistics, null)).Length > 0, "frames at the decoder");
             }
             finally
             {

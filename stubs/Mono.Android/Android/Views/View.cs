@@ -83,7 +83,22 @@ namespace Android.Views
 
         public Java.Lang.Object Tag { get; set; }
 
-        public ViewStates Visibility { get; set; }
+        private ViewStates _visibility;
+
+        public ViewStates Visibility
+        {
+            get => _visibility;
+            set
+            {
+                if (_visibility == value) return;
+                _visibility = value;
+                OnVisibilityChanged(this, value);
+            }
+        }
+
+        protected virtual void OnVisibilityChanged(View changedView, ViewStates visibility)
+        {
+        }
 
         public float Alpha { get; set; } = 1;
 

@@ -1,9 +1,11 @@
 // Stands in for Android.Views' window classes of Mono.Android: an activity's window with its decor
 // view and content frame, its navigation bar colour (kept), the window manager and the display.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
+using Android.OS;
 using Android.Util;
 using Android.Widget;
 
@@ -139,8 +141,8 @@ namespace Android.Views
     }
 
     /// <summary>
-    /// A surface is made when the window shows the view on screen; nothing is shown here, so the
-    /// callbacks are never called.
+    /// A surface is made when the view is shown and dropped when it is hidden, each in a later turn
+    /// of the main loop, as the window does on Android; nothing is drawn on it.
     /// </summary>
     public class SurfaceView : View
     {
@@ -154,16 +156,38 @@ namespace Android.Views
 
         public ISurfaceHolder Holder { get; } = new SurfaceHolder();
 
+        protected override void OnVisibilityChanged(View changedView, ViewStates visibility)
+        {
+            var holder = (SurfaceHolder)Holder;
+            new Handler(Looper.MainLooper).Post(() => holder.Show(Visibility == ViewStates.Visible));
+        }
+
         private sealed class SurfaceHolder : Java.Lang.Object, ISurfaceHolder
         {
+            private readonly List<ISurfaceHolderCallback> _callbacks = new List<ISurfaceHolderCallback>();
+            private bool _created;
+
             public Surface Surface { get; } = new Surface();
 
             public void AddCallback(ISurfaceHolderCallback callback)
             {
+                _callbacks.Add(callback);
             }
 
             public void RemoveCallback(ISurfaceHolderCallback callback)
             {
+                _callbacks.Remove(callback);
+            }
+
+            internal void Show(bool shown)
+            {
+                if (_created == shown) return;
+                _created = shown;
+                foreach (var callback in _callbacks.ToArray())
+                {
+                    if (shown) callback.SurfaceCreated(this);
+                    else callback.SurfaceDestroyed(this);
+                }
             }
         }
     }
