@@ -272,8 +272,7 @@ namespace Brirarel.Presenters
                     CurrentArchiveParams = new ArchivePlayingParams(
                         _archiveDateUtc, ArchiveSpeedValue.x10, true);
                 }
-                // Mended: from the last frame's time, so play after pause (and any restart) goes on where
-                // playback stands; the kept params held the time of the last speed, direction or date change.
+                // From the last frame's time: play after pause, and any restart, go on where playback stands.
                 CurrentArchiveParams = new ArchivePlayingParams(_archiveDateUtc, CurrentArchiveParams.Speed, CurrentArchiveParams.IsArchiveForward);
                 return new ArchiveConnectionParams(channeParams, serverParams, CurrentVideoParams, CurrentAudioParams, 
                     CurrentArchiveParams);
