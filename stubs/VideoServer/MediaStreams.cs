@@ -42,7 +42,7 @@ namespace VideoServer
                 await Answer(context, 400, "Unknown request");
                 return;
             }
-            var h264 = !transcoded && stream.IsH264;
+            var h264 = !transcoded && (stream.IsH264 || stream.IsHevc);
             if (h264 ? stream.AccessUnits.Count == 0 : channel.Jpegs.Count == 0)
             {
                 await Answer(context, 404, "No video from the camera");
@@ -106,7 +106,9 @@ namespace VideoServer
                 {
                     var units = stream.AccessUnits;
                     unit = frameByFrame && unit >= 0 ? (unit + 1) % units.Count : KeyFrameAt(units, stream.Fps, time);
-                    await WritePartAsync(body, units[unit].IsKeyFrame ? "video, h264, i-frame" : "video, h264, p-frame", units[unit].Data, time, token);
+                    var codec = stream.IsHevc ? "hevc" : "h264";
+                    await WritePartAsync(body, units[unit].IsKeyFrame ? $"video, {codec}, i-frame" : $"video, {codec}, p-frame", units[unit].Data, time, token,
+                        units[unit].CodecInitData);
                     mediaStep = frameByFrame ? 1 / stream.Fps : speed / fps;
                 }
                 else
@@ -182,14 +184,19 @@ namespace VideoServer
             return index;
         }
 
-        private static string PartHeader(string contentType, int length, DateTime time)
+        /// <summary>
+        /// An H.265 key frame's parameter sets go in base64 on a CodecInitData line.
+        /// </summary>
+        private static string PartHeader(string contentType, int length, DateTime time, byte[] codecInitData = null)
         {
-            return $"--frame\r\nContent-Type: {contentType}\r\nContent-Length: {length}\r\nBinaryTimestamp: {time.ToBinary()}\r\n\r\n";
+            var codecInit = codecInitData == null ? "" : $"CodecInitData: {Convert.ToBase64String(codecInitData)}\r\n";
+            return $"--frame\r\nContent-Type: {contentType}\r\nContent-Length: {length}\r\nBinaryTimestamp: {time.ToBinary()}\r\n{codecInit}\r\n";
         }
 
-        private static async Task WritePartAsync(Stream body, string contentType, byte[] payload, DateTime time, CancellationToken token)
+        private static async Task WritePartAsync(Stream body, string contentType, byte[] payload, DateTime time, CancellationToken token,
+            byte[] codecInitData = null)
         {
-            await body.WriteAsync(Encoding.ASCII.GetBytes(PartHeader(contentType, payload.Length, time)), token);
+            await body.WriteAsync(Encoding.ASCII.GetBytes(PartHeader(contentType, payload.Length, time, codecInitData)), token);
             await body.WriteAsync(payload, token);
             await body.WriteAsync("\r\n"u8.ToArray(), token);
             await body.FlushAsync(token);

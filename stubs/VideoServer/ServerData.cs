@@ -244,14 +244,16 @@ namespace VideoServer
             }
             foreach (var stream in Streams.Where(s => s.File != null))
             {
-                stream.AccessUnits = H264AccessUnit.Split(File.ReadAllBytes(Path.Combine(folder, stream.File)));
+                var bytes = File.ReadAllBytes(Path.Combine(folder, stream.File));
+                stream.AccessUnits = stream.IsHevc ? H264AccessUnit.SplitHevc(bytes) : H264AccessUnit.Split(bytes);
             }
         }
     }
 
     /// <summary>
-    /// Format is a StreamFormat name of the configuration: MJPEG (the channel's pictures) or H264
-    /// (File, an Annex-B stream whose every group of pictures starts with SPS, PPS and IDR).
+    /// Format is a StreamFormat name of the configuration: MJPEG (the channel's pictures), H264
+    /// (File, an Annex-B stream whose every group of pictures starts with SPS, PPS and IDR) or HEVC
+    /// (File, an Annex-B stream whose VPS, SPS and PPS come before its first IDR).
     /// Fps is the camera's frame rate.
     /// </summary>
     public sealed class StreamSettings
@@ -265,6 +267,8 @@ namespace VideoServer
         public double Fps { get; set; } = 4;
 
         public bool IsH264 => Format == "H264";
+
+        public bool IsHevc => Format == "HEVC";
 
         public List<H264AccessUnit> AccessUnits { get; set; } = new List<H264AccessUnit>();
     }
@@ -449,13 +453,16 @@ namespace VideoServer
 
     /// <summary>
     /// One frame of an H.264 stream in Annex-B form (4-byte start codes): the parameter sets and
-    /// IDR of a key frame, or one P slice.
+    /// IDR of a key frame, or one P slice. Of an H.265 stream: one slice (3-byte start code), and
+    /// for a key frame the parameter sets apart (4-byte start codes), as the client reads them.
     /// </summary>
     public sealed class H264AccessUnit
     {
         public byte[] Data { get; set; }
 
         public bool IsKeyFrame { get; set; }
+
+        public byte[] CodecInitData { get; set; }
 
         /// <summary>
         /// Cuts a stream after each slice; SPS and PPS before a slice belong to its frame.
@@ -476,6 +483,35 @@ namespace VideoServer
                     units.Add(new H264AccessUnit { Data = current.ToArray(), IsKeyFrame = key });
                     current.Clear();
                     key = false;
+                }
+            }
+            return units;
+        }
+
+        /// <summary>
+        /// Cuts an H.265 stream into its slices; each key frame (IRAP) takes the last VPS, SPS and
+        /// PPS seen before it.
+        /// </summary>
+        public static List<H264AccessUnit> SplitHevc(byte[] stream)
+        {
+            var units = new List<H264AccessUnit>();
+            var parameterSets = new SortedDictionary<int, byte[]>();
+            foreach (var nal in NalUnits(stream))
+            {
+                var type = (nal[0] >> 1) & 0x3F;
+                if (type >= 32 && type <= 34)
+                {
+                    parameterSets[type] = nal;
+                }
+                else if (type < 32)
+                {
+                    var key = type >= 16 && type <= 21;
+                    units.Add(new H264AccessUnit
+                    {
+                        Data = new byte[] { 0, 0, 1 }.Concat(nal).ToArray(),
+                        IsKeyFrame = key,
+                        CodecInitData = key ? parameterSets.Values.SelectMany(p => new byte[] { 0, 0, 0, 1 }.Concat(p)).ToArray() : null
+                    });
                 }
             }
             return units;

@@ -384,6 +384,32 @@ namespace Brirarel.Tests
             }
         }
 
+        // Job A19: at high quality the Warehouse camera's HEVC main stream is played on the page's
+        // surface: the decoder is set up from the parameter sets its key frames carry in their
+        // CodecInitData header, for the SPS's 64x48 pictures, and takes the frames.
+        [Fact]
+        public async Task AnHevcStreamGoesToTheDecoderSetUpFromItsCodecInitData()
+        {
+            var settings = new Core.Helpers.Settings.AppSettingsManager();
+            var video = settings.GetVideoSettings();
+            video.LastSelectedStreamType = Common.Helpers.StreamType.highres;
+            settings.SaveVideoSettings(video);
+            var activity = await StartFullscreenAsync("root", string.Empty, Warehouse);
+            try
+            {
+                object decoder = null;
+                await WaitForAsync(() => (decoder = Field(Field(Field(activity, "_playerController"), "_hevcPlayerController"), "_hevcDecoder")) != null
+                    && (bool)Field(decoder, "_decodingTaskStarted")
+                    && FindPage(activity.Window.DecorView).H264FrameSize == new System.Drawing.Size(64, 48), "the HEVC decoder for 64x48 pictures");
+                var frames = (Common.Util.DataQueue<Core.Helpers.Video.Hevc.HevcFrameWrapper>)Field(decoder, "_framesQueueToDecoding");
+                await WaitForAsync(() => frames.DequeuedCnt > 1, "frames at the decoder");
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
         private static UserScenariosDialogFragment ScenariosSheet(FullscreenActivity activity)
         {
             return activity.SupportFragmentManager.FindFragmentByTag("Custom Scenario Dialog") as UserScenariosDialogFragment;

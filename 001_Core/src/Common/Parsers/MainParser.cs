@@ -66,6 +66,7 @@ namespace Common.Parsers
                 {
                     var line = _dataEncoding.GetString(buffer, hdrStartPos, pos - hdrStartPos);
                     hdrStartPos = next + 1;
+                    var caseKeptLine = line;
                     line = line.ToLower();
 
                     if (line.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
@@ -92,7 +93,7 @@ namespace Common.Parsers
                     }
                     if (line.StartsWith("CodecInitData", StringComparison.OrdinalIgnoreCase))
                     {
-                        string[] codecInitDataString = line.Split(':');
+                        string[] codecInitDataString = caseKeptLine.Split(':');
                         if (codecInitDataString.Length > 1)
                         {
                             var codecInitData = codecInitDataString[1].Trim();
