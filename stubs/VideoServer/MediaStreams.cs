@@ -71,7 +71,7 @@ namespace VideoServer
 
         /// <summary>
         /// Sends frame after frame at the pace of the stream, each stamped with its time (the
-        /// present, or the archive's). H.264 goes frame by frame from a key frame when played
+        /// present, or the archive's). H.264 or HEVC goes frame by frame from a key frame when played
         /// forward at normal speed or slower; faster or backward only key frames are sent. The
         /// archive skips the gaps in the recording and ends with the end-of-archive part, after
         /// which the connection stays open until the client closes it.
