@@ -31,6 +31,7 @@ using Label = Xamarin.Forms.Label;
 using BitmapHelper = android::Brirarel.Util.BitmapHelper;
 using LogListItemAdapter = android::Brirarel.LogListItemAdapter;
 using Resource = android::Brirarel.Resource;
+using static Brirarel.Tests.HostStart;
 
 namespace Brirarel.Tests
 {
@@ -224,24 +225,6 @@ namespace Brirarel.Tests
 
         private static void Touch(Android.Views.View view, MotionEventActions action, float x, float y) =>
             view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, x, y, 0));
-
-        private static Task OnMainThreadAsync(Action action)
-        {
-            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                try
-                {
-                    action();
-                    done.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        }
 
         private sealed class NotificationRow
         {

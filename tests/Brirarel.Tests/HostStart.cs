@@ -58,6 +58,20 @@ namespace Brirarel.Tests
             throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
         }
 
+        /// <summary>What found gives on the main thread, once it gives something.</summary>
+        public static async Task<T> UntilAsync<T>(Func<T> found) where T : class
+        {
+            for (var tries = 0; tries < 200; tries++)
+            {
+                T result = null;
+                await OnMainThreadAsync(() => result = found());
+                if (result != null)
+                    return result;
+                await Task.Delay(100);
+            }
+            throw new Xunit.Sdk.XunitException("Not reached in time");
+        }
+
         public static Task OnMainThreadAsync(Action action)
         {
             var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);

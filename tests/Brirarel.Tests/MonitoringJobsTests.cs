@@ -263,19 +263,6 @@ namespace Brirarel.Tests
         internal static T Tab<T>(MainTabbedPage main) where T : Xamarin.Forms.View =>
             main.FindByName<ViewSwitcher>("Switcher").Children.OfType<T>().Single();
 
-        private static async Task<T> UntilAsync<T>(Func<T> found) where T : class
-        {
-            for (var tries = 0; tries < 200; tries++)
-            {
-                T result = null;
-                await OnMainThreadAsync(() => result = found());
-                if (result != null)
-                    return result;
-                await Task.Delay(100);
-            }
-            throw new Xunit.Sdk.XunitException("Not reached in time");
-        }
-
         private static Task InNewProcessStateAsync(string method) => HostStart.InNewProcessStateAsync(typeof(MonitoringJobsTests), method);
     }
 }

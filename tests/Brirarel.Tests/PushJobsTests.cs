@@ -286,19 +286,6 @@ namespace Brirarel.Tests
         private static IEnumerable<Element> Descendants(Element element) =>
             ((IElementController)element).LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
-        private static async Task<T> UntilAsync<T>(Func<T> found) where T : class
-        {
-            for (var tries = 0; tries < 200; tries++)
-            {
-                T result = null;
-                await OnMainThreadAsync(() => result = found());
-                if (result != null)
-                    return result;
-                await Task.Delay(100);
-            }
-            throw new Xunit.Sdk.XunitException("Not reached in time");
-        }
-
         private static Task InNewProcessStateAsync(string method) => HostStart.InNewProcessStateAsync(typeof(PushJobsTests), method);
     }
 }

@@ -366,19 +366,6 @@ namespace Brirarel.Tests
             return (top?.Content as Layout<View>)?.Children.OfType<MessageDialogView>().FirstOrDefault()?.BindingContext as MessageDialogVm;
         });
 
-        private static async Task<T> UntilAsync<T>(Func<T> found) where T : class
-        {
-            for (var tries = 0; tries < 200; tries++)
-            {
-                T result = null;
-                await OnMainThreadAsync(() => result = found());
-                if (result != null)
-                    return result;
-                await Task.Delay(100);
-            }
-            throw new Xunit.Sdk.XunitException("Not reached in time");
-        }
-
         private static Task InNewProcessStateAsync(string method) => HostStart.InNewProcessStateAsync(typeof(ServerListJobsTests), method);
     }
 }

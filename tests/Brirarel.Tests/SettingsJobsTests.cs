@@ -8,8 +8,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
-using Android.OS;
-using Android.Runtime;
 using Core.Helpers;
 using Core.Helpers.AppEnvironment;
 using Core.Helpers.Cache;
@@ -29,7 +27,6 @@ using Core.Helpers.Settings;
 using Core.Helpers.YandexMetrica;
 using DryIoc;
 using Plugin.CurrentActivity;
-using Prism.Common;
 using Prism.Events;
 using Prism.Navigation;
 using VideoServer;
@@ -40,7 +37,6 @@ using Xunit;
 using Activity = Android.App.Activity;
 using AndroidApplicationManager = android::Manager.AndroidApplicationManager;
 using AndroidFeedbackService = android::Brirarel.Storage.AndroidFeedbackService;
-using BrirarelApp = android::Brirarel.BrirarelApp;
 using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using FeedbackDialogPropertiesProvider = android::Brirarel.Util.RatingReview.FeedbackDialogPropertiesProvider;
 using MainActivity = android::Brirarel.MainActivity;
@@ -50,6 +46,7 @@ using MultipictureCell = android::Brirarel.Views.Multipicture.MultipictureCell;
 using MultipictureView = android::Brirarel.Views.Multipicture.MultipictureView;
 using ObsoleteSqLiteDatabaseManager = android::Brirarel.Migration.ObsoleteSqLiteDatabaseManager;
 using RatingReviewInteractor = android::Brirarel.Util.RatingReviewInteractor;
+using static Brirarel.Tests.HostStart;
 
 namespace Brirarel.Tests
 {
@@ -309,26 +306,10 @@ namespace Brirarel.Tests
         /// </summary>
         private async Task<IContainer> StartAppAsync()
         {
-            await OnMainThreadAsync(() =>
-            {
-                var application = new BrirarelApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-                application.OnCreate();
-                application.StartActivity(new Intent(application, typeof(MainActivity)));
-            });
+            StartTheApp();
             await WaitAsync(() => App.AppContainer != null && App.AppContainer != _previousContainer);
             await PageOnScreenAsync(p => p is MetricaAgreementPage);
             return App.AppContainer;
-        }
-
-        private static async Task<Page> PageOnScreenAsync(Func<Page, bool> isExpected)
-        {
-            Page shown = null;
-            await WaitAsync(() =>
-            {
-                OnMainThreadAsync(() => shown = Application.Current is App app && app.MainPage != null ? PageUtilities.GetCurrentPage(app.MainPage) : null).Wait();
-                return shown != null && isExpected(shown);
-            });
-            return shown;
         }
 
         private static async Task WaitAsync(Func<bool> done)
@@ -336,24 +317,6 @@ namespace Brirarel.Tests
             for (var tries = 0; tries < 200 && !done(); tries++)
                 await Task.Delay(100);
             Assert.True(done());
-        }
-
-        private static Task OnMainThreadAsync(Action action)
-        {
-            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                try
-                {
-                    action();
-                    done.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
         }
 
         /// <summary>The user answering the app's dialogs: picks an item, reads messages, waits.</summary>

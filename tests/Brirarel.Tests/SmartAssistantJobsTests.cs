@@ -287,19 +287,6 @@ namespace Brirarel.Tests
             settings.SaveSettings(appSettings);
         }
 
-        private static async Task<T> UntilAsync<T>(Func<T> found) where T : class
-        {
-            for (var tries = 0; tries < 200; tries++)
-            {
-                T result = null;
-                await OnMainThreadAsync(() => result = found());
-                if (result != null)
-                    return result;
-                await Task.Delay(100);
-            }
-            throw new Xunit.Sdk.XunitException("Not reached in time");
-        }
-
         /// <summary>Runs a start in fresh copies of the assemblies, as a new process would.</summary>
         private static Task InNewProcessStateAsync(string method)
         {
