@@ -44,26 +44,22 @@ namespace Brirarel.Tests
     /// server in-process, with the app's data in a temporary folder.
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
-    public class FullscreenJobsTests : IAsyncLifetime
+    public class FullscreenJobsTests : AppDataFolder, IAsyncLifetime
     {
-        private const string DataVariable = "BRIRAREL_DATA";
-        private const string PersonalVariable = "XDG_DOCUMENTS_DIR";
         private static readonly Guid Entrance = new Guid("5a9e8683-2899-4ceb-85ce-7624f13d4635");
         private static readonly Guid LightsOn = new Guid("63aa0dd4-1a46-48a4-8412-0e61ce5e6036");
         private static readonly Guid OpenTheGate = new Guid("156ff9b2-c92a-4bdc-8938-f10b74b4c54f");
         private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
         private static readonly Guid Warehouse = new Guid("3b6d3bf1-5662-4f25-b8c2-8ccfc156d9a1");
 
-        private readonly string _previousDataFolder = Environment.GetEnvironmentVariable(DataVariable);
-        private readonly string _previousPersonal = Environment.GetEnvironmentVariable(PersonalVariable);
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-fullscreen-jobs-" + Guid.NewGuid().ToString("N"));
         private VideoServerHost _videoServer;
+
+        public FullscreenJobsTests() : base("brirarel-fullscreen-jobs-")
+        {
+        }
 
         public Task InitializeAsync()
         {
-            Directory.CreateDirectory(_dataFolder);
-            Environment.SetEnvironmentVariable(DataVariable, _dataFolder);
-            Environment.SetEnvironmentVariable(PersonalVariable, _dataFolder);
             _videoServer = VideoServerHost.Start();
             return Task.CompletedTask;
         }
@@ -71,10 +67,6 @@ namespace Brirarel.Tests
         public async Task DisposeAsync()
         {
             await _videoServer.DisposeAsync();
-            Environment.SetEnvironmentVariable(DataVariable, _previousDataFolder);
-            Environment.SetEnvironmentVariable(PersonalVariable, _previousPersonal);
-            if (Directory.Exists(_dataFolder))
-                Directory.Delete(_dataFolder, true);
         }
 
         // Started for an MJPEG camera of a stored server it isn't connected to, the activity
@@ -156,7 +148,7 @@ namespace Brirarel.Tests
                 await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_screenshot).PerformClick());
 
                 string[] files = null;
-                await WaitForAsync(() => (files = Directory.GetFiles(_dataFolder, "Warehouse_*.jpg", SearchOption.AllDirectories)).Length > 0, "a screenshot file");
+                await WaitForAsync(() => (files = Directory.GetFiles(DataFolder, "Warehouse_*.jpg", SearchOption.AllDirectories)).Length > 0, "a screenshot file");
                 var bytes = File.ReadAllBytes(Assert.Single(files));
                 var picture = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
                 Assert.Equal((64, 48), (picture.Width, picture.Height));
@@ -426,7 +418,7 @@ namespace Brirarel.Tests
         private async Task RestartVideoServerAsync(Func<string, string> changeChannels)
         {
             await _videoServer.DisposeAsync();
-            var data = Path.Combine(_dataFolder, "server");
+            var data = Path.Combine(DataFolder, "server");
             foreach (var file in Directory.GetFiles(VideoServerHost.DefaultDataFolder, "*", SearchOption.AllDirectories))
             {
                 var copy = Path.Combine(data, Path.GetRelativePath(VideoServerHost.DefaultDataFolder, file));

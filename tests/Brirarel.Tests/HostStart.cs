@@ -127,6 +127,8 @@ namespace Brirarel.Tests
             Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, "http://127.0.0.1:5080/push");
         }
 
+        protected string DataFolder => _dataFolder;
+
         public void Dispose()
         {
             for (var i = 0; i < Variables.Length; i++)

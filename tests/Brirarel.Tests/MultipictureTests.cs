@@ -34,22 +34,18 @@ namespace Brirarel.Tests
     /// watching the stand-in video server's cameras through a connected server.
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
-    public class MultipictureTests : IAsyncLifetime
+    public class MultipictureTests : AppDataFolder, IAsyncLifetime
     {
-        private const string DataVariable = "BRIRAREL_DATA";
-        private const string PersonalVariable = "XDG_DOCUMENTS_DIR";
         private static readonly TimeSpan Patience = TimeSpan.FromSeconds(15);
 
-        private readonly string _previousDataFolder = Environment.GetEnvironmentVariable(DataVariable);
-        private readonly string _previousPersonal = Environment.GetEnvironmentVariable(PersonalVariable);
-        private readonly string _dataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "brirarel-multipicture-" + Guid.NewGuid().ToString("N"));
         private VideoServerHost _videoServer;
+
+        public MultipictureTests() : base("brirarel-multipicture-")
+        {
+        }
 
         public Task InitializeAsync()
         {
-            Directory.CreateDirectory(_dataFolder);
-            Environment.SetEnvironmentVariable(DataVariable, _dataFolder);
-            Environment.SetEnvironmentVariable(PersonalVariable, _dataFolder);
             _videoServer = VideoServerHost.Start();
             return Task.CompletedTask;
         }
@@ -57,10 +53,6 @@ namespace Brirarel.Tests
         public async Task DisposeAsync()
         {
             await _videoServer.DisposeAsync();
-            Environment.SetEnvironmentVariable(DataVariable, _previousDataFolder);
-            Environment.SetEnvironmentVariable(PersonalVariable, _previousPersonal);
-            if (Directory.Exists(_dataFolder))
-                Directory.Delete(_dataFolder, true);
         }
 
         // Only the visible cells stream: their frames reach their cells, decoded to the pictures'
@@ -81,7 +73,7 @@ namespace Brirarel.Tests
 
             var view = new RecordingView();
             var cache = new ImageCache<Bitmap>(new AndroidRamImageCache(),
-                new DiskImageCache<Bitmap>(new BitmapSerializer(System.IO.Path.Combine(_dataFolder, "previews"), RecordingView.CellSize)),
+                new DiskImageCache<Bitmap>(new BitmapSerializer(System.IO.Path.Combine(DataFolder, "previews"), RecordingView.CellSize)),
                 new SilentLogger(), new Prism.Events.EventAggregator());
             var receiver = new IdlingStateFrameReceiver<Bitmap>(new SilentLogger(), view, new AndroidRawFrameProviderFactory(),
                 new AndroidBitmapFactory(new ImageDataWithoutHeaderPreparer(), RecordingView.CellSize));
