@@ -133,8 +133,14 @@ namespace Brirarel.Tests
         {
             for (var i = 0; i < Variables.Length; i++)
                 Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
-            if (Directory.Exists(_dataFolder))
+            try
+            {
                 Directory.Delete(_dataFolder, true);
+            }
+            catch (IOException)
+            {
+                // The app's log may still be writing there; it is a temp folder.
+            }
         }
     }
 }

@@ -42,18 +42,13 @@ namespace Brirarel.Tests
     /// The test host trusts the hub's certificate through Brirarel.Tests.runsettings (SSL_CERT_DIR).
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
-    public class SmartAssistantJobsTests : IDisposable
+    public class SmartAssistantJobsTests : AppDataFolder
     {
         /// <summary>
         /// The hub's certificate, in the folder the runsettings add to SSL_CERT_DIR: one file per
         /// test host, since test runs may overlap and each makes its own certificate.
         /// </summary>
         private static readonly string CertificatePemPath = $"/tmp/brirarel-test-certs/smart-assistant-hub-{Environment.ProcessId}.pem";
-
-        private static readonly string[] Variables = { "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable };
-
-        private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "brirarel-assistant-" + Guid.NewGuid().ToString("N"));
 
         /// <summary>
         /// Writes the hub's certificate when the test host loads this assembly, before any test
@@ -69,25 +64,8 @@ namespace Brirarel.Tests
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(CertificatePemPath);
         }
 
-        public SmartAssistantJobsTests()
+        public SmartAssistantJobsTests() : base("brirarel-assistant-")
         {
-            Directory.CreateDirectory(_dataFolder);
-            Environment.SetEnvironmentVariable("BRIRAREL_DATA", _dataFolder);
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataFolder);
-        }
-
-        public void Dispose()
-        {
-            for (var i = 0; i < Variables.Length; i++)
-                Environment.SetEnvironmentVariable(Variables[i], _previous[i]);
-            try
-            {
-                Directory.Delete(_dataFolder, true);
-            }
-            catch (IOException)
-            {
-                // The app's log may still be writing there; it is a temp folder.
-            }
         }
 
         // A35: a typed message reaches the hub; the hub's answer is shown and both are stored.
