@@ -198,6 +198,41 @@ namespace Brirarel.Tests
             Assert.Same(photo.AttachedImage, ((SmartAssistantFullScreenVm)fullScreen.BindingContext).FullSceenImage);
         }
 
+        // A35: older messages than the first page come in at the top when the list shows its first one.
+        [Fact]
+        public async Task OlderMessagesComeInWhenTheFirstShownOneAppears()
+        {
+            await InNewProcessStateAsync(nameof(FirstStartAsync));
+            await InNewProcessStateAsync(nameof(LongHistoryAsync));
+            await InNewProcessStateAsync(nameof(OlderPageAsync));
+        }
+
+        public static async Task LongHistoryAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            await OpenChatAsync(hub, videoServer);
+            var connection = App.AppContainer.Resolve<ISqLite>().GetSqLiteConnection();
+            for (var i = 1; i <= 160; i++)
+                connection.Execute("INSERT INTO MessageRowDb (Author, Text) VALUES (?, ?)", MessageAuthor.User, "Older message " + i);
+        }
+
+        public static async Task OlderPageAsync()
+        {
+            await using var hub = await StartHubAsync();
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            var page = await PageOnScreenAsync(p => p is MainTabbedPage);
+            var list = page.FindByName<SmartAssistantChatView>("SmartAssistantChatView").FindByName<MessagesListView>("MessagesView");
+            var stored = App.AppContainer.Resolve<ISqLite>().GetSqLiteConnection().QueryScalars<string>("SELECT Text FROM MessageRowDb ORDER BY Id");
+            Assert.DoesNotContain(chat.Messages.OfType<MessageVm>(), m => m.Text == "Older message 1");
+
+            await OnMainThreadAsync(() => ((IListViewController)list).SendCellAppearing(((ITemplatedItemsView<Cell>)list).TemplatedItems[0]));
+
+            await UntilAsync(() => chat.Messages.Count == stored.Count ? chat : null);
+            Assert.Equal(stored, chat.Messages.OfType<MessageVm>().Select(m => m.Text));
+        }
+
         public static async Task FirstStartAsync()
         {
             StartTheApp();
