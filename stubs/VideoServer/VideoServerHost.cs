@@ -1,7 +1,8 @@
 // Stand-in for a video-surveillance server as a mobile client reaches it (plain HTTP, and HTTPS as
 // a cloud account's servers are reached) and for the cloud service that tells a cloud account's
-// server login and addresses (HTTPS only), on 127.0.0.1, serving from a data folder. Started by
-// Program or in-process by the tests.
+// server login and addresses (HTTPS only), and for the push service that registers a device's token
+// and the servers it takes pushes from (/api/mobileinfo), on 127.0.0.1, serving from a data folder.
+// Started by Program or in-process by the tests.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net;
@@ -24,6 +25,12 @@ namespace VideoServer
     /// </summary>
     public sealed record PushSubscription(string Login, string Token, string DeviceName, string Os);
 
+    /// <summary>
+    /// A device as the push service last had it registered: its token and the servers (with the
+    /// user) whose pushes it takes.
+    /// </summary>
+    public sealed record DeviceRegistration(string Token, IReadOnlyList<(string ServerId, string UserName)> Servers);
+
     public sealed class VideoServerHost : IAsyncDisposable
     {
         private static readonly string[] ArchiveTimeFormats = { "dd.MM.yyyy H:mm:ss.fff", "dd.MM.yyyy H:mm:ss" };
@@ -38,6 +45,7 @@ namespace VideoServer
         private readonly TextWriter _log;
         private readonly ConcurrentDictionary<Guid, PtzCamera> _ptz = new ConcurrentDictionary<Guid, PtzCamera>();
         private readonly ConcurrentDictionary<string, PushSubscription> _push = new ConcurrentDictionary<string, PushSubscription>();
+        private readonly ConcurrentDictionary<string, DeviceRegistration> _devices = new ConcurrentDictionary<string, DeviceRegistration>();
         private readonly ConcurrentQueue<ScenarioRun> _scenarioRuns = new ConcurrentQueue<ScenarioRun>();
         private readonly ConcurrentQueue<byte[]> _soundSent = new ConcurrentQueue<byte[]>();
         private WebApplication _app;
@@ -90,6 +98,11 @@ namespace VideoServer
         /// Push subscriptions by device id.
         /// </summary>
         public IReadOnlyDictionary<string, PushSubscription> PushSubscriptions => _push;
+
+        /// <summary>
+        /// The push service's device registrations by device id.
+        /// </summary>
+        public IReadOnlyDictionary<string, DeviceRegistration> DeviceRegistrations => _devices;
 
         /// <summary>
         /// The user scenarios run so far, oldest first.
@@ -163,6 +176,11 @@ namespace VideoServer
             if (path == "/api/v1/connection" && request.IsHttps)
             {
                 await CloudConnectionAsync(context);
+                return;
+            }
+            if (path == "/api/mobileinfo" && HttpMethods.IsPost(request.Method))
+            {
+                await RegisterDeviceAsync(context);
                 return;
             }
             if (_data.Server.BlockHttp && !request.IsHttps)
@@ -336,6 +354,25 @@ namespace VideoServer
         /// The cloud account of the Basic authorization (e-mail and password as typed): the login
         /// its servers know and their addresses, as JSON.
         /// </summary>
+        /// <summary>
+        /// The push service: the device's JSON (DeviceId, Token, ServersWithEnabledPushNotifications)
+        /// replaces what it registered before.
+        /// </summary>
+        private async Task RegisterDeviceAsync(HttpContext context)
+        {
+            var device = await JsonSerializer.DeserializeAsync<JsonElement>(context.Request.Body);
+            if (!device.TryGetProperty("DeviceId", out var id) || string.IsNullOrEmpty(id.GetString()))
+            {
+                await MediaStreams.Answer(context, 400, "Unknown device");
+                return;
+            }
+            var servers = device.GetProperty("ServersWithEnabledPushNotifications").EnumerateArray()
+                .Select(s => (s.GetProperty("ServerId").GetString(), s.GetProperty("UserName").GetString()))
+                .ToList();
+            _devices[id.GetString()] = new DeviceRegistration(device.GetProperty("Token").GetString(), servers);
+            await MediaStreams.Answer(context, 200, "OK");
+        }
+
         private Task CloudConnectionAsync(HttpContext context)
         {
             if (!Credentials.TryReadBasic(context.Request, out var email, out var password))

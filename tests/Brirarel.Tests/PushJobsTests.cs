@@ -188,26 +188,32 @@ namespace Brirarel.Tests
         }
 
         // Job A29: push turned on for the connected server subscribes this device on the server,
-        // turned off unsubscribes it, and the choice is stored.
+        // turned off unsubscribes it, and the choice is stored; each time the push service (here
+        // the stand-in too) gets the device's token with the servers it takes pushes from.
         [Fact]
         public Task TurningPushOffUnsubscribesTheServer() => RunAsync(nameof(PushOffAsync));
 
         public static async Task PushOffAsync()
         {
             await using var videoServer = VideoServerHost.Start();
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.PushServerAddressVariable, videoServer.Url);
             await ConnectAsync(videoServer, false);
             // The host has no Play services, so no token arrives: the test hands one over as FCM would.
-            ((PushTokenProcessor)App.AppContainer.Resolve<IPushTokenProcessor>()).SetPushToken("fcm-token-" + Guid.NewGuid().ToString("N"));
+            var token = "fcm-token-" + Guid.NewGuid().ToString("N");
+            ((PushTokenProcessor)App.AppContainer.Resolve<IPushTokenProcessor>()).SetPushToken(token);
             var settings = await TabViewModelAsync<SettingsView>();
             await OnMainThreadAsync(() => ((SettingsVm)settings).ShowPushSettingsCommand.Execute(null));
             var push = (PushSettingsVm)(await PageOnScreenAsync(p => p is PushSettingsPage)).BindingContext;
             var item = await UntilAsync(() => push.Servers.SingleOrDefault());
+            var serverId = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer.ServerConfig.ServerId.ToString();
 
             await OnMainThreadAsync(() => item.IsPushEnabled = true);
             await UntilAsync(() => videoServer.PushSubscriptions.Count == 1 ? push : null);
+            await UntilAsync(() => videoServer.DeviceRegistrations.Values.SingleOrDefault(d => d.Token == token && d.Servers.Contains((serverId, "operator"))));
             await OnMainThreadAsync(() => item.IsPushEnabled = false);
 
             await UntilAsync(() => videoServer.PushSubscriptions.Count == 0 ? push : null);
+            await UntilAsync(() => videoServer.DeviceRegistrations.Values.SingleOrDefault(d => d.Token == token && d.Servers.Count == 0));
             await UntilAsync(() => App.AppContainer.Resolve<IServersStorage>().GetAllServers()
                 .SingleOrDefault(s => !s.IsDemoServer && !s.IsPushNotificationActive));
         }
