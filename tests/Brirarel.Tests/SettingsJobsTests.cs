@@ -215,15 +215,8 @@ namespace Brirarel.Tests
 
         public static async Task FullscreenFpsAsync()
         {
-            // The stand-in writes each request it gets to its log, under the log's lock.
-            var log = new StringWriter();
-            var requests = TextWriter.Synchronized(log);
-            string Requests()
-            {
-                lock (requests)
-                    return log.ToString();
-            }
-            await using var videoServer = VideoServerHost.Start(log: requests);
+            var requests = new RequestLog();
+            await using var videoServer = VideoServerHost.Start(log: requests.Writer);
             var main = await MonitoringJobsTests.ConnectedMainPageAsync(videoServer);
             var settings = (SettingsVm)MonitoringJobsTests.Tab<SettingsView>(main).BindingContext;
             await OnMainThreadAsync(() => settings.ShowVideoSettingsCommand.Execute(null));
@@ -243,15 +236,15 @@ namespace Brirarel.Tests
                 return cell != null;
             });
             var camera = cell.CameraId;
-            var before = Requests().Length;
+            var before = requests.Text().Length;
             // No touch arrives on the stand-in: the tap goes to the grid's gesture listener.
             await OnMainThreadAsync(() => ((MultipictureView)cell.Parent).OnSingleTapUp(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 1, 1, 0)));
 
             Activity fullscreen = null;
             await WaitAsync(() => (fullscreen = CrossCurrentActivity.Current.Activity as FullscreenActivity) != null
-                && Requests().Substring(before).Contains("channelid=" + camera));
+                && requests.Text().Substring(before).Contains("channelid=" + camera));
             await OnMainThreadAsync(() => fullscreen.Finish());
-            var asked = Requests().Substring(before).Split('\n').First(r => r.Contains("channelid=" + camera));
+            var asked = requests.Text().Substring(before).Split('\n').First(r => r.Contains("channelid=" + camera));
             Assert.Contains("&fps=7", asked);
         }
 
@@ -266,20 +259,14 @@ namespace Brirarel.Tests
 
         public static async Task ResetVideoSettingsAsync()
         {
-            var log = new StringWriter();
-            var requests = TextWriter.Synchronized(log);
-            string Requests()
-            {
-                lock (requests)
-                    return log.ToString();
-            }
-            await using var videoServer = VideoServerHost.Start(log: requests);
+            var requests = new RequestLog();
+            await using var videoServer = VideoServerHost.Start(log: requests.Writer);
             var stored = new AppSettingsManager();
             var videoSettings = stored.GetVideoSettings();
             videoSettings.FpsMultipicture = 2;
             stored.SaveVideoSettings(videoSettings);
             var main = await MonitoringJobsTests.ConnectedMainPageAsync(videoServer);
-            await WaitAsync(() => Requests().Contains("&fps=2"));
+            await WaitAsync(() => requests.Text().Contains("&fps=2"));
             var settings = (SettingsVm)MonitoringJobsTests.Tab<SettingsView>(main).BindingContext;
             await OnMainThreadAsync(() => settings.ShowVideoSettingsCommand.Execute(null));
             var video = (VideoSettingsVm)(await PageOnScreenAsync(p => p is VideoSettingsPage)).BindingContext;
@@ -292,12 +279,34 @@ namespace Brirarel.Tests
                     ?.Children.OfType<MessageDialogView>().FirstOrDefault()?.BindingContext as MessageDialogVm).Wait();
                 return confirm != null;
             });
-            var before = Requests().Length;
+            var before = requests.Text().Length;
             await OnMainThreadAsync(() => confirm.YesCommand.Execute(null));
             await OnMainThreadAsync(() => Application.Current.MainPage.SendBackButtonPressed());
             await PageOnScreenAsync(p => p is MainTabbedPage);
 
-            await WaitAsync(() => Requests().Substring(before).Contains("&fps=4"));
+            await WaitAsync(() => requests.Text().Substring(before).Contains("&fps=4"));
+        }
+
+        /// <summary>
+        /// The requests the stand-in writes to its log, one a line, read while it goes on writing
+        /// (the synchronized writer locks on itself).
+        /// </summary>
+        private sealed class RequestLog
+        {
+            private readonly StringWriter _log = new StringWriter();
+
+            public RequestLog()
+            {
+                Writer = TextWriter.Synchronized(_log);
+            }
+
+            public TextWriter Writer { get; }
+
+            public string Text()
+            {
+                lock (Writer)
+                    return _log.ToString();
+            }
         }
 
         /// <summary>
