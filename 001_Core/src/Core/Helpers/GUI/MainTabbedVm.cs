@@ -247,8 +247,7 @@ namespace Core.Helpers.GUI
         }
 
         /// <summary>
-        /// Event names are keyed by position, and they do not follow the tab names in the position
-        /// map. For example, index 3 maps to NotificationsTab but reports the settings event.
+        /// Event names are keyed by position, as the position map places the tabs.
         /// Indexes outside 0 to 3 report nothing.
         /// </summary>
         private void SendYandexMetricaReport(int value)
