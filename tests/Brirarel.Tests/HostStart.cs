@@ -111,7 +111,8 @@ namespace Brirarel.Tests
     {
         private static readonly string[] Variables =
         {
-            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable
+            "BRIRAREL_DATA", "XDG_DOCUMENTS_DIR", BaseEnvironmentService.SmartAssistantAddressVariable, BaseEnvironmentService.PushServerAddressVariable,
+            BaseEnvironmentService.CloudWebsiteVariable
         };
 
         private readonly string[] _previous = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);

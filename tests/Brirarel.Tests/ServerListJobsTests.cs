@@ -180,7 +180,7 @@ namespace Brirarel.Tests
             await using var secondSite = VideoServerHost.Start(Path.Combine(VideoServerHost.DefaultDataFolder, "second-site"));
             await using var videoServer = VideoServerHost.Start();
             videoServer.OtherServers["second-site"] = secondSite.HttpsUrl;
-            File.WriteAllText(CloudAddressPath, videoServer.HttpsUrl + "/api/v1/connection");
+            Environment.SetEnvironmentVariable(BaseEnvironmentService.CloudWebsiteVariable, new Uri(videoServer.HttpsUrl).Authority);
 
             await InNewProcessStateAsync(nameof(FirstStartAsync));
             await InNewProcessStateAsync(nameof(AddCloudAccountAsync));
@@ -197,9 +197,6 @@ namespace Brirarel.Tests
             {
                 editor.UserName = "owner@example.com";
                 editor.Password = "operator";
-                // The brand's cloud service, here on the stand-in.
-                ((IServer)typeof(BaseServerEditorVm).GetProperty("EditingServerCopy", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .GetValue(editor)).IpAddress = File.ReadAllText(CloudAddressPath);
                 editor.SaveServerCommand.Execute(null);
             });
 
@@ -224,8 +221,6 @@ namespace Brirarel.Tests
             Assert.Equal(2, account.InternalServers.Count);
             Assert.Equal(new[] { "Entrance", "Parking", "Warehouse", "Gate" }, account.ServerConfig.ActiveChannels.Select(c => c.Name));
         }
-
-        private static string CloudAddressPath => Path.Combine(Environment.GetEnvironmentVariable("BRIRAREL_DATA"), "cloud-address.txt");
 
         // Job A9: "Watch demo" connects the demo entry the first start stored, wherever its stored
         // address points (here the stand-in's cloud service), and opens the main page.

@@ -21,6 +21,11 @@ namespace Core.Helpers.AppEnvironment
         /// </summary>
         public const string PushServerAddressVariable = "BRIRAREL_PUSH_SERVER_ADDRESS";
 
+        /// <summary>
+        /// Host and optional port of the cloud website, without a scheme; the brand's when unset.
+        /// </summary>
+        public const string CloudWebsiteVariable = "BRIRAREL_CLOUD_WEBSITE";
+
         private readonly ILogger _logger;
 
         protected BaseEnvironmentService(ILogger logger)
@@ -65,7 +70,7 @@ namespace Core.Helpers.AppEnvironment
                                 $"PushServerAddress = {addresses.PushServerAddress ?? "not set"}");
         }
 
-        private static string ReadAddress(string variable)
+        internal static string ReadAddress(string variable)
         {
             var value = Environment.GetEnvironmentVariable(variable)?.Trim();
             return string.IsNullOrEmpty(value) ? null : value;

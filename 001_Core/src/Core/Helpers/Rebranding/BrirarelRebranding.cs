@@ -1,3 +1,4 @@
+using Core.Helpers.AppEnvironment;
 using Core.Helpers.Helpers;
 
 using System.Collections.Generic;
@@ -14,7 +15,7 @@ namespace Core.Helpers.Rebranding
 
         public bool AreLanguageSettingsAvailable => true;
 
-        public string CloudWebsite => "cloud.vendor.example";
+        public string CloudWebsite => BaseEnvironmentService.ReadAddress(BaseEnvironmentService.CloudWebsiteVariable) ?? "cloud.vendor.example";
 
         public string AboutCloudWebsite => "pro.vendor.example/mcloud";
 
