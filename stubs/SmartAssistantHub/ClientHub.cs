@@ -1,8 +1,10 @@
 // Stand-in for the smart assistant behind the SignalR 2 hub "ClientHub". It takes the client's calls
 // (SendMessageToSmartAssistant, SendViews, SendSystems, GetSpeechServicesTokenAsync) and makes the
 // server's (SendMessageToUser, GetViews, GetSystems), answering from what the client sent it: the views
-// and systems it reported, its texts, photos and actions. The JSON has the shapes of the client's Dto
-// classes (Message, CardAction, Attachment, View, System), names as the properties, enums as names.
+// and systems it reported, its texts, photos and actions; and from the cameras of the channels file it
+// was given, if any (the video server stand-in's channels.json), whose ids it shows. The JSON has the
+// shapes of the client's Dto classes (Message, CardAction, Attachment, View, System), names as the
+// properties, enums as names.
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -42,15 +44,17 @@ namespace SmartAssistantHub
         private readonly ClientConnection _connection;
         private readonly Action<HubCall> _recordCall;
         private readonly Dictionary<Guid, TaskCompletionSource> _requests = new Dictionary<Guid, TaskCompletionSource>();
+        private readonly IReadOnlyList<(Guid Id, string Name)> _cameras;
         private List<(Guid Id, string Name)> _views = new List<(Guid, string)>();
         private List<(Guid Id, string Name)> _systems = new List<(Guid, string)>();
         private string? _person;
         private bool _awaitingPhoto;
 
-        public ClientHub(ClientConnection connection, Action<HubCall> recordCall)
+        public ClientHub(ClientConnection connection, Action<HubCall> recordCall, IReadOnlyList<(Guid Id, string Name)> cameras)
         {
             _connection = connection;
             _recordCall = recordCall;
+            _cameras = cameras;
         }
 
         /// <summary>
@@ -154,6 +158,7 @@ namespace SmartAssistantHub
                 var awaitedPhoto = _awaitingPhoto;
                 _awaitingPhoto = false;
                 var namedView = _views.Where(v => Mentions(text, v.Name)).OrderByDescending(v => v.Name.Length).FirstOrDefault();
+                var namedCamera = _cameras.Where(c => Mentions(text, c.Name)).OrderByDescending(c => c.Name.Length).FirstOrDefault();
 
                 if ((string?)message["Action"]?["Type"] == "ClearContext")
                 {
@@ -177,7 +182,13 @@ namespace SmartAssistantHub
                 }
                 else if (Mentions(text, "help") || Mentions(text, "what can you do"))
                 {
-                    Reply(message, "Here is what you can ask me.", null, Attachment("application/herocard", ContextPrompts()));
+                    var quickActions = new JsonArray(_views.Take(6).Select(v => (JsonNode)CardAction("ImBack", "Show view " + v.Name)).ToArray());
+                    Reply(message, "Here is what you can ask me.", null, Attachment("application/herocard", ContextPrompts()), quickActions);
+                }
+                else if (namedCamera.Name != null && (namedView.Name == null || Mentions(text, "camera")))
+                {
+                    // A camera and a view of the same name: the view, unless the text asks for a camera.
+                    Reply(message, $"Showing camera \"{namedCamera.Name}\".", CardAction("ShowCamera", namedCamera.Id.ToString()));
                 }
                 else if (namedView.Name != null)
                 {
@@ -291,7 +302,7 @@ namespace SmartAssistantHub
         /// <summary>
         /// SendMessageToUser with a Message built for the one it answers: the same user and locale.
         /// </summary>
-        private void Reply(JsonObject to, string text, JsonObject? action = null, JsonObject? attachment = null)
+        private void Reply(JsonObject to, string text, JsonObject? action = null, JsonObject? attachment = null, JsonArray? quickActions = null)
         {
             var reply = new JsonObject
             {
@@ -299,7 +310,7 @@ namespace SmartAssistantHub
                 ["User"] = to["User"]?.DeepClone(),
                 ["Text"] = text,
                 ["Attachments"] = attachment != null ? new JsonArray(attachment) : null,
-                ["QuickActions"] = null,
+                ["QuickActions"] = quickActions,
                 ["Action"] = action,
                 ["Locale"] = to["Locale"]?.DeepClone(),
             };

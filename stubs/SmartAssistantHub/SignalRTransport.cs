@@ -35,6 +35,15 @@ namespace SmartAssistantHub
 
         private readonly ConcurrentDictionary<string, ClientConnection> _connections = new ConcurrentDictionary<string, ClientConnection>();
         private readonly List<HubCall> _calls = new List<HubCall>();
+        private readonly IReadOnlyList<(Guid Id, string Name)> _cameras;
+
+        /// <summary>
+        /// cameras: those the hubs know by name, from the channels file the host was given.
+        /// </summary>
+        public SignalRTransport(IReadOnlyList<(Guid Id, string Name)> cameras)
+        {
+            _cameras = cameras;
+        }
 
         public IReadOnlyList<HubCall> Calls
         {
@@ -190,7 +199,7 @@ namespace SmartAssistantHub
             // The custom parameters the client put on the URL are kept with the connection for the hub.
             var parameters = query.Where(p => p.Key is not ("clientProtocol" or "connectionData" or "_"))
                 .ToDictionary(p => p.Key, p => (string?)p.Value ?? string.Empty, StringComparer.OrdinalIgnoreCase);
-            var connection = new ClientConnection(Guid.NewGuid().ToString(), Guid.NewGuid().ToString("N"), parameters, RecordCall);
+            var connection = new ClientConnection(Guid.NewGuid().ToString(), Guid.NewGuid().ToString("N"), parameters, RecordCall, _cameras);
             _connections[connection.Token] = connection;
 
             await WriteJsonAsync(context, new JsonObject
@@ -355,12 +364,13 @@ namespace SmartAssistantHub
         private CancellationTokenSource? _stream;
         private bool _closed;
 
-        public ClientConnection(string id, string token, IReadOnlyDictionary<string, string> parameters, Action<HubCall> recordCall)
+        public ClientConnection(string id, string token, IReadOnlyDictionary<string, string> parameters, Action<HubCall> recordCall,
+            IReadOnlyList<(Guid Id, string Name)> cameras)
         {
             Id = id;
             Token = token;
             Parameters = parameters;
-            Hub = new ClientHub(this, recordCall);
+            Hub = new ClientHub(this, recordCall, cameras);
         }
 
         public string Id { get; }

@@ -7,6 +7,7 @@
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -85,11 +86,15 @@ namespace SmartAssistantHub
         /// <summary>
         /// Starts a hub on 127.0.0.1:port (0 for a free port). pemPath, if given, is where the
         /// certificate's PEM is written, e.g. the file this process's SSL_CERT_FILE names.
+        /// channelsPath, if given, is the channels.json of the data folder the video server stand-in
+        /// serves: the cameras the hub shows when a text names one.
         /// </summary>
-        public static SmartAssistantHubHost Start(int port, string? pemPath = null) => StartAsync(port, pemPath).GetAwaiter().GetResult();
+        public static SmartAssistantHubHost Start(int port, string? pemPath = null, string? channelsPath = null) =>
+            StartAsync(port, pemPath, channelsPath).GetAwaiter().GetResult();
 
-        public static async Task<SmartAssistantHubHost> StartAsync(int port, string? pemPath = null)
+        public static async Task<SmartAssistantHubHost> StartAsync(int port, string? pemPath = null, string? channelsPath = null)
         {
+            var cameras = channelsPath != null ? ReadCameras(channelsPath) : new List<(Guid, string)>();
             var certificate = ProcessCertificate.Value.Certificate;
             pemPath = WriteCertificatePem(pemPath);
             var builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions());
@@ -97,7 +102,7 @@ namespace SmartAssistantHub
                 kestrel.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate)));
 
             var app = builder.Build();
-            var transport = new SignalRTransport();
+            var transport = new SignalRTransport(cameras);
             app.Run(transport.HandleAsync);
             await app.StartAsync();
 
@@ -113,6 +118,14 @@ namespace SmartAssistantHub
         }
 
         public void Dispose() => DisposeAsync().AsTask().GetAwaiter().GetResult();
+
+        /// <summary>
+        /// The Id and Name of each channel in a channels file: [{"Id":guid,"Name":text,...}].
+        /// </summary>
+        private static List<(Guid, string)> ReadCameras(string channelsPath) =>
+            JsonNode.Parse(File.ReadAllText(channelsPath))!.AsArray()
+                .Select(c => (Guid.Parse((string)c!["Id"]!), (string?)c["Name"] ?? string.Empty))
+                .ToList();
 
         /// <summary>
         /// Whether the file holds just one certificate, a stand-in hub's from this or an earlier run.

@@ -24,6 +24,7 @@ using Core.Helpers.SmartAssistant.Model;
 using Core.Helpers.Storage;
 using Core.Helpers.Util;
 using DryIoc;
+using Plugin.CurrentActivity;
 using Plugin.Media;
 using Prism.Common;
 using SmartAssistantHub;
@@ -31,6 +32,7 @@ using VideoServer;
 using Xamarin.Forms;
 using Xunit;
 using BrirarelApp = android::Brirarel.BrirarelApp;
+using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using MainActivity = android::Brirarel.MainActivity;
 using static Brirarel.Tests.HostStart;
 
@@ -112,6 +114,27 @@ namespace Brirarel.Tests
             });
 
             await UntilAsync(() => views.CurrentView?.ViewId == other.ViewId ? views : null);
+        }
+
+        // A37: a message naming a camera is answered with ShowCamera, which opens it in full screen.
+        [Fact]
+        public Task AMessageNamingACameraOpensItInFullScreen() => RunAsync(nameof(ShowCameraAsync));
+
+        public static async Task ShowCameraAsync()
+        {
+            await using var hub = await StartHubAsync(Path.Combine(VideoServerHost.DefaultDataFolder, "channels.json"));
+            await using var videoServer = VideoServerHost.Start();
+            var (_, chat) = await OpenChatAsync(hub, videoServer);
+            var entrance = App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer.ServerConfig.ActiveChannels.Single(c => c.Name == "Entrance");
+
+            await OnMainThreadAsync(() =>
+            {
+                chat.TextMessage = "Show camera Entrance";
+                chat.SendTextMessageCommand.Execute(null);
+            });
+
+            var fullscreen = await UntilAsync(() => CrossCurrentActivity.Current.Activity as FullscreenActivity);
+            Assert.Equal(entrance.CameraId.ToString(), fullscreen.Intent.GetStringExtra(FullscreenActivity.CameraIdBundleKey));
         }
 
         // A37: a quick command sends its phrase.
@@ -248,11 +271,11 @@ namespace Brirarel.Tests
 
         /// <summary>
         /// The hub, its certificate written where the runsettings let the test host trust it, and
-        /// its address where the app reads it at start.
+        /// its address where the app reads it at start; it knows the cameras of channelsPath if given.
         /// </summary>
-        private static async Task<SmartAssistantHubHost> StartHubAsync()
+        private static async Task<SmartAssistantHubHost> StartHubAsync(string channelsPath = null)
         {
-            var hub = await SmartAssistantHubHost.StartAsync(0, CertificatePemPath);
+            var hub = await SmartAssistantHubHost.StartAsync(0, CertificatePemPath, channelsPath);
             Environment.SetEnvironmentVariable(BaseEnvironmentService.SmartAssistantAddressVariable, hub.Address);
             return hub;
         }
