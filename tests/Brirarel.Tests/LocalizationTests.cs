@@ -14,9 +14,9 @@ namespace Brirarel.Tests
 {
     public class LocalizationTests
     {
-        // A translated text is bound to the key's shared LocalizationData. Only the English texts
-        // ship, so Russian reads them too; what SetLanguage owes the bound texts is one refresh per
-        // real change of language, none when the language stays the same.
+        // A translated text is bound to the key's shared LocalizationData. What SetLanguage owes the
+        // bound texts is one refresh per real change of language, none when the language stays the
+        // same.
         [Fact]
         public void SetLanguageRefreshesTranslatedTextsOncePerChange()
         {
@@ -36,8 +36,8 @@ namespace Brirarel.Tests
                 Assert.Equal(nameof(LocalizationData.Value), binding.Path);
                 Assert.Equal(new[] { nameof(LocalizationData.Value) }, refreshes);
                 Assert.Equal("ru-RU", LocalizationResource.Culture.Name);
-                Assert.Equal("Cancel", data.Value);
-                Assert.Equal("Cancel", LocalizationResource.Cancel);
+                Assert.Equal("Отмена", data.Value);
+                Assert.Equal("Отмена", LocalizationResource.Cancel);
             }
             finally
             {

@@ -118,6 +118,41 @@ namespace Brirarel.Tests
             }
         }
 
+        // Russian picked on the application settings page (settings tab, Application, Language)
+        // puts the page's texts in Russian at once; English picked again puts them back.
+        [Fact]
+        public async Task ThePageSpeaksTheLanguagePickedInApplicationSettings()
+        {
+            await HostStart.InNewProcessStateAsync(typeof(MonitoringJobsTests), nameof(MonitoringJobsTests.FirstStartAsync));
+            await HostStart.InNewProcessStateAsync(typeof(SettingsJobsTests), nameof(PickLanguagesAsync));
+        }
+
+        public static async Task PickLanguagesAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var stored = new AppSettingsManager();
+            var appSettings = stored.GetSettings();
+            appSettings.Language = Language.En;
+            stored.SaveSettings(appSettings);
+            var main = await MonitoringJobsTests.ConnectedMainPageAsync(videoServer);
+            var settings = (SettingsVm)MonitoringJobsTests.Tab<SettingsView>(main).BindingContext;
+            await OnMainThreadAsync(() => settings.ShowApplicationSettingsCommand.Execute(null));
+            var page = await PageOnScreenAsync(p => p is ApplicationSettingsPage);
+            Assert.Equal("Application", page.Title);
+
+            async Task PickAsync(string language, string title)
+            {
+                await OnMainThreadAsync(() => ((ApplicationSettingsVm)page.BindingContext).SelectLanguageCommand.Execute(null));
+                var dialog = await UntilAsync(() => ((Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() as ContentPage)?.Content as Layout<Xamarin.Forms.View>)
+                    ?.Children.OfType<RadioButtonDialog>().FirstOrDefault()?.BindingContext as RadioButtonDialogVm);
+                await OnMainThreadAsync(() => dialog.SelectItemCommand.Execute(dialog.SettingsItems.Single(i => i.Text == language)));
+                await UntilAsync(() => page.Title == title ? page : null);
+            }
+
+            await PickAsync("Русский", "Приложение");
+            await PickAsync("English", "Application");
+        }
+
         // "Give feedback" with storage access granted: the logs are zipped and the mail intent
         // to support carries the zip; this host has no mail app, which the page then says.
         [Fact]
