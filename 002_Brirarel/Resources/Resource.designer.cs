@@ -73,6 +73,8 @@ namespace Brirarel
 			public const int ic_screenshot = 2130841357;
 			// aapt resource value: 0x7F020F0E
 			public const int ic_user_scenarios = 2130841358;
+			// aapt resource value: 0x7F020F20
+			public const int ic_quality = 2130841376;
 		}
 		public partial class Layout
 		{
@@ -140,6 +142,8 @@ namespace Brirarel
 			public const int fullscreen_ptz_toolbar = 2130906882;
 			// aapt resource value: 0x7F030F03
 			public const int fullscreen_realtime_toolbar = 2130906883;
+			// aapt resource value: 0x7F030F20
+			public const int FragmentStreamTypes = 2130906912;
 		}
 		public partial class String
 		{
@@ -408,6 +412,14 @@ namespace Brirarel
 			public const int ptz_manipulators_container = 2131169038;
 			// aapt resource value: 0x7F070F0F
 			public const int timeline_view_container = 2131169039;
+			// aapt resource value: 0x7F070F20
+			public const int button_quality = 2131169056;
+			// aapt resource value: 0x7F070F21
+			public const int ListStreamTypes = 2131169057;
+			// aapt resource value: 0x7F070F22
+			public const int RecyclerViewStreamTypes = 2131169058;
+			// aapt resource value: 0x7F070F23
+			public const int StreamTypesTitle = 2131169059;
 		}
 		public partial class Menu
 		{

@@ -30,6 +30,7 @@ using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using FullscreenPresenter = android::Brirarel.Presenters.FullscreenPresenter;
 using OnFrameReceivedBroadcastReceiver = android::Brirarel.Util.OnFrameReceivedBroadcastReceiver;
 using Resource = android::Brirarel.Resource;
+using StreamTypesDialogFragment = android::Brirarel.UIControls.Dialogs.StreamTypesDialogFragment;
 using TimelineStripView = android::Brirarel.Views.ArchiveTimeline.TimelineStripView;
 using UserScenariosDialogFragment = android::Brirarel.UIControls.Dialogs.UserScenariosDialogFragment;
 using VideoPlayerView = android::Brirarel.Views.VideoPlayerView;
@@ -177,6 +178,40 @@ namespace Brirarel.Tests
 
                 var run = Assert.Single(_videoServer.ScenarioRuns);
                 Assert.Equal((Entrance, LightsOn, "root"), (run.ChannelId, run.ScenarioId, run.Login));
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // Job A19: the live bar's quality button lists the four qualities in the quality sheet, the
+        // stored middle one marked; picking High has the player ask the stand-in for the Entrance
+        // camera's H.264 main stream at the server's high resolution, and the pick is kept.
+        [Fact]
+        public async Task AQualityPickedInTheSheetIsAskedOfTheStandInAndKept()
+        {
+            var requests = new SettingsJobsTests.RequestLog();
+            await _videoServer.DisposeAsync();
+            _videoServer = VideoServerHost.Start(log: requests.Writer);
+            var activity = await StartFullscreenAsync("root", string.Empty, Entrance);
+            try
+            {
+                await WaitForAsync(() => Visible(activity, Resource.Id.button_quality), "the live bar's quality button");
+                await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_quality).PerformClick());
+                RecyclerView list = null;
+                await WaitForAsync(() => (list = QualitySheet(activity)?.View?.FindViewById<RecyclerView>(Resource.Id.RecyclerViewStreamTypes))?.ChildCount == 4,
+                    "the four qualities listed");
+                var rows = Enumerable.Range(0, 4).Select(i => list.GetChildAt(i).FindViewById<TextView>(Resource.Id.TextAction)).ToList();
+                Assert.Equal(new[] { false, true, false, false }, rows.Select(row => row.CurrentTextColor != Color.Black));
+                var before = requests.Text().Length;
+                await OnMainThreadAsync(() => list.GetChildAt(0).FindViewById<View>(Resource.Id.RecyclerItemLayout).PerformClick());
+                await WaitForAsync(() => requests.Text().Substring(before).Contains("streamtype=Main") && QualitySheet(activity) == null, "the main stream asked");
+
+                var asked = requests.Text().Substring(before).Split('\n').First(r => r.Contains("streamtype=Main"));
+                Assert.Contains("/videodata?channelid=" + Entrance + "&", asked);
+                Assert.Contains("&resolutionX=1280&resolutionY=720&", asked);
+                Assert.Equal(Common.Helpers.StreamType.highres, new Core.Helpers.Settings.AppSettingsManager().GetVideoSettings().LastSelectedStreamType);
             }
             finally
             {
@@ -405,6 +440,11 @@ namespace Brirarel.Tests
         private static UserScenariosDialogFragment ScenariosSheet(FullscreenActivity activity)
         {
             return activity.SupportFragmentManager.FindFragmentByTag("Custom Scenario Dialog") as UserScenariosDialogFragment;
+        }
+
+        private static StreamTypesDialogFragment QualitySheet(FullscreenActivity activity)
+        {
+            return activity.SupportFragmentManager.FindFragmentByTag(StreamTypesDialogFragment.DialogTag) as StreamTypesDialogFragment;
         }
 
         private static IMenu OptionsMenu(Android.App.Activity activity)

@@ -291,7 +291,7 @@ namespace Brirarel.Tests
         /// The requests the stand-in writes to its log, one a line, read while it goes on writing
         /// (the synchronized writer locks on itself).
         /// </summary>
-        private sealed class RequestLog
+        internal sealed class RequestLog
         {
             private readonly StringWriter _log = new StringWriter();
 

@@ -333,6 +333,7 @@ namespace Brirarel.Controllers
 					realtimeToolbarArgsBundle.PutBoolean(FullscreenRealtimeToolbarFragment.ScreenshotAvailable, canShowScreenshotBtn);
 					realtimeToolbarArgsBundle.PutBoolean(FullscreenRealtimeToolbarFragment.UserScenariosAvailableBundleKey,
 						canShowScenariosButton);
+					realtimeToolbarArgsBundle.PutBoolean(FullscreenRealtimeToolbarFragment.QualityAvailableBundleKey, channel.AllowedRealtime);
 					_timeLabel.Visibility = ViewStates.Invisible;
 					_channelInfoLabel.Visibility = _videoSettings.IsDisplayMediaInfoActive
 						? ViewStates.Visible

@@ -8,6 +8,7 @@ using Android.Views;
 using Brirarel.Controllers;
 using Brirarel.Interfaces;
 using Brirarel.Models;
+using Brirarel.UIControls.Dialogs;
 using Brirarel.Util;
 using Brirarel.Views.ArchiveTimeline;
 using Core.Helpers.ArchiveTimeline.ArchiveFragments;
@@ -19,9 +20,11 @@ using Manager;
 namespace Brirarel.Fragments
 {
 	/// <summary>
-	/// Bottom bar of archive playback: backward, pause or play, forward, back to live video and
-	/// screenshot, handed to the activity as an IArchiveCommandsListener. While it is shown, the time
-	/// of each frame the player receives goes on to the activity, which shows it and resumes from it.
+	/// Bottom bar of archive playback: backward, pause or play, forward, back to live video,
+	/// screenshot and quality, handed to the activity as an IArchiveCommandsListener; the quality
+	/// button opens the quality sheet, which tells the activity when it closes. While it is shown,
+	/// the time of each frame the player receives goes on to the activity, which shows it and
+	/// resumes from it.
 	/// Above the buttons, the timeline of the camera's recorded fragments around the archive date; a
 	/// time picked on it is asked of the activity.
 	/// </summary>
@@ -77,6 +80,8 @@ namespace Brirarel.Fragments
 			AddButton(view, Resource.Id.button_realtime, ToolbarButtonType.Realtime, () => _listener?.OnSwitchToRealtime());
 			AddButton(view, Resource.Id.button_screenshot, ToolbarButtonType.Screenshot, () => _listener?.OnScreenshotCommand());
 			SetToolbarButtonVisibility(ToolbarButtonType.Screenshot, Arguments?.GetBoolean(ScreenshotAvailableBundleKey, false) ?? false);
+			AddButton(view, Resource.Id.button_quality, ToolbarButtonType.Quality,
+				() => new StreamTypesDialogFragment().Show(Activity.SupportFragmentManager, StreamTypesDialogFragment.DialogTag));
 			ShowPaused(_paused);
 			var timelineContainer = view.FindViewById<TimelineViewContainer>(Resource.Id.timeline_view_container);
 			timelineContainer.InitializeSubViews();

@@ -4,14 +4,16 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Brirarel.Interfaces;
 using Brirarel.Models;
+using Brirarel.UIControls.Dialogs;
 using Core.Helpers.Storage;
 using Manager;
 
 namespace Brirarel.Fragments
 {
 	/// <summary>
-	/// Bottom bar of live video: screenshot, PTZ, archive and user scenarios, each shown as its
-	/// bundle argument says. The buttons are handed to the activity as an IRealtimeCommandsListener.
+	/// Bottom bar of live video: screenshot, PTZ, archive, user scenarios and quality, each shown as
+	/// its bundle argument says. The buttons are handed to the activity as an IRealtimeCommandsListener;
+	/// the quality button opens the quality sheet, which tells the activity when it closes.
 	/// </summary>
 	public class FullscreenRealtimeToolbarFragment : ToolbarFragment, IOnSwitchChannelListener
 	{
@@ -19,6 +21,7 @@ namespace Brirarel.Fragments
 		public static readonly string ArchiveAvailable = "com.brirarel.mobile.ArchiveAvailable";
 		public static readonly string ScreenshotAvailable = "com.brirarel.mobile.ScreenshotAvailable";
 		public static readonly string UserScenariosAvailableBundleKey = "com.brirarel.mobile.UserScenariosAvailable";
+		public static readonly string QualityAvailableBundleKey = "com.brirarel.mobile.QualityAvailable";
 
 		private IRealtimeCommandsListener Listener => Context as IRealtimeCommandsListener;
 
@@ -33,6 +36,8 @@ namespace Brirarel.Fragments
 				() => Listener?.OnSwitchToArchive());
 			AddButton(view, Resource.Id.button_user_scenarios, ToolbarButtonType.ShowUserScenarios, UserScenariosAvailableBundleKey,
 				ShowUserScenarios);
+			AddButton(view, Resource.Id.button_quality, ToolbarButtonType.Quality, QualityAvailableBundleKey,
+				() => new StreamTypesDialogFragment().Show(Activity.SupportFragmentManager, StreamTypesDialogFragment.DialogTag));
 			return view;
 		}
 

@@ -2,8 +2,9 @@
 // of Mono.Android's bindings (Android.Support.V4.App, V4.Content, V7.App, Design.Widget). Fragments
 // are attached as Android's FragmentManager attaches them, on the main thread when the transaction
 // is committed: OnAttach, OnCreate, OnCreateView (the view put in its container), OnViewCreated.
-// A dialog fragment's dialog gets its view and is shown; nothing is drawn. A local broadcast reaches
-// the receivers registered for its action on the main thread.
+// A dialog fragment's dialog gets its view and is shown, and its dismissal reaches the fragment's
+// OnDismiss; nothing is drawn. A local broadcast reaches the receivers registered for its action on
+// the main thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -139,7 +140,16 @@ namespace Android.Support.V4.App
         });
 
         /// <summary>As on Android, the dialog is made before the view, which may use it.</summary>
-        internal override void OnCreatingView() => Dialog = OnCreateDialog(null);
+        internal override void OnCreatingView()
+        {
+            Dialog = OnCreateDialog(null);
+            Dialog.DismissEvent += (sender, args) => OnDismiss(Dialog);
+        }
+
+        /// <summary>As on Android, the fragment hears its dialog's dismissal, whatever closed it.</summary>
+        public virtual void OnDismiss(IDialogInterface dialog)
+        {
+        }
 
         public void Dismiss()
         {

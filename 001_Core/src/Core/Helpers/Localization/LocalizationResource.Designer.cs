@@ -1501,6 +1501,42 @@ namespace Core.Helpers.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Automatic.
+        /// </summary>
+        public static string QualityAuto {
+            get {
+                return ResourceManager.GetString("QualityAuto", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to High.
+        /// </summary>
+        public static string QualityHigh {
+            get {
+                return ResourceManager.GetString("QualityHigh", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Maximum.
+        /// </summary>
+        public static string QualityMaximum {
+            get {
+                return ResourceManager.GetString("QualityMaximum", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Medium.
+        /// </summary>
+        public static string QualityMiddle {
+            get {
+                return ResourceManager.GetString("QualityMiddle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Rate.
         /// </summary>
         public static string Rate {
@@ -2019,6 +2055,15 @@ namespace Core.Helpers.Localization {
         public static string VideoBuffering {
             get {
                 return ResourceManager.GetString("VideoBuffering", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Video quality.
+        /// </summary>
+        public static string VideoQuality {
+            get {
+                return ResourceManager.GetString("VideoQuality", resourceCulture);
             }
         }
         
