@@ -1,9 +1,10 @@
 // Stands in for the Android Support libraries' views of Mono.Android's bindings (V4.View, V4.Widget,
 // V7.Widget, V7.Preferences). A RecyclerView lays out all its adapter's items (creates and binds a
 // holder for each) in a layout pass on the main thread after the adapter, layout manager or data
-// change; a ViewPager instantiates the current page and its neighbours. A preference persists its
-// value in the default shared preferences under its key. No touch arrives, so drag helpers and
-// gesture detectors stay idle.
+// change, and gives its items the layout params of its layout manager's kind; a popup menu keeps
+// the items added to it and hands an item picked from it to its listener; a ViewPager instantiates
+// the current page and its neighbours. A preference persists its value in the default shared
+// preferences under its key. No touch arrives, so drag helpers and gesture detectors stay idle.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -356,16 +357,32 @@ namespace Android.Support.V7.Widget
     {
         public PopupMenu(Context context, View anchor, int gravity)
         {
-            Menu = new Android.Views.Menu(context);
+            Menu = new Android.Views.Menu(context) { ItemPicked = OnItemPicked };
         }
+
+        /// <summary>The popup menu on screen: the last one shown, until an item is picked from it.</summary>
+        public static PopupMenu Shown { get; private set; }
 
         public IMenu Menu { get; }
 
-        /// <summary>Raised when the user picks an item; nobody picks here.</summary>
+        /// <summary>Raised when an item is picked (Menu.PerformIdentifierAction, as a tap on it).</summary>
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
 
         public void Show()
         {
+            Shown = this;
+        }
+
+        /// <summary>A pick closes the menu and goes to the listener; without one it is not handled.</summary>
+        private bool OnItemPicked(IMenuItem item)
+        {
+            if (Shown == this)
+                Shown = null;
+            if (MenuItemClick == null)
+                return false;
+            var args = new MenuItemClickEventArgs(true, item);
+            MenuItemClick(this, args);
+            return args.Handled;
         }
 
         public class MenuItemClickEventArgs : EventArgs
@@ -402,6 +419,8 @@ namespace Android.Support.V7.Widget
         public GridLayoutManager(Context context, int spanCount) : base(context)
         {
         }
+
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height) => new LayoutParams(width, height);
 
         public class LayoutParams : RecyclerView.LayoutParams
         {
@@ -453,7 +472,9 @@ namespace Android.Support.V7.Widget
         public int GetChildAdapterPosition(View child) =>
             _holders.FirstOrDefault(h => h.ItemView == child)?.LayoutPosition ?? NoPosition;
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height) => new LayoutParams(width, height);
+        /// <summary>An item's layout params are its layout manager's kind, as on Android.</summary>
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height) =>
+            _layoutManager?.GenerateLayoutParams(width, height) ?? throw new Java.Lang.IllegalStateException("RecyclerView has no LayoutManager");
 
         internal void RequestLayoutPass()
         {
@@ -519,6 +540,8 @@ namespace Android.Support.V7.Widget
         public abstract class LayoutManager : Java.Lang.Object
         {
             internal RecyclerView Owner { get; set; }
+
+            internal virtual ViewGroup.LayoutParams GenerateLayoutParams(int width, int height) => new LayoutParams(width, height);
         }
 
         public abstract class OnScrollListener : Java.Lang.Object

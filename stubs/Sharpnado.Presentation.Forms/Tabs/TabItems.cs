@@ -3,8 +3,9 @@
 // IconSize=22 and IsTextVisible=False; each BottomTabItem sets IconImageSource (and one its own
 // GestureRecognizers); the TabButton sets ButtonHeightRequest, IconImageSource, TapCommand and
 // IsVisible, and its IsEnabled is set from code. The project's ServerTabItem derives from TabItem.
-// A tap on a tab selects it in its TabHostView; a tap on the TabButton runs TapCommand instead,
-// since a TabButton is never selected and is not counted in the host's SelectedIndex.
+// A tap on a tab selects it in its TabHostView (that handling is added with the tab to the host,
+// after the tab's own recognizers); a tap on the TabButton runs TapCommand instead, since a
+// TabButton is never selected and is not counted in the host's SelectedIndex.
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -24,15 +25,16 @@ namespace Sharpnado.Presentation.Forms.CustomViews.Tabs
                     tab.Host?.OnTabSelected(tab);
             });
 
+        private readonly TapGestureRecognizer _tap = new TapGestureRecognizer();
+        private TabHostView _host;
+
         protected TabItem()
         {
-            var tap = new TapGestureRecognizer();
-            tap.Tapped += (s, e) =>
+            _tap.Tapped += (s, e) =>
             {
                 if (IsEnabled)
                     OnTapped();
             };
-            GestureRecognizers.Add(tap);
         }
 
         public Color SelectedTabColor
@@ -47,8 +49,21 @@ namespace Sharpnado.Presentation.Forms.CustomViews.Tabs
             set => SetValue(IsSelectedProperty, value);
         }
 
-        /// <summary>The TabHostView whose Tabs hold this item, if any.</summary>
-        internal TabHostView Host { get; set; }
+        /// <summary>
+        /// The TabHostView whose Tabs hold this item, if any. The tab's tap handling comes with it,
+        /// after the tab's own recognizers, as the library adds it when the tab is added.
+        /// </summary>
+        internal TabHostView Host
+        {
+            get => _host;
+            set
+            {
+                GestureRecognizers.Remove(_tap);
+                if (value != null)
+                    GestureRecognizers.Add(_tap);
+                _host = value;
+            }
+        }
 
         internal virtual bool IsSelectable => true;
 

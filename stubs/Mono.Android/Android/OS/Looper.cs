@@ -66,7 +66,7 @@ namespace Android.OS
 
         /// <summary>
         /// An exception a posted item lets through would end the app on Android; here it is
-        /// logged as the runtime logs it, and the loop goes on with the next item.
+        /// logged as the runtime logs it, also on standard error, and the loop goes on with the next item.
         /// </summary>
         private void Loop()
         {
@@ -80,6 +80,7 @@ namespace Android.OS
                 catch (System.Exception e)
                 {
                     Android.Util.Log.Error("AndroidRuntime", "FATAL EXCEPTION: main\n" + e);
+                    Console.Error.WriteLine("E/AndroidRuntime: FATAL EXCEPTION: main\n" + e);
                 }
             }
         }

@@ -1,5 +1,7 @@
 // Stands in for Android.Views' menus of Mono.Android: a menu keeps its items as added or inflated
-// from the app's menu XML (id, title, checked, visible); a submenu's items join the menu itself.
+// from the app's menu XML (id, title, checked, visible); a submenu's items join the menu itself. An
+// item picked by its id goes to the menu's owner (a popup menu's listener).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -15,6 +17,7 @@ namespace Android.Views
         IMenuItem GetItem(int index);
         int Size();
         void Clear();
+        bool PerformIdentifierAction(int id, int flags);
     }
 
     public interface IMenuItem : Android.Runtime.IJavaObject
@@ -35,6 +38,9 @@ namespace Android.Views
         {
         }
 
+        /// <summary>Where a picked item goes: the owner's listener, which says if it handled it.</summary>
+        internal Func<IMenuItem, bool> ItemPicked { get; set; }
+
         /// <summary>Items stay sorted by order, equal orders in the order they were added.</summary>
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
@@ -52,6 +58,13 @@ namespace Android.Views
         public int Size() => _items.Count;
 
         public void Clear() => _items.Clear();
+
+        /// <summary>Picks the item with this id as a tap on it does; false when there is none or nobody handles it.</summary>
+        public bool PerformIdentifierAction(int id, int flags)
+        {
+            var item = FindItem(id);
+            return item != null && ItemPicked != null && ItemPicked(item);
+        }
 
         private sealed class Item : Java.Lang.Object, IMenuItem
         {

@@ -75,6 +75,17 @@ namespace Android.Views
             return click != null;
         }
 
+        /// <summary>Raises LongClick as a long press on the view would; false when nothing handles it.</summary>
+        public virtual bool PerformLongClick()
+        {
+            var longClick = LongClick;
+            if (longClick == null)
+                return false;
+            var args = new LongClickEventArgs(true);
+            longClick(this, args);
+            return args.Handled;
+        }
+
         public Context Context { get; }
 
         public Resources Resources => Context?.Resources ?? Resources.App;
