@@ -207,11 +207,10 @@ namespace Brirarel.Tests
                 var moved = await WaitForPtzAsync(state => (double)state.Attribute("Pan") != 0);
                 Assert.Equal((15.0, 4.25), ((double)moved.Attribute("Pan"), (double)moved.Attribute("Tilt")));
 
+                var shown = PopupMenu.Shown;
                 await OnMainThreadAsync(() => activity.FindViewById<View>(Resource.Id.button_ptz_presets).PerformClick());
-                // Nobody picks from a menu on the stand-in: the pick's handler is the presenter's.
-                var fragment = Field(activity, "_toolbarFragment");
-                var presenter = Field(fragment, "_presenter");
-                presenter.GetType().GetMethod("OnGoToPreset").Invoke(presenter, new object[] { 1 });
+                await WaitForAsync(() => PopupMenu.Shown != shown, "the presets menu");
+                await OnMainThreadAsync(() => PopupMenu.Shown.Menu.PerformIdentifierAction(PopupMenu.Shown.Menu.GetItem(1).ItemId, 0));
                 var preset = await WaitForPtzAsync(state => (string)state.Attribute("Preset") != string.Empty);
                 Assert.Equal(("Lobby", 40.0, 1.5), ((string)preset.Attribute("Preset"), (double)preset.Attribute("Pan"), (double)preset.Attribute("Zoom")));
             }

@@ -55,7 +55,7 @@ namespace Brirarel.Tests
 
         // Job A11/A12: after the connect the monitoring tab shows the server's current view as the
         // native grid, and every camera's cell shows frames from the stand-in's live stream, one
-        // after another (MultipictureTests covers the list view and its frame receiver alone).
+        // after another (MultipictureTests covers a view of the List grid).
         [Fact]
         public Task TheMonitoringTabsCellsShowTheCamerasLiveFrames() => RunAsync(nameof(MonitoringFramesAsync));
 
@@ -227,17 +227,52 @@ namespace Brirarel.Tests
             Assert.Equal(parking.ChannelId, stored.Cameras[0]);
         }
 
+        // Back from the search tab, a tap on the monitoring tab only selects it: the views panel
+        // stays as it was. A second tap on the monitoring tab shows or hides the panel.
+        [Fact]
+        public Task OnlyASecondTapOnTheMonitoringTabTogglesTheViewsPanel() => RunAsync(nameof(TapTabsAsync));
+
+        public static async Task TapTabsAsync()
+        {
+            await using var videoServer = VideoServerHost.Start();
+            var main = await ConnectedMainPageAsync(videoServer);
+            var monitoring = (VideoMonitoringVm)Tab<VideoMonitoringView>(main).BindingContext;
+            var tabs = (MainTabbedVm)main.BindingContext;
+            var monitoringTab = main.FindByName<BottomTabItem>("VideoMonitoringTabButton");
+            var searchTab = ((Grid)monitoringTab.Parent).Children[1];
+            var panel = monitoring.IsViewsPanelVisible;
+
+            await OnMainThreadAsync(() => Tap(searchTab));
+            await UntilAsync(() => tabs.SelectedTabIndex == 1 ? tabs : null);
+            await OnMainThreadAsync(() => Tap(monitoringTab));
+            await UntilAsync(() => tabs.SelectedTabIndex == 0 ? tabs : null);
+            Assert.Equal(panel, monitoring.IsViewsPanelVisible);
+
+            await OnMainThreadAsync(() => Tap(monitoringTab));
+            Assert.Equal(!panel, monitoring.IsViewsPanelVisible);
+        }
+
+        /// <summary>A tap as Forms hands it to a view: to its tap recognizers, in their order.</summary>
+        private static void Tap(Xamarin.Forms.View view)
+        {
+            var sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                sendTapped.Invoke(tap, new object[] { view });
+        }
+
         public static async Task FirstStartAsync()
         {
             StartTheApp();
             await PageOnScreenAsync(page => page is Core.Helpers.GUI.Agreement.MetricaAgreementPage);
         }
 
-        /// <summary>A first start answers the agreement; the job then runs on a later start.</summary>
-        private static async Task RunAsync(string job)
+        private static Task RunAsync(string job) => RunAsync(typeof(MonitoringJobsTests), job);
+
+        /// <summary>A first start answers the agreement; the job (of the tests' class) then runs on a later start.</summary>
+        internal static async Task RunAsync(Type tests, string job)
         {
             await InNewProcessStateAsync(nameof(FirstStartAsync));
-            await InNewProcessStateAsync(job);
+            await HostStart.InNewProcessStateAsync(tests, job);
         }
 
         /// <summary>Starts the app with a stored auto-connect server; the main page once it opens.</summary>
