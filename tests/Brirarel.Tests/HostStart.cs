@@ -2,6 +2,7 @@ extern alias android;
 
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading.Tasks;
@@ -57,6 +58,13 @@ namespace Brirarel.Tests
             }
             throw new Xunit.Sdk.XunitException($"Page on screen: {shown?.GetType().Name ?? "none"}");
         }
+
+        /// <summary>The view model of the dialog view of that type on top of the app's modal stack, once it is shown.</summary>
+        public static Task<TVm> DialogAsync<TDialog, TVm>() where TDialog : View where TVm : class => UntilAsync(() =>
+        {
+            var top = (Application.Current as App)?.MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
+            return (top?.Content as Layout<View>)?.Children.OfType<TDialog>().FirstOrDefault()?.BindingContext as TVm;
+        });
 
         /// <summary>What found gives on the main thread, once it gives something.</summary>
         public static async Task<T> UntilAsync<T>(Func<T> found) where T : class

@@ -270,11 +270,7 @@ namespace Brirarel.Tests
         private static async Task ChooseFilterAsync(object notificationsVm, string item)
         {
             await OnMainThreadAsync(() => ((System.Windows.Input.ICommand)notificationsVm.GetType().GetProperty("ShowFiltersCommand").GetValue(notificationsVm)).Execute(null));
-            var menu = await UntilAsync(() =>
-            {
-                var top = ((App)Application.Current).MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
-                return (top?.Content as Layout<View>)?.Children.OfType<MenuDialogView>().FirstOrDefault()?.BindingContext as MenuDialogVm;
-            });
+            var menu = await DialogAsync<MenuDialogView, MenuDialogVm>();
             await OnMainThreadAsync(() => menu.SelectMenuActionCommand.Execute(menu.MenuItems.Single(i => i.Text == item)));
         }
 

@@ -101,7 +101,7 @@ namespace Brirarel.Tests
             var editor = (SelfManagedServerEditorVm)(await PageOnScreenAsync(p => p is SelfManagedServerEditorPage)).BindingContext;
             await OnMainThreadAsync(() => FillEditor(editor, videoServer, "0perator"));
 
-            var dialog = await DialogAsync();
+            var dialog = await DialogAsync<MessageDialogView, MessageDialogVm>();
             Assert.Equal(ServerConnectionState.AuthenticationError.GetLocalizedDescription(), dialog.Message);
             Assert.Empty(StoredServers());
             Assert.Null(App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer);
@@ -121,7 +121,7 @@ namespace Brirarel.Tests
             var item = await UntilAsync(() => list.Servers.SingleOrDefault());
 
             await OnMainThreadAsync(() => list.RemoveServerCommand.Execute(item));
-            var confirm = await DialogAsync();
+            var confirm = await DialogAsync<MessageDialogView, MessageDialogVm>();
             Assert.True(confirm.IsYesNoStyle);
             await OnMainThreadAsync(() => confirm.YesCommand.Execute(null));
 
@@ -353,13 +353,6 @@ namespace Brirarel.Tests
             StartTheApp();
             return (ServersListVm)(await PageOnScreenAsync(p => p is ServersManagementPage)).BindingContext;
         }
-
-        /// <summary>The message dialog on top of the app's modal stack, once it is shown.</summary>
-        private static Task<MessageDialogVm> DialogAsync() => UntilAsync(() =>
-        {
-            var top = (Application.Current as App)?.MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
-            return (top?.Content as Layout<View>)?.Children.OfType<MessageDialogView>().FirstOrDefault()?.BindingContext as MessageDialogVm;
-        });
 
         private static Task InNewProcessStateAsync(string method) => HostStart.InNewProcessStateAsync(typeof(ServerListJobsTests), method);
     }

@@ -143,8 +143,7 @@ namespace Brirarel.Tests
             async Task PickAsync(string language, string title)
             {
                 await OnMainThreadAsync(() => ((ApplicationSettingsVm)page.BindingContext).SelectLanguageCommand.Execute(null));
-                var dialog = await UntilAsync(() => ((Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() as ContentPage)?.Content as Layout<Xamarin.Forms.View>)
-                    ?.Children.OfType<RadioButtonDialog>().FirstOrDefault()?.BindingContext as RadioButtonDialogVm);
+                var dialog = await DialogAsync<RadioButtonDialog, RadioButtonDialogVm>();
                 await OnMainThreadAsync(() => dialog.SelectItemCommand.Execute(dialog.SettingsItems.Single(i => i.Text == language)));
                 await UntilAsync(() => page.Title == title ? page : null);
             }
@@ -307,13 +306,7 @@ namespace Brirarel.Tests
             var video = (VideoSettingsVm)(await PageOnScreenAsync(p => p is VideoSettingsPage)).BindingContext;
 
             await OnMainThreadAsync(() => video.ResetSettingsCommand.Execute(null));
-            MessageDialogVm confirm = null;
-            await WaitAsync(() =>
-            {
-                OnMainThreadAsync(() => confirm = ((Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() as ContentPage)?.Content as Layout<Xamarin.Forms.View>)
-                    ?.Children.OfType<MessageDialogView>().FirstOrDefault()?.BindingContext as MessageDialogVm).Wait();
-                return confirm != null;
-            });
+            var confirm = await DialogAsync<MessageDialogView, MessageDialogVm>();
             var before = requests.Text().Length;
             await OnMainThreadAsync(() => confirm.YesCommand.Execute(null));
             await OnMainThreadAsync(() => Application.Current.MainPage.SendBackButtonPressed());

@@ -182,11 +182,7 @@ namespace Brirarel.Tests
             var list = page.FindByName<SmartAssistantChatView>("SmartAssistantChatView").FindByName<MessagesListView>("MessagesView");
 
             await OnMainThreadAsync(() => chat.ShowChatMenuCommand.Execute(null));
-            var menu = await UntilAsync(() =>
-            {
-                var top = ((App)Application.Current).MainPage?.Navigation.ModalStack.LastOrDefault() as ContentPage;
-                return (top?.Content as Layout<Xamarin.Forms.View>)?.Children.OfType<MenuDialogView>().FirstOrDefault()?.BindingContext as MenuDialogVm;
-            });
+            var menu = await DialogAsync<MenuDialogView, MenuDialogVm>();
             await OnMainThreadAsync(() => menu.SelectMenuActionCommand.Execute(menu.MenuItems.Single(i => i.Text == LocalizationResource.ClearMessagesHistory)));
 
             await UntilAsync(() => chat.Messages.Count == 0 ? chat : null);
