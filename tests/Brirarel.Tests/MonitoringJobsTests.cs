@@ -278,21 +278,32 @@ namespace Brirarel.Tests
         /// <summary>Starts the app with a stored auto-connect server; the main page once it opens.</summary>
         internal static async Task<MainTabbedPage> ConnectedMainPageAsync(VideoServerHost videoServer)
         {
+            StoreServer(videoServer);
+            StartTheApp();
+            return (MainTabbedPage)await PageOnScreenAsync(p => p is MainTabbedPage);
+        }
+
+        /// <summary>Stores the stand-in as the operator's server, the auto-connect one unless told.</summary>
+        internal static SelfManagedServer StoreServer(VideoServerHost videoServer, bool isPushActive = false, bool isAutoConnect = true)
+        {
             var server = new SelfManagedServer
             {
                 IpAddress = videoServer.Url,
                 Name = "Office",
                 User = "operator",
                 Password = Md5Hash.GetMd5Hash("operator"),
+                IsPushNotificationActive = isPushActive,
                 ServersStorageId = Guid.NewGuid()
             };
             new ServersStorage(android::Manager.AndroidApplicationManager.Log).SaveServer(server);
-            var settings = new AppSettingsManager();
-            var appSettings = settings.GetSettings();
-            appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
-            settings.SaveSettings(appSettings);
-            StartTheApp();
-            return (MainTabbedPage)await PageOnScreenAsync(p => p is MainTabbedPage);
+            if (isAutoConnect)
+            {
+                var settings = new AppSettingsManager();
+                var appSettings = settings.GetSettings();
+                appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
+                settings.SaveSettings(appSettings);
+            }
+            return server;
         }
 
         internal static T Tab<T>(MainTabbedPage main) where T : Xamarin.Forms.View =>

@@ -234,21 +234,7 @@ namespace Brirarel.Tests
         /// <summary>Stores the stand-in as the auto-connect server, starts the app and waits for the main page.</summary>
         private static async Task<Guid> ConnectAsync(VideoServerHost videoServer, bool isPushActive)
         {
-            var server = new SelfManagedServer
-            {
-                IpAddress = videoServer.Url,
-                Name = "Office",
-                User = "operator",
-                Password = Md5Hash.GetMd5Hash("operator"),
-                IsPushNotificationActive = isPushActive,
-                ServersStorageId = Guid.NewGuid()
-            };
-            new ServersStorage(android::Manager.AndroidApplicationManager.Log).SaveServer(server);
-            var settings = new AppSettingsManager();
-            var appSettings = settings.GetSettings();
-            appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
-            settings.SaveSettings(appSettings);
-
+            MonitoringJobsTests.StoreServer(videoServer, isPushActive);
             StartTheApp();
             await PageOnScreenAsync(p => p is MainTabbedPage);
             return App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer.ServerConfig.ServerId;

@@ -116,7 +116,7 @@ namespace Brirarel.Tests
         public static async Task DeleteAsync()
         {
             await using var videoServer = VideoServerHost.Start();
-            StoreServer(videoServer, false);
+            MonitoringJobsTests.StoreServer(videoServer, true, false);
             var list = await ServerListAsync();
             var item = await UntilAsync(() => list.Servers.SingleOrDefault());
 
@@ -136,7 +136,7 @@ namespace Brirarel.Tests
         public static async Task EditNameAsync()
         {
             await using var videoServer = VideoServerHost.Start();
-            var server = StoreServer(videoServer, false);
+            var server = MonitoringJobsTests.StoreServer(videoServer, true, false);
             var list = await ServerListAsync();
             var item = await UntilAsync(() => list.Servers.SingleOrDefault());
 
@@ -162,7 +162,7 @@ namespace Brirarel.Tests
         public static async Task AutoConnectAsync()
         {
             await using var videoServer = VideoServerHost.Start();
-            var server = StoreServer(videoServer, true);
+            var server = MonitoringJobsTests.StoreServer(videoServer, true);
             StartTheApp();
 
             await PageOnScreenAsync(p => p is MainTabbedPage);
@@ -319,28 +319,6 @@ namespace Brirarel.Tests
             editor.UserName = "operator";
             editor.Password = password;
             editor.SaveServerCommand.Execute(null);
-        }
-
-        private static SelfManagedServer StoreServer(VideoServerHost videoServer, bool isAutoConnect)
-        {
-            var server = new SelfManagedServer
-            {
-                IpAddress = videoServer.Url,
-                Name = "Office",
-                User = "operator",
-                Password = Md5Hash.GetMd5Hash("operator"),
-                IsPushNotificationActive = true,
-                ServersStorageId = Guid.NewGuid()
-            };
-            new ServersStorage(AndroidLogger()).SaveServer(server);
-            if (isAutoConnect)
-            {
-                var settings = new AppSettingsManager();
-                var appSettings = settings.GetSettings();
-                appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
-                settings.SaveSettings(appSettings);
-            }
-            return server;
         }
 
         private static ILogger AndroidLogger() => android::Manager.AndroidApplicationManager.Log;

@@ -282,7 +282,7 @@ namespace Brirarel.Tests
         /// </summary>
         private static async Task<(MainTabbedVm, SmartAssistantChatVm)> OpenChatAsync(SmartAssistantHubHost hub, VideoServerHost videoServer)
         {
-            StoreAutoConnectServer(videoServer);
+            MonitoringJobsTests.StoreServer(videoServer);
             StartTheApp();
             var main = (MainTabbedVm)(await PageOnScreenAsync(p => p is MainTabbedPage)).BindingContext;
 
@@ -301,23 +301,6 @@ namespace Brirarel.Tests
             .Where(c => c.Method == "SendMessageToSmartAssistant")
             .Select(c => (string)System.Text.Json.Nodes.JsonNode.Parse(c.Arguments)[0]["Text"])
             .ToArray();
-
-        private static void StoreAutoConnectServer(VideoServerHost videoServer)
-        {
-            var server = new SelfManagedServer
-            {
-                IpAddress = videoServer.Url,
-                Name = "Office",
-                User = "operator",
-                Password = Md5Hash.GetMd5Hash("operator"),
-                ServersStorageId = Guid.NewGuid()
-            };
-            new ServersStorage(android::Manager.AndroidApplicationManager.Log).SaveServer(server);
-            var settings = new AppSettingsManager();
-            var appSettings = settings.GetSettings();
-            appSettings.AutoConnectionServerId = server.ServersStorageId.ToString();
-            settings.SaveSettings(appSettings);
-        }
 
         /// <summary>Runs a start in fresh copies of the assemblies, as a new process would.</summary>
         private static Task InNewProcessStateAsync(string method)
