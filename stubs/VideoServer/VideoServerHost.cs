@@ -351,10 +351,6 @@ namespace VideoServer
         }
 
         /// <summary>
-        /// The cloud account of the Basic authorization (e-mail and password as typed): the login
-        /// its servers know and their addresses, as JSON.
-        /// </summary>
-        /// <summary>
         /// The push service: the device's JSON (DeviceId, Token, ServersWithEnabledPushNotifications)
         /// replaces what it registered before.
         /// </summary>
@@ -373,6 +369,10 @@ namespace VideoServer
             await MediaStreams.Answer(context, 200, "OK");
         }
 
+        /// <summary>
+        /// The cloud account of the Basic authorization (e-mail and password as typed): the login
+        /// its servers know and their addresses, as JSON.
+        /// </summary>
         private Task CloudConnectionAsync(HttpContext context)
         {
             if (!Credentials.TryReadBasic(context.Request, out var email, out var password))

@@ -3,6 +3,7 @@ extern alias android;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -28,6 +29,7 @@ using AndroidApplication = Android.App.Application;
 using AndroidApplicationManager = android::Manager.AndroidApplicationManager;
 using FullscreenActivity = android::Brirarel.Controllers.FullscreenActivity;
 using FullscreenPresenter = android::Brirarel.Presenters.FullscreenPresenter;
+using McErrorDialog = android::Brirarel.UIControls.Dialogs.McErrorDialog;
 using OnFrameReceivedBroadcastReceiver = android::Brirarel.Util.OnFrameReceivedBroadcastReceiver;
 using Resource = android::Brirarel.Resource;
 using StreamTypesDialogFragment = android::Brirarel.UIControls.Dialogs.StreamTypesDialogFragment;
@@ -52,6 +54,8 @@ namespace Brirarel.Tests
         private static readonly Guid OpenTheGate = new Guid("156ff9b2-c92a-4bdc-8938-f10b74b4c54f");
         private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
         private static readonly Guid Warehouse = new Guid("3b6d3bf1-5662-4f25-b8c2-8ccfc156d9a1");
+        private static readonly Guid Backyard = new Guid("85346130-c684-4ad8-a9fb-2ac5552c4202");
+        private static readonly Guid AllCameras = new Guid("d7741780-52d8-459b-884e-ab962a5ba8cd");
 
         private VideoServerHost _videoServer;
 
@@ -216,6 +220,56 @@ namespace Brirarel.Tests
             finally
             {
                 await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // The live bar's quality button follows a swipe as the archive button does: guests, let
+        // connect from mobiles and see every archive here, may watch Parking live, not Entrance,
+        // so in the view of all cameras it hides on Entrance and shows again back on Parking.
+        [Fact]
+        public async Task TheQualityButtonFollowsTheLiveRightOfTheCameraSwipedTo()
+        {
+            await RestartVideoServerAsync(users => users.Replace("\"CanGetTranscodedVideoFromMobileServer\": false", "\"CanGetTranscodedVideoFromMobileServer\": true")
+                .Replace("\"Archive\": [ ]", "\"Archive\": [ \"*\" ]"), "users.json");
+            var activity = await StartFullscreenAsync("guest", "guest", Parking, view: AllCameras);
+            try
+            {
+                await WaitForAsync(() => Visible(activity, Resource.Id.button_quality), "the quality button on Parking");
+                var pager = (Android.Support.V4.View.ViewPager)Field(activity, "_pager");
+                await OnMainThreadAsync(() => pager.CurrentItem = 0);
+                await WaitForAsync(() => activity.Title == "Entrance" && !Visible(activity, Resource.Id.button_quality), "the quality button hidden on Entrance");
+                await OnMainThreadAsync(() => pager.CurrentItem = 1);
+                await WaitForAsync(() => activity.Title == "Parking" && Visible(activity, Resource.Id.button_quality), "the quality button back on Parking");
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
+        // A camera the connected server does not list (Backyard's channel is disabled) ends in
+        // the CameraNotFound dialog, with no crash on the way (the options menu is made after the
+        // activity resumes), and its OK finishes the activity.
+        [Fact]
+        public async Task ACameraTheServerDoesNotListShowsCameraNotFoundAndOkFinishes()
+        {
+            var crashes = new TextWriterTraceListener(new StringWriter());
+            Trace.Listeners.Add(crashes);
+            try
+            {
+                var activity = await StartFullscreenAsync("root", string.Empty, Backyard);
+                Android.App.Dialog dialog = null;
+                await WaitForAsync(() => (dialog = (activity.SupportFragmentManager.FindFragmentByTag("insignificant_tag") as McErrorDialog)?.Dialog) != null,
+                    "the error dialog");
+                Assert.Equal(LocalizationResource.CameraNotFound, dialog.FindViewById<TextView>(Android.Resource.Id.Message).Text);
+                await OnMainThreadAsync(() => dialog.FindViewById<View>(Android.Resource.Id.Button1).PerformClick());
+                Assert.True(activity.IsFinishing);
+                crashes.Flush();
+                Assert.DoesNotContain("FullscreenActivity", crashes.Writer.ToString());
+            }
+            finally
+            {
+                Trace.Listeners.Remove(crashes);
             }
         }
 
@@ -452,9 +506,9 @@ namespace Brirarel.Tests
         }
 
         /// <summary>
-        /// The stand-in again, on a copy of its data with channels.json changed.
+        /// The stand-in again, on a copy of its data with channels.json (or another file) changed.
         /// </summary>
-        private async Task RestartVideoServerAsync(Func<string, string> changeChannels)
+        private async Task RestartVideoServerAsync(Func<string, string> changeChannels, string changed = "channels.json")
         {
             await _videoServer.DisposeAsync();
             var data = Path.Combine(DataFolder, "server");
@@ -464,12 +518,12 @@ namespace Brirarel.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
-            var channels = Path.Combine(data, "channels.json");
+            var channels = Path.Combine(data, changed);
             File.WriteAllText(channels, changeChannels(File.ReadAllText(channels)));
             _videoServer = VideoServerHost.Start(data);
         }
 
-        private async Task<FullscreenActivity> StartFullscreenAsync(string user, string password, Guid camera, DateTime? archiveTime = null)
+        private async Task<FullscreenActivity> StartFullscreenAsync(string user, string password, Guid camera, DateTime? archiveTime = null, Guid? view = null)
         {
             var server = new SelfManagedServer
             {
@@ -485,6 +539,8 @@ namespace Brirarel.Tests
             var intent = new Intent(context, typeof(FullscreenActivity));
             intent.PutExtra(FullscreenActivity.ServerIdBundleKey, server.ServersStorageId.ToString());
             intent.PutExtra(FullscreenActivity.CameraIdBundleKey, camera.ToString());
+            if (view.HasValue)
+                intent.PutExtra(FullscreenActivity.ViewIdBundleKey, view.Value.ToString());
             if (archiveTime.HasValue)
                 intent.PutExtra(FullscreenActivity.ArchiveTimestampBundleKey, archiveTime.Value.ToBinary());
             context.StartActivity(intent);

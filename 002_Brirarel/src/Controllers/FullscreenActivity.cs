@@ -521,6 +521,8 @@ namespace Brirarel.Controllers
 
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
+            if (_errorOccured)
+                return base.OnCreateOptionsMenu(menu);
             var resourceId = _presenter.CurrentMode == VideoModeTypes.Archive
 	            ? Resource.Menu.fullscreen_archive_menu
 	            : Resource.Menu.fullscreen_realtime_menu;
@@ -603,6 +605,11 @@ namespace Brirarel.Controllers
 
         public override void OnBackPressed()
         {
+	        if (_errorOccured)
+	        {
+		        base.OnBackPressed();
+		        return;
+	        }
 	        if (_presenter.CurrentMode == VideoModeTypes.Ptz)
 	        {
 		        _presenter.OnSwitchMode(VideoModeTypes.RealtimeVideo);
@@ -671,9 +678,9 @@ namespace Brirarel.Controllers
 
 			var server = GetServer(serverIdParsed, senderIdParsed);
 
-			// _errorOccured makes OnPause and OnResume skip player work, since views and the
-			// presenter are never built on this path. _presenter stays null, so OnPostCreate
-			// returns early.
+			// _errorOccured makes OnPause and OnResume skip player work, and the options menu and
+			// back skip the presenter, since views and the presenter are never built on this path.
+			// _presenter stays null, so OnPostCreate returns early.
 			if (server == null)
 			{
 				ShowErrorDialog(LocalizationResource.ServerNotFound, true);

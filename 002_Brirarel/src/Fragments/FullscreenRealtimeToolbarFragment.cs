@@ -42,12 +42,13 @@ namespace Brirarel.Fragments
 		}
 
 		/// <summary>
-		/// The archive button follows the camera; the screenshot, PTZ and scenario buttons are set
-		/// again with the new camera's stream.
+		/// The archive and quality buttons follow the camera; the screenshot, PTZ and scenario buttons
+		/// are set again with the new camera's stream.
 		/// </summary>
 		public void OnSwitchChannel(Channel channel, IServer currentServer)
 		{
 			SetToolbarButtonVisibility(ToolbarButtonType.Archive, channel != null && channel.IsArchiveEnabled);
+			SetToolbarButtonVisibility(ToolbarButtonType.Quality, channel != null && channel.AllowedRealtime);
 		}
 
 		private void AddButton(View view, int buttonId, ToolbarButtonType type, string visibilityKey, Action onClick)

@@ -371,6 +371,9 @@ namespace Android.Support.V7.App
         public class Builder : Java.Lang.Object
         {
             private readonly Context _context;
+            private string _message;
+            private string _positiveText;
+            private EventHandler<DialogClickEventArgs> _positive;
 
             public Builder(Context context)
             {
@@ -379,12 +382,40 @@ namespace Android.Support.V7.App
 
             public Builder SetTitle(string title) => this;
 
-            public Builder SetMessage(string message) => this;
+            public Builder SetMessage(string message)
+            {
+                _message = message;
+                return this;
+            }
 
-            /// <summary>The button is one the user would press; nobody presses it here.</summary>
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                (_positiveText, _positive) = (text, handler);
+                return this;
+            }
 
-            public AlertDialog Create() => new AlertDialog(_context);
+            /// <summary>
+            /// The message shows as android.R.id.message; the positive button, android.R.id.button1,
+            /// tells its handler and closes the dialog.
+            /// </summary>
+            public AlertDialog Create()
+            {
+                var dialog = new AlertDialog(_context);
+                var layout = new LinearLayout(_context);
+                layout.AddView(new TextView(_context) { Id = Android.Resource.Id.Message, Text = _message });
+                if (_positive != null)
+                {
+                    var button = new Button(_context) { Id = Android.Resource.Id.Button1, Text = _positiveText };
+                    button.Click += (sender, args) =>
+                    {
+                        _positive(dialog, new DialogClickEventArgs(-1));
+                        dialog.Dismiss();
+                    };
+                    layout.AddView(button);
+                }
+                dialog.SetContentView(layout);
+                return dialog;
+            }
         }
     }
 }

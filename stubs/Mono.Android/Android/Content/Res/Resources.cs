@@ -120,6 +120,8 @@ namespace Android
         public sealed class Id
         {
             public const int Content = 0x01020002;
+            public const int Message = 0x0102000b;
+            public const int Button1 = 0x01020019;
             public const int Home = 0x0102002c;
         }
     }
