@@ -508,7 +508,7 @@ namespace Brirarel.Tests
         /// <summary>
         /// The stand-in again, on a copy of its data with channels.json (or another file) changed.
         /// </summary>
-        private async Task RestartVideoServerAsync(Func<string, string> changeChannels, string changed = "channels.json")
+        private async Task RestartVideoServerAsync(Func<string, string> change, string changedFile = "channels.json")
         {
             await _videoServer.DisposeAsync();
             var data = Path.Combine(DataFolder, "server");
@@ -518,8 +518,8 @@ namespace Brirarel.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
-            var channels = Path.Combine(data, changed);
-            File.WriteAllText(channels, changeChannels(File.ReadAllText(channels)));
+            var changed = Path.Combine(data, changedFile);
+            File.WriteAllText(changed, change(File.ReadAllText(changed)));
             _videoServer = VideoServerHost.Start(data);
         }
 
