@@ -78,6 +78,7 @@ namespace Common.Sound
                 // Stop disposes the decoding strategy. Pause does not, and keeps it for resuming.
                 DecodingStrategy.Dispose();
                 IsStarted = false;
+                _isConfigured = false;
             }
         }
 
