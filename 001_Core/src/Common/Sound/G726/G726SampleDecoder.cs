@@ -93,7 +93,7 @@ namespace Common.Sound.G726
             var anexp = (short)(Quan(anmag, Power2, 15) - 6);
             var anmant = (short)((anmag == 0) ? 32 : ((anexp >= 0) ? (anmag >> anexp) : (anmag << -anexp)));
             var wanexp = (short)(anexp + ((srn >> 6) & 0xF) - 13);
-            var wanmant = (short)((anmant * (srn & 0x3F)) >> 4);
+            var wanmant = (short)((anmant * (srn & 0x3F) + 0x30) >> 4);
             var retval = (short)((wanexp >= 0) ? ((wanmant << wanexp) & 0x7FFF) : (wanmant >> -wanexp));
 
             if ((an ^ srn) >= 0)
