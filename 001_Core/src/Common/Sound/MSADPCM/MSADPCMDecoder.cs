@@ -82,7 +82,7 @@ namespace Common.Sound.MSADPCM
             // plus the two header samples. Example: a mono block of 256 bytes gives 249 * 8 / 4 +
             // 2 = 500 samples and 1000 output bytes.
             int sampleCnt = ((blockSize - (7 * channelCount)) * 8 / (WBitsPerSample * channelCount)) + 2;
-            int decodedOffset = sampleCnt;
+            int decodedOffset = sampleCnt * 2;
             int ptr = encodedOffset;
             int decodedPtr = 0;
             byte[] decoded = new byte[sampleCnt * 2 * channelCount];
@@ -130,17 +130,17 @@ namespace Common.Sound.MSADPCM
             decoded[decodedPtr++] = (byte)(val & 0xff);
             decoded[decodedPtr++] = (byte)(val >> 8);
 
-            val = (short)(state[0].Sample1 >> 1);
+            val = state[0].Sample1;
             decoded[decodedPtr++] = (byte)((val >> 1) & 0xff);
             decoded[decodedPtr++] = (byte)((val >> 1) >> 8);
 
             if (2 == channelCount)
             {
-                val = (short)(state[1].Sample2 >> 1);
+                val = state[1].Sample2;
                 decoded[decodedOffset++] = (byte)((val >> 1) & 0xff);
                 decoded[decodedOffset++] = (byte)((val >> 1) >> 8);
 
-                val = (short)(state[1].Sample1 >> 1);
+                val = state[1].Sample1;
                 decoded[decodedOffset++] = (byte)((val >> 1) & 0xff);
                 decoded[decodedOffset++] = (byte)((val >> 1) >> 8);
             }
