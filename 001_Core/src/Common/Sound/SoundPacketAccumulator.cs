@@ -109,6 +109,9 @@ namespace Common.Sound
                 var sample = _queue.Dequeue();
                 var buffer = sample.Data.Buffer;
 
+                if (currentBufferOffset + buffer.Length > currentBuffer.Length)
+                    Array.Resize(ref currentBuffer, Math.Max(currentBuffer.Length * 2, currentBufferOffset + buffer.Length));
+
                 Buffer.BlockCopy(buffer, 0, currentBuffer, currentBufferOffset, buffer.Length);
                 currentBufferOffset = currentBufferOffset + buffer.Length;
                 currentDuration += GetSoundPacketDuration(buffer.Length);
