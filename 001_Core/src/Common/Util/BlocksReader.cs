@@ -118,9 +118,9 @@ namespace Common.Util
                         _finalBuff = new byte[_iGranularity];
                     }
                     BlockCopy(_innerBuff, 0, _finalBuff, 0, _tailSize);
-                    // Assumes _finalBuff is exactly one block long. A longer buffer left by
-                    // ProcessData would copy more than the block needs.
-                    var procSize = (_finalBuff.Length - _tailSize);
+                    // Only the rest of one block is taken from the input, even when _finalBuff
+                    // is longer after ProcessData.
+                    var procSize = (_iGranularity - _tailSize);
                     BlockCopy(buffer, offset, _finalBuff, _tailSize, procSize);
                     _tailSize = 0;
                     offset += procSize;
