@@ -406,6 +406,11 @@ namespace Common.Util
             waitHandle = null;
             lock (SyncObj)
             {
+                if (_isDisposed)
+                {
+                    return result;
+                }
+
                 if (_Count > 0)
                 {
                     result = new List<T>();
