@@ -215,6 +215,8 @@ namespace Core.Helpers.ArchiveTimeline.Presenter
         private Task CreateNewLoadFragmentsTask(Guid newTaskId,
                                                 LoadFragmentsTaskType taskType)
         {
+            var tokenSource = _tokenSource;
+
             return Task.Factory.StartNew(async () =>
             {
                 try
@@ -259,7 +261,7 @@ namespace Core.Helpers.ArchiveTimeline.Presenter
                                 {
                                     var fragmentsFromCache = await _fragmentsCache.GetFragmentsForTimeIntervalAsync(fromTime,
                                                                                                                     toTime,
-                                                                                                                    _tokenSource.Token);
+                                                                                                                    tokenSource.Token);
                                     // Cached fragments are shown at once, then refreshed from the
                                     // server and shown again.
                                     OnFragmentsLoaded(fragmentsFromCache, newTaskId);
@@ -273,7 +275,7 @@ namespace Core.Helpers.ArchiveTimeline.Presenter
                                     //обновляем фрагменты после обновления кеша
                                     fragmentsFromCache = await _fragmentsCache.GetFragmentsForTimeIntervalAsync(fromTime,
                                                                                                                 toTime,
-                                                                                                                _tokenSource.Token);
+                                                                                                                tokenSource.Token);
                                     OnFragmentsLoaded(fragmentsFromCache, newTaskId);
                                 }
                             }
@@ -300,9 +302,9 @@ namespace Core.Helpers.ArchiveTimeline.Presenter
                 finally
                 {
                     _timelineView.ChangeLoadingIndicatorState(LoadingIndicatorState.Hidden);
-                    // Disposes whichever source is current at the time, which may belong to a
-                    // newer load; the catch in LoadAndShowFragmentsAsync tolerates that.
-                    _tokenSource.Dispose();
+                    // Disposes the source this load was started with; the catch in
+                    // LoadAndShowFragmentsAsync tolerates cancelling it afterwards.
+                    tokenSource.Dispose();
                 }
 
             },
