@@ -82,7 +82,7 @@ namespace Core.Helpers.GUI.Dialogs
                         await MainThread.InvokeOnMainThreadAsync(() => { RequestClose?.Invoke(new DialogParameters()); });
                     }
                 }
-                catch (OperationCanceledException)
+                catch (OperationCanceledException) when (_cancellationTokenSource.IsCancellationRequested)
                 {
                     // ignored
                 }
