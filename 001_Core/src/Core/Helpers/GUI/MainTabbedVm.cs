@@ -286,6 +286,12 @@ namespace Core.Helpers.GUI
         {
             NavigateTo(NavigationTabs.MonitoringTab);
 
+            IsSmartAssistantChatVisible = false;
+            if (SmartAssistantChatVm != null)
+            {
+                SmartAssistantChatVm.IsSpeechInputAllowed = false;
+            }
+
             _needReInitializeAssistant = true;
 
             InitializeSmartAssistant();
