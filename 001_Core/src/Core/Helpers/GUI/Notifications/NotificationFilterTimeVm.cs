@@ -128,16 +128,14 @@ namespace Core.Helpers.GUI.Notifications
                 DateTime? dateTimeFilterStart = null;
                 if (DateTimeStartSelected)
                 {
-                    // The time is folded into DateStart itself, so midnight plus 14:30 becomes
+                    // The time is added to DateStart, so midnight plus 14:30 becomes
                     // 14:30 of that day. That sum is what gets saved.
-                    DateStart = DateStart.Add(TimeStart);
-                    dateTimeFilterStart = DateStart;
+                    dateTimeFilterStart = DateStart.Add(TimeStart);
                 }
                 DateTime? dateTimeFilterEnd = null;
                 if (DateTimeEndSelected)
                 {
-                    DateEnd= DateEnd.Add(TimeEnd);
-                    dateTimeFilterEnd = DateEnd;
+                    dateTimeFilterEnd = DateEnd.Add(TimeEnd);
                 }
                 // A null bound means that side of the range is open.
                 _notificationFilterByTime.SetNewTimeFilter(dateTimeFilterStart, dateTimeFilterEnd);
