@@ -50,9 +50,9 @@ namespace Core.Helpers.GUI.Onboarding
             set
             {
                 NotifyPropertySet(() => IndicatorPosition, value);
-                // Recomputed on every set, so OnboardingImages must be assigned before the first
-                // position change. With four images, position 3 marks the last slide.
-                IsLastSlide = IndicatorPosition == OnboardingImages.Count - 1;
+                // Recomputed on every set; stays false while OnboardingImages is unset.
+                // With four images, position 3 marks the last slide.
+                IsLastSlide = OnboardingImages != null && IndicatorPosition == OnboardingImages.Count - 1;
             }
         }
 
@@ -91,9 +91,9 @@ namespace Core.Helpers.GUI.Onboarding
 
         private void ShowNext()
         {
-            // The bound is Count rather than Count - 1, so with four images the position can reach
-            // 4, one past the last index.
-            if (IndicatorPosition < OnboardingImages.Count)
+            // The bound is Count - 1, so with four images the position stops at 3, the last index;
+            // without images it stays put.
+            if (OnboardingImages != null && IndicatorPosition < OnboardingImages.Count - 1)
             {
                 IndicatorPosition++;
             }
