@@ -97,10 +97,10 @@ namespace Core.Helpers.GUI.Servers
         {
             try
             {
-                // An empty login returns without touching IsInvalidUserName, so the previous flag
-                // stays as it was.
+                // An empty login is marked invalid and returns at once.
                 if (string.IsNullOrWhiteSpace(UserName))
                 {
+                    IsInvalidUserName = true;
                     return;
                 }
 
