@@ -674,20 +674,22 @@ namespace Core.Helpers.GUI.Servers
 
         /// <summary>
         /// Push messages arriving before the list is loaded are kept and replayed by OnAppearing.
-        /// Only Servers is searched, so a message whose sender matches only a cloud server is
-        /// dropped, as is one with no matching sender.
+        /// Servers are searched by their own id, CloudServers by the ids of their internal servers
+        /// (those push registers), and a message with no matching sender is dropped.
         /// </summary>
         private async Task HandleNotificationInternalAsync(INotificationMessage notificationMessage)
         {
-            // An empty Servers list may only mean the first load has not finished yet, so the
+            // Empty server lists may only mean the first load has not finished yet, so the
             // message is stored for OnAppearing to handle.
-            if (Servers.Count == 0)
+            if (Servers.Count == 0 && CloudServers.Count == 0)
             {
                 _notificationMessage = notificationMessage;
                 return;
             }
             
-            var serverVmToConnect = Servers.FirstOrDefault(s => s.ServerModel.ServerConfig.ServerId == notificationMessage.SenderId);
+            var serverVmToConnect = Servers.FirstOrDefault(s => s.ServerModel.ServerConfig.ServerId == notificationMessage.SenderId)
+                                    ?? CloudServers.FirstOrDefault(s => s.ServerModel is CloudServer cloud &&
+                                           cloud.InternalServers.Any(i => i.ServerConfig.ServerId == notificationMessage.SenderId));
             if (serverVmToConnect == null)
                 return;
 
