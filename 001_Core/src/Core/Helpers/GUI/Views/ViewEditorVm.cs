@@ -176,8 +176,9 @@ namespace Core.Helpers.GUI.Views
         {
             try
             {
-                // Without a selected grid, nothing is saved and the screen stays open.
-                if (SelectedGrid == null)
+                // Without a selected grid, with too many cameras or without a name, nothing is saved
+                // and the screen stays open.
+                if (SelectedGrid == null || _checkedChannelsIds.Count > MaxChannelsCount || string.IsNullOrWhiteSpace(ViewName))
                     return;
                 
                 EditingView.UpdateView(SelectedGrid.GridDescription, _checkedChannelsIds.ToList(), ViewName);
