@@ -97,8 +97,8 @@ namespace Core.Helpers.Network
 
 					var sdPort = webResponse.Headers.Get("SslPort");
 					var sslRequest = WebRequestFactory.CreateRequestUsingHttps(url, (int)Timeout.TotalMilliseconds, MimeType.NotSpecified, login, password, isActiveDirectory, sdPort);
-					webResponse = sslRequest.GetResponse();
-					var responseStream = webResponse.GetResponseStream();
+					using var sslResponse = sslRequest.GetResponse();
+					using var responseStream = sslResponse.GetResponseStream();
 
 					var responseBytes = ReadStream(responseStream);
 					return responseBytes;
@@ -169,8 +169,8 @@ namespace Core.Helpers.Network
 				var sdPort = webResponse.Headers.Get("SslPort");
 				var sslRequest = WebRequestFactory.CreateRequestUsingHttps(url, (int)Timeout.TotalMilliseconds, responseType, login, password, isActiveDirectory, sdPort);
 
-				webResponse = sslRequest.GetResponse();
-				text = GetResponseString(webResponse);
+				using var sslResponse = sslRequest.GetResponse();
+				text = GetResponseString(sslResponse);
 
 				WasConnectedWithSsl = true;
 				SslAddress = sslRequest.RequestUri.Scheme + "://" + sslRequest.RequestUri.Authority;
