@@ -559,10 +559,13 @@ namespace Core.Helpers.Network
                 var childChannelsReader =
                     XmlReader.Create(new StringReader(objectReader.ReadOuterXml().Trim(' ', '\n')));
 
-                while (childChannelsReader.ReadToFollowing("ChannelId"))
+                var hasChannel = childChannelsReader.ReadToFollowing("ChannelId");
+                while (hasChannel)
                 {
                     Guid.TryParse(childChannelsReader.ReadElementContentAsString(), out var channelId);
                     current.ChildChannels.Add(channelId);
+                    hasChannel = (childChannelsReader.NodeType == XmlNodeType.Element && childChannelsReader.Name == "ChannelId")
+                        || childChannelsReader.ReadToFollowing("ChannelId");
                 }
             }
         }
