@@ -185,6 +185,7 @@ namespace VideoServer
             }
             if (_data.Server.BlockHttp && !request.IsHttps)
             {
+                context.Response.Headers["Reason"] = "HttpDenied";
                 context.Response.Headers["SslPort"] = new Uri(HttpsUrl).Port.ToString(CultureInfo.InvariantCulture);
                 await MediaStreams.Answer(context, 403, "The server block HTTP connections");
                 return;

@@ -33,14 +33,23 @@ namespace Core.Helpers.Network
         ///<summary>Отправляет GET-запрос.</summary>
         public async Task<HttpResponseMessage> GetAsync(string requestUrl, ServerConnectionParams connectionParams)
         {
-            if (Client.DefaultRequestHeaders.Authorization == null)
-            {
-                SetAuthorizationHeader(connectionParams);
-            }
+            SetAuthorizationHeader(connectionParams);
 
             try
             {
                 var response = await Client.GetAsync(requestUrl, HttpCompletionOption.ResponseHeadersRead);
+                if (response.Headers.TryGetValues("Reason", out var reasons) && string.Join(",", reasons) == "HttpDenied")
+                {
+                    response.Headers.TryGetValues("SslPort", out var sslPorts);
+                    var redirectedUrlBuilder = new ServerAddressParams(requestUrl)
+                    {
+                        Protocol = "https",
+                        Port = sslPorts == null ? null : string.Join(",", sslPorts)
+                    };
+                    response.Dispose();
+                    return await Client.GetAsync(redirectedUrlBuilder.GetFullServerUrl(), HttpCompletionOption.ResponseHeadersRead);
+                }
+
                 return response;
             }
             catch (WebException httpException)
@@ -56,10 +65,7 @@ namespace Core.Helpers.Network
         ///<summary>Отправляет GET-запрос, возвращающий массив байтов.</summary>
         public async Task<byte[]> GetBytesAsync(string requestUrl, ServerConnectionParams connectionParams)
         {
-            if (Client.DefaultRequestHeaders.Authorization == null)
-            {
-                SetAuthorizationHeader(connectionParams);
-            }
+            SetAuthorizationHeader(connectionParams);
 
             return await Client.GetByteArrayAsync(requestUrl);
         }
