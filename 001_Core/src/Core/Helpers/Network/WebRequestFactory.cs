@@ -32,8 +32,8 @@ namespace Core.Helpers.Network
 
         public static WebRequest CreateRequestWithParameterAuth(string url, int timeout, MimeType mimeType, string login, string password)
         {
-            url += "&login=" + login;
-            url += "&password=" + password;
+            url += "&login=" + Uri.EscapeDataString(login ?? string.Empty);
+            url += "&password=" + Uri.EscapeDataString(password ?? string.Empty);
 
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
