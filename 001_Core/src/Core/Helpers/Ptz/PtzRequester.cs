@@ -41,6 +41,10 @@ namespace Core.Helpers.Ptz
 
         public void StartMove(int pan, int tilt)
         {
+            if (PtzCapabilities == null)
+            {
+                return;
+            }
             bool intervalMoveMode = PtzCapabilities.SupportedContiniousMoveDirections == PanTiltDirection.None;
             var requestUri = _url + (intervalMoveMode ? $"&command=move&tiltstep={tilt}&panstep={pan}" : $"&command=startmove&tiltspeed={tilt}&panspeed={pan}");
             StartNewRequest(requestUri);
@@ -48,6 +52,10 @@ namespace Core.Helpers.Ptz
 
         public void StartZoom(int speed, int stopTimeOut = 400)
         {
+            if (PtzCapabilities == null)
+            {
+                return;
+            }
             var requestUri = _url + (PtzCapabilities.ContiniousZoomSupports
                        ? $"&command=startzoom&speed={speed}&stoptimeout={stopTimeOut}"
                        : $"&command=zoom&zoomstep={speed}");
@@ -70,21 +78,21 @@ namespace Core.Helpers.Ptz
         {
             var requestUri = _url + $"&command=setautofocus";
             var req = WebRequest.Create(requestUri);
-            req.BeginGetResponse(OnGetResponse, null);
+            req.BeginGetResponse(OnGetResponse, req);
         }
 
         public void GoHome()
         {
             var requestUri = _url + "&command=gohome";
             var req = WebRequest.Create(requestUri);
-            req.BeginGetResponse(OnGetResponse, null);
+            req.BeginGetResponse(OnGetResponse, req);
         }
 
         public void GoToPreset(int presetIndex)
         {
             var requestUri = _url + "&command=gotopreset&presetindex=" + presetIndex;
             var req = WebRequest.Create(requestUri);
-            req.BeginGetResponse(OnGetResponse, null);
+            req.BeginGetResponse(OnGetResponse, req);
         }
 
         public void MoveTo(double pX, double pY)
@@ -98,7 +106,7 @@ namespace Core.Helpers.Ptz
             string l_strRequest = _url + "&command=moveto&x=" + x + "&y=" + y
                                        + "&width=" + Width + "&height=" + Height;
             var req = WebRequest.Create(l_strRequest);
-            req.BeginGetResponse(OnGetResponse, null);
+            req.BeginGetResponse(OnGetResponse, req);
 
         }
 
@@ -258,6 +266,7 @@ namespace Core.Helpers.Ptz
             {
                 WebRequest req = WebRequest.Create(reqState.Uri);
                 reqState.GotResponse = false;
+                reqState.Request = req;
 
                 req.BeginGetResponse(OnGetResponse, reqState);
             }
@@ -275,9 +284,12 @@ namespace Core.Helpers.Ptz
                 {
                     state.GotResponse = true;
                 }
+                var req = ar.AsyncState as WebRequest ?? (ar.AsyncState as RequestState)?.Request;
+                req?.EndGetResponse(ar).Close();
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 _logger.LogError(ex, "2a294ef8-8a9f-44f4-9fce-8cce964e4260", $" PtzOnGetResponse", false);
             }
         }
@@ -287,6 +299,7 @@ namespace Core.Helpers.Ptz
             public volatile bool GotResponse;
             public string Uri;
             public string StopUri;
+            public WebRequest Request;
         }
 
         private void OnGotPtzPresets()
@@ -305,7 +318,7 @@ namespace Core.Helpers.Ptz
             {
                 WebRequest req = WebRequest.Create(reqState.StopUri);
                 reqState.GotResponse = true;
-                req.BeginGetResponse(OnGetResponse, null);
+                req.BeginGetResponse(OnGetResponse, req);
             }
             catch (Exception ex)
             {
