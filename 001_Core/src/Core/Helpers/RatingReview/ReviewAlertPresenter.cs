@@ -100,9 +100,9 @@ namespace Core.Helpers.RatingReview
             var parameters = new Dictionary<string, string>();
 
             // YA не принимает пустые поля фидбэка =(
-            if (string.IsNullOrEmpty(feedback))
+            if (!string.IsNullOrEmpty(feedback))
             {
-                // The parameter is added only when the text is null or empty; non-empty text
+                // The parameter is added only when the text is not null or empty; empty text
                 // raises BadFeedbackReceived and is not sent.
                 parameters.Add("Feedback", feedback);
             }
