@@ -29,7 +29,9 @@ namespace Core.Helpers.Services
                                                                // example, T = string reads the key "String", so a
                                                                // dialog must return its result under that name.
                                                                taskCompletionSource.SetResult(
-                                                                   result.Parameters.GetValue<T>(typeof(T).Name));
+                                                                   result.Parameters != null
+                                                                       ? result.Parameters.GetValue<T>(typeof(T).Name)
+                                                                       : default(T));
                                                            });
             }
             catch (Exception e)
