@@ -413,6 +413,7 @@ namespace Core.Helpers.SmartAssistant.Chat
                     Messages = new ObservableRangeCollection<BaseViewModel>();
                 }
 
+                IsLoading = false;
                 RobotStatus = SmartAssistantStatus.Error;
             }
         }
