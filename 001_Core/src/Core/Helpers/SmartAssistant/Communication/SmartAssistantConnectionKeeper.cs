@@ -48,8 +48,9 @@ namespace Core.Helpers.SmartAssistant.Communication
         }
 
         /// <summary>
-        /// Sends one request every 60 000 ms, that is once a minute. HttpRequestException is logged
-        /// and the loop goes on. Any other unexpected error is logged and ends the loop for good.
+        /// Sends one request every 60 000 ms, that is once a minute. HttpRequestException and a
+        /// request timeout are logged and the loop goes on. Any other unexpected error is logged
+        /// and ends the loop for good.
         /// </summary>
         private async void SendKeepaliveInLoop()
         {
@@ -71,7 +72,8 @@ namespace Core.Helpers.SmartAssistant.Communication
                             return;
                         }
                     }
-                    catch (HttpRequestException e)
+                    catch (Exception e) when (e is HttpRequestException ||
+                                              (e is OperationCanceledException && !cancellationToken.IsCancellationRequested))
                     {
                         _logger.LogError(e, "a6514383-ac98-472a-ac08-8498771ffa79", "Smart assistant keepalive error");
                     }
