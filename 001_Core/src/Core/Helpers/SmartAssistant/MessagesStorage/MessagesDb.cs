@@ -84,7 +84,7 @@ namespace Core.Helpers.SmartAssistant.MessagesStorage
         /// <param name="messageRowDb">Сообщение</param>
         public async Task AddMessageAsync(MessageRowDb messageRowDb)
         {
-            await Task.Run(() => _databaseConnectionLazy.Value.InsertWithChildren(messageRowDb));
+            await Task.Run(() => _databaseConnectionLazy.Value.InsertWithChildren(messageRowDb, recursive: true));
         }
     }
 }
