@@ -61,7 +61,7 @@ namespace Core.Helpers.Util
 
             if (_disableBuffering)
             {
-                this._framesForRendering.Enqueue(frame);
+                this.EnqueueFrameToRenderingQueue(frame);
             }
             else
             {
