@@ -55,6 +55,7 @@ namespace Core.Helpers.Util
             this._videoRequestType = param.GetRequestType();
             _url = param.GetQueryString(this._videoRequestType);
 
+            this._cancellationTokenSource = new CancellationTokenSource();
             new Thread(Start).Start();
         }
 
@@ -126,7 +127,6 @@ namespace Core.Helpers.Util
         // Методу отдельный тред
         private void Start()
         {
-            this._cancellationTokenSource = new CancellationTokenSource();
             Task.Run(
                 async () =>
                 {
@@ -164,11 +164,17 @@ namespace Core.Helpers.Util
 
                                         while (!_cancellationTokenSource.IsCancellationRequested)
                                         {
-                                            if (!this.ProcessData(parser) && !_headerAuthAttemptFailed && parser.ContentLength <= 0)
+                                            // The stream ended: the first time the login goes into the URL,
+                                            // and each time the connection is made again.
+                                            if (!this.ProcessData(parser) && parser.ContentLength <= 0)
                                             {
-                                                this._headerAuthAttemptFailed = true;
-                                                _url += "&login=" + Uri.EscapeDataString(_connectionParams.ServerParams.User ?? string.Empty)
-                                                    + "&password=" + Uri.EscapeDataString(_connectionParams.ServerParams.Password ?? string.Empty);
+                                                if (!_headerAuthAttemptFailed)
+                                                {
+                                                    this._headerAuthAttemptFailed = true;
+                                                    _url += "&login=" + Uri.EscapeDataString(_connectionParams.ServerParams.User ?? string.Empty)
+                                                        + "&password=" + Uri.EscapeDataString(_connectionParams.ServerParams.Password ?? string.Empty);
+                                                }
+
                                                 break;
                                             }
                                         }
