@@ -44,7 +44,7 @@ namespace Core.Helpers.Util
                         {
                             if (pair.Contains("="))
                             {
-                                var keyvalue = pair.Split('=');
+                                var keyvalue = pair.Split(new[] { '=' }, 2);
 
                                 var key = ProcessParam(keyvalue[0]).ToLowerInvariant();
 
