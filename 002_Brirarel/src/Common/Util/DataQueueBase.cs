@@ -64,8 +64,8 @@ namespace Common.Util
         private static int analyserOverloadCounterSession = 1;
 
         /// <summary>
-        /// Shared by every queue and not locked; one group's flag is set when any of its queues
-        /// overloads.
+        /// Shared by every queue; writes lock the dictionary itself. One group's flag is set when
+        /// any of its queues overloads.
         /// </summary>
         public static Dictionary<string, bool> GroupOverloadFlags = new Dictionary<string, bool>();
 
@@ -145,7 +145,7 @@ namespace Common.Util
                             _overload = true;
                             needSetClientServerOverload = true;
                             needSetAnalyserOverload = true;
-                            if (_groupName != null) GroupOverloadFlags[_groupName] = true;
+                            if (_groupName != null) lock (GroupOverloadFlags) GroupOverloadFlags[_groupName] = true;
                         }
                         // Counts every dropped item, even if several are removed in one pass.
                         _shrinkedCnt += (countBeforeShrink - _Count);
@@ -198,9 +198,12 @@ namespace Common.Util
                 _groupName = value;
                 // Registering the name up front means Overload lookups by group find a false entry
                 // instead of a missing key.
-                if (_groupName != null && !GroupOverloadFlags.ContainsKey(_groupName))
+                lock (GroupOverloadFlags)
                 {
-                    GroupOverloadFlags.Add(_groupName, false);
+                    if (_groupName != null && !GroupOverloadFlags.ContainsKey(_groupName))
+                    {
+                        GroupOverloadFlags.Add(_groupName, false);
+                    }
                 }
             }
             get
@@ -406,6 +409,7 @@ namespace Common.Util
             waitHandle = null;
             lock (SyncObj)
             {
+                if (_isDisposed) return retVal;
                 // Returns null, not an empty list, when nothing was queued.
                 if (_Count > 0)
                     retVal = new List<T>();
