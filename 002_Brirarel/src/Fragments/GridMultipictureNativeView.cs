@@ -123,8 +123,8 @@ namespace Brirarel.Fragments
         }
 
         /// <summary>
-        /// Returns the cell size in physical pixels: dp times density. For example, a 160 by 90
-        /// cell at density 2.0 gives 320 by 180. When a camera fills several cells, only the first
+        /// Returns the cell size in physical pixels, as the view reports it. For example, a cell
+        /// laid out at 320 by 180 pixels gives 320 by 180. When a camera fills several cells, only the first
         /// is measured; an unknown camera gives Size.Empty.
         /// </summary>
         public Size GetCellSize(Guid cellId)
@@ -134,11 +134,9 @@ namespace Brirarel.Fragments
                 return Size.Empty;
             }
 
-            var density = MainActivity.Instance.Resources.DisplayMetrics.Density;
-
             var firstCell = cells.First();
 
-            return new Size((int)(firstCell.Width * density), (int)(firstCell.Height * density));
+            return new Size(firstCell.Width, firstCell.Height);
         }
 
         public void ShowNoAutorizationMessage(Guid cellId)
