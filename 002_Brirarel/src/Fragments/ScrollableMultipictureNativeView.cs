@@ -316,6 +316,11 @@ namespace Brirarel.Fragments
 
             var camerasInGrid = _presenter.GetCamerasWithPositionsOfCurrentView().Values.ToList();
             var cameraPosition = _camerasRecyclerView.GetChildAdapterPosition(cameraView);
+            if (cameraPosition == RecyclerView.NoPosition)
+            {
+                return;
+            }
+
             // The adapter position is used as an index into the position ordered camera list, so
             // the list order must match the grid order.
             var showFunction = camerasInGrid.ElementAt(cameraPosition);

@@ -432,7 +432,7 @@ namespace Android.Support.V7.Widget
 
     public class RecyclerView : ViewGroup
     {
-        internal const int NoPosition = -1;
+        public const int NoPosition = -1;
         public const int ScrollStateIdle = 0;
 
         private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
