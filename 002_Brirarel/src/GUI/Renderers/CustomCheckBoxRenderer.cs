@@ -36,7 +36,8 @@ namespace Brirarel.GUI.Renderers
 
 		protected override void Dispose(bool disposing)
 		{
-			_nativeCheckBox.CheckedStateChanged -= NativeCheckedBoxOnCheckedChange;
+			if (_nativeCheckBox != null)
+				_nativeCheckBox.CheckedStateChanged -= NativeCheckedBoxOnCheckedChange;
 			_nativeCheckBox = null;
 			_customCheckBox = null;
 			base.Dispose(disposing);
