@@ -46,7 +46,8 @@ namespace Brirarel.GUI.Renderers
 
         protected override void Dispose(bool disposing)
         {
-            Control.CheckedChange -= OnCheckedChange;
+            if (Control != null)
+                Control.CheckedChange -= OnCheckedChange;
             _isDisposed = true;
             base.Dispose(disposing);
         }
