@@ -45,7 +45,7 @@ namespace Brirarel.Media
 			_player.Reset();
 			await _player.SetDataSourceAsync(MainActivity.Instance, uri);
 			_player.Prepare();
-			_player.PlaybackParams.SetSpeed(1.5f);
+			_player.PlaybackParams = _player.PlaybackParams.SetSpeed(1.5f);
 			cancellationToken.Register(() =>
 			{
 				try

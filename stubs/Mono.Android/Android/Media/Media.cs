@@ -183,7 +183,7 @@ namespace Android.Media
     {
         public event EventHandler Completion;
 
-        public PlaybackParams PlaybackParams { get; } = new PlaybackParams();
+        public PlaybackParams PlaybackParams { get; set; } = new PlaybackParams();
 
         public Task SetDataSourceAsync(Context context, Android.Net.Uri uri) => Task.CompletedTask;
 
