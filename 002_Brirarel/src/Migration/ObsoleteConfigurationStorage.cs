@@ -107,7 +107,9 @@ namespace Brirarel.Migration
                             // The key is the server index followed directly by the attached index,
                             // so server 1, item 12 and server 11, item 2 both give
                             // "AttachedServerId112".
-                            var attachedServerIdString = _serversPreferences.GetString(AttachedServerIdKey + i.ToString() + j.ToString(), senderId);
+                            var attachedServerIdString = _serversPreferences.GetString(AttachedServerIdKey + i.ToString() + j.ToString(), string.Empty);
+                            if (string.IsNullOrEmpty(attachedServerIdString))
+                                continue;
                             var attachedServerName = _serversPreferences.GetString(AttachedServerNameKey + i.ToString() + j.ToString(), serverName);
                             // Guid.Parse and a repeated Guid in Dictionary.Add throw .NET
                             // exceptions, which this Java-only catch does not handle.
@@ -205,11 +207,14 @@ namespace Brirarel.Migration
                             Guid.TryParse(viewId, out viewGuid);
                             var greed = (Greed)_viewsPreferences.GetInt("ViewGreed" + i.ToString() + j.ToString(), 0);
                             // For Greed.List the capacity is int.MaxValue, and the loop below then
-                            // asks for that many position keys.
+                            // stops at the first missing position key.
                             var elements = GetCapacityForGridType(greed);
 
                             for (int k = 0; k < elements; k++)
                             {
+                                if (greed == Greed.List && !_viewsPreferences.Contains("Dict" + i.ToString() + j.ToString() +
+                                                                     "Pos" + k.ToString()))
+                                    break;
                                 string key = _viewsPreferences.GetString("Dict" + i.ToString() + j.ToString() +
                                                                      "Pos" + k.ToString(), string.Empty);                   
                                 // Empty positions are left out of the dictionary, so panel numbers
