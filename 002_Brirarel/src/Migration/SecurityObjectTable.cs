@@ -169,7 +169,7 @@ namespace Brirarel.Migration
             try
             {
                 secObjectCursor = GetSecObjectCursor(db, serverId, secObjectId);
-                if (secObjectCursor.Count == 0)
+                if (secObjectCursor == null || secObjectCursor.Count == 0)
                 {
                     return null;
                 }
