@@ -608,14 +608,16 @@ namespace Brirarel.Migration
                     }
                     
                     TreeNode<ChannelNodeItem> node = channels.First(channel => channel.Item.Id == camera.Id);
-                    // A camera node without a parent throws here. The empty catch then skips that
-                    // camera silently and carries on with the rest.
-                    Guid parentId                = node.Parent.Item.Id;
+                    // A camera node without a parent is stored with Guid.Empty as its parent.
+                    Guid parentId                = node.Parent?.Item.Id ?? Guid.Empty;
                     int confIndex                  = node.Item.IndexNumber;
 
                     _cameraTable.InsertCamera(db, server.FindServ, parentId, camera, confIndex);
                 }
-                catch(Exception) {}
+                catch(Exception ex)
+                {
+                    Manager.AndroidApplicationManager.Log.LogError(ex, "7B3E9A41-2C6D-4F8E-A1B5-9D0C3E7F2A64", "Ошибка при сохранении камеры в базу данных", false);
+                }
             }
         }
 
