@@ -16,6 +16,8 @@ namespace Brirarel.Models
         private readonly CommandTimer _commandTimer;
         private double _maxOffset;
         private Point _lastOffset;
+        private readonly object _commandLock = new object();
+        private bool _isMoving;
 
         public event Action Stop;
         public event Action<Point> Move;
@@ -39,6 +41,10 @@ namespace Brirarel.Models
 
         void ITouchListener.TrackPointStartedMoving(MotionEvent e)
         {
+            lock (_commandLock)
+            {
+                _isMoving = true;
+            }
             _commandTimer.Start();
         }
 
@@ -50,18 +56,29 @@ namespace Brirarel.Models
 
         void ITouchListener.TrackPointFinishedMoving()
         {
-            // Stop is raised before the timer halts, so one move may still fire after it.
-            RaiseStopAction();
+            // The timer halts and any running tick completes before Stop is raised.
             _commandTimer.Stop();
+            lock (_commandLock)
+            {
+                _isMoving = false;
+            }
+            RaiseStopAction();
         }
 
         private void CommandTimerAction()
         {
             // A zero normalized offset sends nothing, so a centered touch produces no command.
-            Point normOffset = _util.NormalizeOffset(_lastOffset, _maxOffset);
-            if (normOffset != Point.Empty)
+            lock (_commandLock)
             {
-                RaiseMoveAction(normOffset);
+                if (!_isMoving)
+                {
+                    return;
+                }
+                Point normOffset = _util.NormalizeOffset(_lastOffset, _maxOffset);
+                if (normOffset != Point.Empty)
+                {
+                    RaiseMoveAction(normOffset);
+                }
             }
         }
 
