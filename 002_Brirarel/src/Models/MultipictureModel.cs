@@ -184,9 +184,15 @@ namespace Brirarel.Models
         private Dictionary<Guid, RawFrame> CreateFramesDictionary()
         {
             var frames = new Dictionary<Guid, RawFrame>();
-            // Runs on the timer thread under _lockObj, not the manager lock taken by start and
-            // stop.
-            foreach (ActiveCamera camera in _cameras)
+            // Runs on the timer thread under _lockObj; the list is copied under the manager lock
+            // taken by start and stop.
+            List<ActiveCamera> cameras;
+            lock (AndroidApplicationManager.LockObj)
+            {
+                cameras = new List<ActiveCamera>(_cameras);
+            }
+
+            foreach (ActiveCamera camera in cameras)
             {
                 Guid id = camera.ChannelId;
                 RawFrame frame = camera.GetRawFrame();
