@@ -30,9 +30,9 @@ namespace Brirarel.NativeUICompatibility.Android
 
             LayoutInflater inflater = LayoutInflater.FromContext(Context);
 
-            // Element is null when the renderer is being detached, and this call is not guarded
-            // against that.
-            Element.OnCreateView(inflater, Control);
+            // Element is null when the renderer is being detached, so there is nothing to inflate then.
+            if (Element != null)
+                Element.OnCreateView(inflater, Control);
         }
 
         protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
@@ -67,8 +67,11 @@ namespace Brirarel.NativeUICompatibility.Android
         {
             // Disappearing is signalled before disposal so the view can stop its work before its
             // resources are released.
-            Element.OnDisappearing();
-            Element.Dispose();
+            if (Element != null)
+            {
+                Element.OnDisappearing();
+                Element.Dispose();
+            }
 
             base.Dispose(disposing);
         }
