@@ -67,7 +67,14 @@ namespace Brirarel.Notifications
             _filter = new IntentFilter(Util.IntentExtrasKeys.Broadcast);
             _broadcastReceiver.OnBroadcastNotificationReceived += OnBroadcastNotificationReceived;
 
-            _context.RegisterReceiver(_broadcastReceiver, _filter);
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Tiramisu)
+            {
+                _context.RegisterReceiver(_broadcastReceiver, _filter, ReceiverFlags.NotExported);
+            }
+            else
+            {
+                _context.RegisterReceiver(_broadcastReceiver, _filter);
+            }
         }
         private void OnBroadcastNotificationReceived(IRawPushData data)
         {

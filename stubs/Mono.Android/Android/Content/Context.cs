@@ -85,6 +85,10 @@ namespace Android.Content
             return null;
         }
 
+        /// <summary>Only this process sends broadcasts here, so the flags change nothing.</summary>
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ReceiverFlags flags) =>
+            RegisterReceiver(receiver, filter);
+
         /// <summary>Each receiver registered for the intent's action gets it on the main thread.</summary>
         public virtual void SendBroadcast(Intent intent)
         {
@@ -105,6 +109,13 @@ namespace Android.Content
         public ContextWrapper(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
+    }
+
+    [Flags]
+    public enum ReceiverFlags
+    {
+        Exported = 2,
+        NotExported = 4
     }
 
     public enum FileCreationMode

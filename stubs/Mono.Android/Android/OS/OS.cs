@@ -61,7 +61,8 @@ namespace Android.OS
     {
         Lollipop = 21,
         M = 23,
-        P = 28
+        P = 28,
+        Tiramisu = 33
     }
 
     public static class Build
