@@ -299,8 +299,8 @@ namespace Brirarel.Presenters
         public bool IsRealtimeAllowed()
         {
             // When the camera index is out of range, CurrentCamera is null after the error dialog
-            // and this access throws.
-            return this.CurrentCamera.AllowedRealtime;
+            // and realtime is reported as not allowed.
+            return this.CurrentCamera?.AllowedRealtime ?? false;
         }
 
         public bool IsArchiveAllowed()
@@ -375,9 +375,9 @@ namespace Brirarel.Presenters
             Channel currentCamera = CurrentCamera;
             return new Dictionary<VideoModeTypes, bool>
             {
-                {VideoModeTypes.Archive, currentCamera.IsArchiveEnabled},
-                {VideoModeTypes.Realtime, currentCamera.AllowedRealtime},
-                {VideoModeTypes.Ptz, currentCamera.IsPtzEnabled},
+                {VideoModeTypes.Archive, currentCamera?.IsArchiveEnabled ?? false},
+                {VideoModeTypes.Realtime, currentCamera?.AllowedRealtime ?? false},
+                {VideoModeTypes.Ptz, currentCamera?.IsPtzEnabled ?? false},
             };
         }
 
@@ -405,7 +405,8 @@ namespace Brirarel.Presenters
 
         private void RaiseVideoRequested(VideoRequestedEventArgs e)
         {
-            if (e == null)
+            // Without a camera there is nothing to play; its error dialog is already shown.
+            if (e?.ChannelConnectionParams == null)
             {
                 return;
             }
