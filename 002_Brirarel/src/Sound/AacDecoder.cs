@@ -96,6 +96,7 @@ namespace Brirarel.Sound
 
 				//Инициализируем входные буферы
 				_inputBuffers = _codec.GetInputBuffers();
+				_outputBuffers = _codec.GetOutputBuffers();
 
 				//Запускаем рабочий поток декодера
 				_terminated = false;
@@ -121,6 +122,7 @@ namespace Brirarel.Sound
 		{
 			// The worker loop checks this flag, so it ends after its current pass.
 			_terminated = true;
+			_decoderThread?.Join();
 			_codec.Stop();
 			Started = false;
 		}
@@ -226,8 +228,7 @@ namespace Brirarel.Sound
 				switch ((int)outputBufferStatus)
 				{
 					case (int)MediaCodecInfoState.OutputBuffersChanged:
-						// Output buffers are fetched only on this notice, so a buffer index
-						// arriving before it finds _outputBuffers null and is logged as an error.
+						// Output buffers are fetched at start and again on this notice.
 						_outputBuffers = _codec.GetOutputBuffers();
 						break;
 					case (int)MediaCodecInfoState.OutputFormatChanged:
@@ -272,11 +273,14 @@ namespace Brirarel.Sound
 
 		private void PutDataInInputBuffer(int inputBufferIndex)
 		{
-			// Waits up to 500 ms for a frame; on timeout the dequeued input buffer is not queued
-			// back.
+			// Waits up to 500 ms for a frame; on timeout the dequeued input buffer is queued
+			// back empty.
 			var frame = _audioFramesQueue.Dequeue(DequeueFrameQueueTimeoutMs);
 			if (frame == null)
+			{
+				_codec.QueueInputBuffer(inputBufferIndex, 0, 0, 0, 0);
 				return;
+			}
 
 			//Был получен входной буффер на декодирование
 			var inputBuffer = GetInputBuffer(inputBufferIndex);
