@@ -131,7 +131,7 @@ namespace Brirarel.Sound
 
 		private void AudioPlayerThreadWorkFunc()
 		{
-			while (!_terminated)
+			while (!_terminated && Volatile.Read(ref _audioPlayerThread) == Thread.CurrentThread)
 			{
 				try
 				{
