@@ -36,12 +36,12 @@ namespace Brirarel.Storage
         }
 
         /// <summary>
-        /// The methods below use the field directly, so they depend on the constructor having
-        /// created the dictionary.
+        /// The methods below reach the dictionary through the property, so they also work when
+        /// the field arrives null.
         /// </summary>
         public void AddFrame(GridType greedType, byte[] frame)
         {
-            if (_lastFrames.ContainsKey(greedType))
+            if (LastFrames.ContainsKey(greedType))
             {
                 _lastFrames[greedType] = frame;
 
@@ -56,7 +56,7 @@ namespace Brirarel.Storage
         /// </summary>
         public byte[] GetFrameForGreed(GridType greedType)
         {
-            _lastFrames.TryGetValue(greedType, out var frame);
+            LastFrames.TryGetValue(greedType, out var frame);
 
             return frame;
         }
