@@ -104,14 +104,32 @@ namespace Brirarel.UIControls.CustomPreferences
 
             _switch.Checked = CurrentValue;
 
-            // Each bind attaches one more handler; repeated handlers persist the same value, so
-            // the result is unchanged.
-            _switch.Click += (sender, args) => { CurrentValue = _switch.Checked; };
+            // The view may be recycled between preferences, so the single click listener is
+            // replaced on each bind and reads the state of the clicked switch.
+            _switch.SetOnClickListener(new SwitchClickListener(this));
         }
 
         private void Initialize()
         {
             WidgetLayoutResource = Resource.Layout.preference_layout_with_switch;
+        }
+
+        private class SwitchClickListener : Object, View.IOnClickListener
+        {
+            private readonly CustomSwitchPreference _owner;
+
+            public SwitchClickListener(CustomSwitchPreference owner)
+            {
+                _owner = owner;
+            }
+
+            public void OnClick(View v)
+            {
+                if (v is CompoundButton button)
+                {
+                    _owner.CurrentValue = button.Checked;
+                }
+            }
         }
 
         /// <summary>

@@ -37,6 +37,7 @@ namespace Android.Views
         public const int NoId = -1;
 
         private IOnTouchListener _touchListener;
+        private IOnClickListener _clickListener;
         private ViewTreeObserver _viewTreeObserver;
         private int _left, _top, _right, _bottom;
         private bool _enabled = true;
@@ -72,7 +73,15 @@ namespace Android.Views
         {
             var click = Click;
             click?.Invoke(this, EventArgs.Empty);
-            return click != null;
+            _clickListener?.OnClick(this);
+            return click != null || _clickListener != null;
+        }
+
+        /// <summary>As on Android, the one click listener replaces the one Click's handlers ran through.</summary>
+        public void SetOnClickListener(IOnClickListener l)
+        {
+            Click = null;
+            _clickListener = l;
         }
 
         /// <summary>Raises LongClick as a long press on the view would; false when nothing handles it.</summary>
@@ -327,6 +336,11 @@ namespace Android.Views
             protected BaseSavedState(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
             {
             }
+        }
+
+        public interface IOnClickListener : IJavaObject
+        {
+            void OnClick(View v);
         }
 
         public interface IOnTouchListener : IJavaObject
