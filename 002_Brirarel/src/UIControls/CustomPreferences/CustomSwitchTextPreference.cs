@@ -85,15 +85,12 @@ namespace Brirarel.UIControls.CustomPreferences
 
             _switch.Checked = CurrentValue;
 
-            // Each bind adds another Click handler to the switch and the layout, so a row bound
-            // more than once runs its handlers more than once per click.
-            _switch.Click += (sender, args) =>
-            {
-                CurrentValue = _switch.Checked;
-                
-                SwitchToggled?.Invoke(CurrentValue);
-            };
+            // Handlers are detached before being attached, so a row bound more than once still
+            // runs each handler once per click.
+            _switch.Click -= OnSwitchClick;
+            _switch.Click += OnSwitchClick;
 
+            _layout.Click -= OnLayoutClick;
             _layout.Click += OnLayoutClick;
         }
 
@@ -126,6 +123,13 @@ namespace Brirarel.UIControls.CustomPreferences
         private void Initialize()
         {
             WidgetLayoutResource = Resource.Layout.preference_layout_with_switch_and_text;
+        }
+
+        private void OnSwitchClick(object sender, System.EventArgs args)
+        {
+            CurrentValue = _switch.Checked;
+                
+            SwitchToggled?.Invoke(CurrentValue);
         }
         
         private void OnPreferenceChanged(object sender, PreferenceChangeEventArgs e)
