@@ -108,9 +108,8 @@ namespace Brirarel.UIControls.Helpers
 
             if (isWasOpen)
             {
-                // Velocity is taken as an absolute value, so a fast fling in either direction
-                // closes an open row.
-                if (absoluteXVelocity > AutoCloseSpeedLimit)
+                // A fast fling toward 0 (positive velocity) closes an open row.
+                if (xVelocity > 0 && absoluteXVelocity > AutoCloseSpeedLimit)
                     destinationPosition = 0;
 
                 // With a range of -200, the threshold is -160. Moving more than a fifth of the way
@@ -120,7 +119,7 @@ namespace Brirarel.UIControls.Helpers
             }
             else
             {
-                if (absoluteXVelocity > AutoOpenSpeedLimit)
+                if (xVelocity < 0 && absoluteXVelocity > AutoOpenSpeedLimit)
                     destinationPosition = horizontalRange;
 
                 // With a range of -200, the threshold is -40. Dragging more than a fifth of the
