@@ -84,7 +84,8 @@ namespace Brirarel.UIControls.ViewHolders
 
             // The order values 0, 1 and 2 keep Choose, Edit and Delete in that sequence even when
             // some items are left out.
-            popup.Menu.Add(0, 2, 1, LocalizationResource.MenuEditTitle);
+            if (EditMenuItemEnabled)
+                popup.Menu.Add(0, 2, 1, LocalizationResource.MenuEditTitle);
 
             if (DeleteMenuItemEnabled)
                 popup.Menu.Add(0, 3, 2, LocalizationResource.MenuDeleteTitle);
