@@ -8,10 +8,10 @@ namespace Brirarel.Util
 	    public EmailIntent(string recipient, string subject, string message, bool shouldAttachLogs, string logsFullFileName)
 		    : base(Intent.ActionSendto)
 	    {
-		    // The subject and body are inserted unescaped. A '&' or '#' in the text would split or
+		    // The subject and body are escaped, so a '&' or '#' in the text cannot split or
 		    // cut the mailto query.
-		    var mailSubject = $"?subject={subject}";
-		    var mailMessage = $"&body={message}";
+		    var mailSubject = $"?subject={Uri.Encode(subject)}";
+		    var mailMessage = $"&body={Uri.Encode(message)}";
 
 			var uri = Uri.Parse($"mailto:{recipient}{mailSubject}{mailMessage}");
 		    SetData(uri);

@@ -12,6 +12,10 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString);
 
+        /// <summary>Percent-encodes the UTF-8 bytes of all but letters, digits and _-!.~'()*, as Android does.</summary>
+        public static string Encode(string s) => s == null ? null : System.Uri.EscapeDataString(s)
+            .Replace("%21", "!").Replace("%27", "'").Replace("%28", "(").Replace("%29", ")").Replace("%2A", "*");
+
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
 
         /// <summary>The last segment of the path, query and fragment left out.</summary>
