@@ -192,9 +192,19 @@ namespace Brirarel.Util.H264
             // The receiver id is updated even for the null unit.
             ReceiverId = nalUnit.ReceiverId;
 
-            // A dequeued input buffer that gets no data here is not returned to the codec.
+            // A dequeued input buffer that gets no data here is returned to the codec empty.
             if (nalUnit.IsNull || !_streamActiveStatus.StreamActive)
+            {
+                try
+                {
+                    _codec.QueueInputBuffer(inputBufferIndex, 0, 0, 0, 0);
+                }
+                catch (Java.Lang.IllegalStateException)
+                {
+                }
+
                 return;
+            }
 
             EnqueueInputBufferInCodecQueue(inputBufferIndex, nalUnit.DataChank);
             _frameInfo.SetFrameTimeStamp(nalUnit.TimeStamp);
