@@ -57,8 +57,9 @@ namespace Brirarel.Util.H264
 
         public void SetRawFrameDataSource(Common.Util.IRawFrameProvider dataSource)
         {
-            // Cancels the previous worker before starting a new one; the shared lock makes the new
-            // thread wait until the old one has left.
+            // Stops the decoder with release and cancels the previous worker before starting a new
+            // one; the shared lock makes the new thread wait until the old one has left.
+            _decoder?.Stop(true);
             _decodingCancellationTokenSource?.Cancel();
             _dataProvider = dataSource;
             _decodingCancellationTokenSource = new CancellationTokenSource();
