@@ -153,6 +153,8 @@ namespace Brirarel.Util.Hevc
             catch (Exception ex)
             {
                 _logger.LogError(ex, "bf9f6571-a1d9-40f6-9442-d7d92db88251", "Couldn't to initialize Hevc codec");
+                ReleaseCodec(codec);
+                codec = null;
 
                 return false;
             }
@@ -164,11 +166,18 @@ namespace Brirarel.Util.Hevc
             {
                 while (!cancellationToken.IsCancellationRequested)
                 {
-                    // The wait is 1000 microseconds. If no input buffer is free, the loop waits 50
-                    // ms before retrying.
+                    // The wait is 1000 microseconds. If no input buffer is free, a pending output
+                    // buffer is rendered, otherwise the loop waits 50 ms before retrying.
                     var inputBufferIndex = codec.DequeueInputBuffer(1000);
                     if (inputBufferIndex < 0)
                     {
+                        var pendingOutputIndex = codec.DequeueOutputBuffer(_bufferInfo, 0);
+                        if (pendingOutputIndex >= 0)
+                        {
+                            codec.ReleaseOutputBuffer(pendingOutputIndex, true);
+                            continue;
+                        }
+
                         Thread.Sleep(50);
                         continue;
                     }
