@@ -135,7 +135,7 @@ namespace Brirarel.Util.OSVersions
 
             var match = Regex.Match(rawFirmwareVersionString, FirmwareVersionPattern);
 
-            if (string.IsNullOrEmpty(match.Value))
+            if (string.IsNullOrEmpty(match.Groups["major"].Value))
                 throw new ArgumentException("Incorrect firmware version string");
 
             // A part that fails to parse stays 0, for example when "5" gives minor 0.
