@@ -42,8 +42,8 @@ namespace Brirarel.VideoPlayer
                 Camera.ArchiveEnded -= OnArchiveEnded;
             }
 
-            NoConnectionChecker.WaitingForConnection += OnWaitingForConnection;
-            NoConnectionChecker.ConnectionLost += OnConnectionLost;
+            NoConnectionChecker.WaitingForConnection -= OnWaitingForConnection;
+            NoConnectionChecker.ConnectionLost -= OnConnectionLost;
             StartCamera();
             Camera.ArchiveEnded += OnArchiveEnded;
             _decoderHelper.SetSurface(_decodedVideoDisplay.Surface);
