@@ -40,9 +40,9 @@ namespace Brirarel.VideoPlayer
 
 			Camera.ArchiveEnded += OnArchiveEnded;
 
-			// Interval is the frame period in ms; at 25 fps this is 40 ms. Fps of zero gives an
-			// infinite interval.
-			_timer = new Timer(1000.0F / ConnectionParams.Fps);
+			// Interval is the frame period in ms; at 25 fps this is 40 ms. With an Fps of zero
+			// the timer is not started.
+			_timer = ConnectionParams.Fps > 0 ? new Timer(1000.0F / ConnectionParams.Fps) : new Timer();
 			_timer.Elapsed += (sender, args) =>
 			{
 				try
@@ -62,7 +62,8 @@ namespace Brirarel.VideoPlayer
 				{
 				}
 			};
-			_timer.Start();
+			if (ConnectionParams.Fps > 0)
+				_timer.Start();
 
 			// These handlers are added on every Play call, so repeated plays add further
 			// subscriptions to the same checker.
