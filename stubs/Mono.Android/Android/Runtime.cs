@@ -1,5 +1,6 @@
 // Stands in for Android.Runtime of Mono.Android: the peer interface, the activation-constructor
-// argument and the attributes the code and the generated Resource class carry.
+// argument and the attributes the code and the generated Resource class carry;
+// Java.Interop's ExportField.
 using System;
 
 namespace Android.Runtime
@@ -43,5 +44,20 @@ namespace Android.Runtime
         public string FullName { get; }
 
         public bool IsApplication { get; set; }
+    }
+}
+
+namespace Java.Interop
+{
+    /// <summary>Names the Java static field a method's result fills, such as a parcelable's CREATOR.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ExportFieldAttribute : Attribute
+    {
+        public ExportFieldAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
     }
 }

@@ -5,6 +5,7 @@ using Android.Support.V7.Widget;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
+using Java.Interop;
 using static Android.Views.View;
 using Math = System.Math;
 using Brirarel.Util;
@@ -32,6 +33,31 @@ namespace Brirarel.Views.ThreeStateCheckbox
 
         public IndeterminateSavedState(IParcelable superState) : base(superState)
         {
+        }
+
+        public override void WriteToParcel(Parcel dest, ParcelableWriteFlags flags)
+        {
+            base.WriteToParcel(dest, flags);
+            dest.WriteInt(IsIndeterminate ? 1 : 0);
+        }
+
+        [ExportField("CREATOR")]
+        static IParcelableCreator InitializeCreator()
+        {
+            return new SavedStateCreator();
+        }
+
+        class SavedStateCreator : Java.Lang.Object, IParcelableCreator
+        {
+            public Java.Lang.Object CreateFromParcel(Parcel source)
+            {
+                return new IndeterminateSavedState(source);
+            }
+
+            public Java.Lang.Object[] NewArray(int size)
+            {
+                return new IndeterminateSavedState[size];
+            }
         }
 
         public IndeterminateSavedState CreateFromParcel(Parcel source)

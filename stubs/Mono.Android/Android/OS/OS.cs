@@ -11,6 +11,20 @@ namespace Android.OS
     {
     }
 
+    public interface IParcelableCreator : Android.Runtime.IJavaObject
+    {
+        Java.Lang.Object CreateFromParcel(Parcel source);
+
+        Java.Lang.Object[] NewArray(int size);
+    }
+
+    [Flags]
+    public enum ParcelableWriteFlags
+    {
+        None = 0,
+        ReturnValue = 1
+    }
+
     public sealed class Bundle : Java.Lang.Object, IParcelable
     {
         private readonly Dictionary<string, object> _values;
@@ -55,6 +69,10 @@ namespace Android.OS
         }
 
         public int ReadInt() => 0;
+
+        public void WriteInt(int val)
+        {
+        }
     }
 
     public enum BuildVersionCodes

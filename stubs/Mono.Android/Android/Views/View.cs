@@ -390,6 +390,11 @@ namespace Android.Views
         }
 
         public IParcelable SuperState { get; }
+
+        /// <summary>The host never parcels anything, so nothing calls this but a subclass.</summary>
+        public virtual void WriteToParcel(Parcel dest, ParcelableWriteFlags flags)
+        {
+        }
     }
 
     public class ViewGroup : View, IViewParent
