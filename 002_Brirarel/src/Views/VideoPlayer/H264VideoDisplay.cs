@@ -19,6 +19,9 @@ namespace Brirarel.Views.VideoPlayer
         private ScaleGestureDetector _gestureDetector;
         private GestureDetector _detector;
         private float _scaleFactor = 1f;
+        private float _gestureStartFactor = 1f;
+        private int _baseWidth;
+        private int _baseHeight;
         
         public H264SurfaceView SurfaceView { get; private set; }
         public ProgressBar LoadingIndicator { get; private set; }
@@ -70,14 +73,19 @@ namespace Brirarel.Views.VideoPlayer
         {
             var listener = new ScaleListener();
             
-            // The new size is taken from the surface's current size, so each pinch step compounds
-            // on the last, e.g. a 200 px wide surface at factor 1.5 becomes 300 px, then 450 px on
-            // the next step at 1.5.
+            // The new size is taken from the surface's size before any zoom, times the total factor
+            // across gestures, kept within the same 0.1 to 5.0 range.
+            listener.OnScaleStarted += () => _gestureStartFactor = _scaleFactor;
             listener.OnScalePerformed += f =>
             {
-                _scaleFactor = f;
+                if (_baseWidth == 0 || _baseHeight == 0)
+                {
+                    _baseWidth = SurfaceView.Width;
+                    _baseHeight = SurfaceView.Height;
+                }
+                _scaleFactor = Math.Max(0.1f, Math.Min(_gestureStartFactor * f, 5.0f));
                 SurfaceView.LayoutParameters = new LayoutParams(
-                    (int)(SurfaceView.Width * _scaleFactor), (int)(SurfaceView.Height * _scaleFactor))
+                    (int)(_baseWidth * _scaleFactor), (int)(_baseHeight * _scaleFactor))
                 {
                     Gravity = GravityFlags.Center
                 };
@@ -119,12 +127,13 @@ namespace Brirarel.Views.VideoPlayer
             private float _scaleFactor = 1f;
 
             public event Action<float> OnScalePerformed;
+            public event Action OnScaleStarted;
             
             public bool OnScale(ScaleGestureDetector detector)
             {
                 _scaleFactor *= detector.ScaleFactor;
-                // The clamp only bounds the running factor of one gesture; since the display
-                // applies it to the already scaled size, the total size is not bounded.
+                // The clamp only bounds the running factor of one gesture; the display combines
+                // it with earlier gestures and bounds the total itself.
                 _scaleFactor = Math.Max(0.1f, Math.Min(_scaleFactor, 5.0f));
                 OnScalePerformed?.Invoke(_scaleFactor);
                 return true;
@@ -134,7 +143,11 @@ namespace Brirarel.Views.VideoPlayer
             /// Returning true is required for the detector to deliver OnScale calls for this
             /// gesture.
             /// </summary>
-            public bool OnScaleBegin(ScaleGestureDetector detector) => true;
+            public bool OnScaleBegin(ScaleGestureDetector detector)
+            {
+                OnScaleStarted?.Invoke();
+                return true;
+            }
 
             public void OnScaleEnd(ScaleGestureDetector detector) => _scaleFactor = 1f;
         }
