@@ -65,10 +65,11 @@ namespace Brirarel.VideoPlayer
 			if (ConnectionParams.Fps > 0)
 				_timer.Start();
 
-			// These handlers are added on every Play call, so repeated plays add further
-			// subscriptions to the same checker.
-			NoConnectionChecker.WaitingForConnection += (sender, args) => RaisePlayerStateChanged(PlayerState.WaitingForStart);
-			NoConnectionChecker.ConnectionLost += (sender, args) => RaisePlayerStateChanged(PlayerState.ConnectionLost);
+			// Unsubscribe first so repeated plays keep one subscription to the same checker.
+			NoConnectionChecker.WaitingForConnection -= OnWaitingForStart;
+			NoConnectionChecker.ConnectionLost -= OnConnectionLost;
+			NoConnectionChecker.WaitingForConnection += OnWaitingForStart;
+			NoConnectionChecker.ConnectionLost += OnConnectionLost;
 
 			NoConnectionChecker.ResetLastReceivedFrameTime();
 			NoConnectionChecker.Start();
@@ -93,6 +94,16 @@ namespace Brirarel.VideoPlayer
 		private void OnArchiveEnded(DateTime time)
 		{
 			RaisePlayerStateChanged(PlayerState.ArchiveEnd);
+		}
+
+		private void OnWaitingForStart(object sender, EventArgs args)
+		{
+			RaisePlayerStateChanged(PlayerState.WaitingForStart);
+		}
+
+		private void OnConnectionLost(object sender, EventArgs args)
+		{
+			RaisePlayerStateChanged(PlayerState.ConnectionLost);
 		}
 	}
 }
