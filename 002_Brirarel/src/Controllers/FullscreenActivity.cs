@@ -1134,7 +1134,7 @@ namespace Brirarel.Controllers
             _onSwitchChannelListener?.OnSwitchChannel(_presenter.CurrentCamera, _presenter.CurrentServer);
             _presenter.OnSwitchMode(VideoModeTypes.RealtimeVideo);
             InvalidateOptionsMenu();
-            Title = _presenter.CurrentCamera.Name;
+            Title = _presenter.CurrentCamera?.Name ?? LocalizationResource.Error;
             // The old controller is stopped and its handlers detached before it is replaced, so
             // its late events cannot reach the new page.
             _playerController.Stop();
