@@ -25,8 +25,8 @@ namespace Core.Helpers.Ptz
             _ptzPresetsLoader.DownloadStringCompleted += OnDownloadPresetsStringCompleted;
             var userType = serverConnectionParams.GetUserType();
             var connectionUrl = serverConnectionParams.Url;
-            var login = serverConnectionParams.User;
-            var encodedPass = serverConnectionParams.Password;
+            var login = Uri.EscapeDataString(serverConnectionParams.User ?? string.Empty);
+            var encodedPass = Uri.EscapeDataString(serverConnectionParams.Password ?? string.Empty);
             _url = $"{connectionUrl}/ptz?login={login}&password={encodedPass}&usertype={userType}&channelid={channelId}";
             GetCaps();
         }
