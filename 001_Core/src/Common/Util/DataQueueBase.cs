@@ -80,7 +80,7 @@ namespace Common.Util
             set
             {
                 _groupName = value;
-                if (_groupName != null && !GroupOverloadFlags.ContainsKey(_groupName)) GroupOverloadFlags.Add(_groupName, false);
+                if (_groupName != null) lock (GroupOverloadFlags) if (!GroupOverloadFlags.ContainsKey(_groupName)) GroupOverloadFlags.Add(_groupName, false);
             }
         }
 
@@ -262,7 +262,7 @@ namespace Common.Util
                         {
                             _overload = true;
                             isQueueOverloadedNow = true;
-                            if (_groupName != null) GroupOverloadFlags[_groupName] = true;
+                            if (_groupName != null) lock (GroupOverloadFlags) GroupOverloadFlags[_groupName] = true;
                         }
                         // Counts what was actually removed, e.g. 13 before and 10 after adds 3.
                         _shrinkedCnt += oldCount - _Count;
