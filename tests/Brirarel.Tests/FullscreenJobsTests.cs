@@ -223,6 +223,37 @@ namespace Brirarel.Tests
             }
         }
 
+        // A live stream the server ends is asked for again each time, not only the first time
+        // (when the login moves into the URL): the stand-in stops and starts again on its ports
+        // twice while Parking plays.
+        [Fact]
+        public async Task AStreamTheServerEndsIsAskedForAgainEachTime()
+        {
+            var requests = new SettingsJobsTests.RequestLog();
+            await _videoServer.DisposeAsync();
+            _videoServer = VideoServerHost.Start(log: requests.Writer);
+            var activity = await StartFullscreenAsync("operator", "operator", Parking);
+            try
+            {
+                var before = 0;
+                for (var end = 0; end < 3; end++)
+                {
+                    if (end > 0)
+                    {
+                        before = requests.Text().Length;
+                        var (http, https) = (new Uri(_videoServer.Url).Port, new Uri(_videoServer.HttpsUrl).Port);
+                        await _videoServer.DisposeAsync();
+                        _videoServer = VideoServerHost.Start(port: http, httpsPort: https, log: requests.Writer);
+                    }
+                    await WaitForAsync(() => requests.Text().Substring(before).Contains("/mobile?channelid=" + Parking), $"Parking asked after end {end}");
+                }
+            }
+            finally
+            {
+                await OnMainThreadAsync(() => activity.Finish());
+            }
+        }
+
         // The live bar's quality button follows a swipe as the archive button does: guests, let
         // connect from mobiles and see every archive here, may watch Parking live, not Entrance,
         // so in the view of all cameras it hides on Entrance and shows again back on Parking.

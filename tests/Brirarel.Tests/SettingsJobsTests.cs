@@ -237,6 +237,25 @@ namespace Brirarel.Tests
             Assert.False(new AppSettingsManager().GetSettings().IsYandexMetricaEnabled || YandexMetricaReporter.IsConsentGiven);
         }
 
+        // The walkthrough after the consent page with English picked, which has no pictures for
+        // this brand: it opens, and Next leaves it on its first slide.
+        [Fact]
+        public async Task TheWalkthroughOpensInEnglishWithoutItsPictures()
+        {
+            await StartAppAsync();
+            var agreement = (MetricaAgreementVm)(await PageOnScreenAsync(p => p is MetricaAgreementPage)).BindingContext;
+            var stored = new AppSettingsManager();
+            var appSettings = stored.GetSettings();
+            appSettings.Language = Language.En;
+            stored.SaveSettings(appSettings);
+
+            await OnMainThreadAsync(() => agreement.AcceptCommand.Execute(null));
+            var onboarding = (OnboardingVm)(await PageOnScreenAsync(p => p is OnboardingPage)).BindingContext;
+            await OnMainThreadAsync(() => onboarding.ShowNextCommand.Execute(null));
+
+            Assert.Equal((0, false), (onboarding.IndicatorPosition, onboarding.IsLastSlide));
+        }
+
         // Job A31: a fullscreen fps changed in the video settings (settings tab, Video, then back)
         // is the fps of the live stream the fullscreen player asks the stand-in for, once a
         // camera of the grid is tapped.
