@@ -26,7 +26,7 @@ namespace Core.Helpers.GUI.Servers
 			typeof(ObservableCollection<ServersListItemVm>), typeof(ServersListView),
 			default(ObservableCollection<ServersListItemVm>));
 		
-		public static readonly BindableProperty AddIconSource = BindableProperty.CreateAttached(nameof(AddIcon), 
+		public static readonly BindableProperty AddIconProperty = BindableProperty.CreateAttached(nameof(AddIcon), 
 			typeof(ImageSource), typeof(ServersListView), 
 			default(ImageSource));
 
@@ -75,8 +75,8 @@ namespace Core.Helpers.GUI.Servers
 		
 		public ImageSource AddIcon
 		{
-			get => (ImageSource) GetValue(AddIconSource);
-			set => SetValue(AddIconSource, value);
+			get => (ImageSource) GetValue(AddIconProperty);
+			set => SetValue(AddIconProperty, value);
 		}
 
 		public ICommand AddCommand
