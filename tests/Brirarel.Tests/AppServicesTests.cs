@@ -18,7 +18,7 @@ namespace Brirarel.Tests
     [Collection(AnalyticsReporterState.Name)]
     public class AppServicesTests
     {
-        // Analytics consent (job A2): whichever form of the reporter the code calls, events and
+        // Analytics consent: whichever form of the reporter the code calls, events and
         // errors reach the SDK the Android part hands in only while consent is applied; the review
         // prompt counts analytics as enabled only when a report would arrive.
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 namespace Brirarel.Tests
 {
     /// <summary>
-    /// The channel tree of the search tab and the view editor (jobs A17, A18), built from the
+    /// The channel tree of the search tab and the view editor, built from the
     /// connected server's configuration.
     /// </summary>
     public class ChannelTreeTests

@@ -113,7 +113,7 @@ namespace Brirarel.Tests
             }
         }
 
-        // Job A23: the Sound menu item turns the camera's sound on, and the stand-in's G.711
+        // The Sound menu item turns the camera's sound on, and the stand-in's G.711
         // parts come out at the audio track as the PCM the project's µ-law decoder gives for them,
         // in the order they were sent.
         [Fact]
@@ -140,7 +140,7 @@ namespace Brirarel.Tests
             }
         }
 
-        // Job A24: the live bar's screenshot button saves the picture on screen as a JPEG file
+        // The live bar's screenshot button saves the picture on screen as a JPEG file
         // under the app's data folder, named after the camera.
         [Fact]
         public async Task AScreenshotFileAppears()
@@ -164,7 +164,7 @@ namespace Brirarel.Tests
             }
         }
 
-        // Job A25: with two scenarios on the camera, the live bar's scenarios button lists them in
+        // With two scenarios on the camera, the live bar's scenarios button lists them in
         // the scenarios sheet; picking the second runs "Lights on" on the stand-in and closes the sheet.
         [Fact]
         public async Task TheScenariosSheetRunsThePickedScenarioOnTheStandIn()
@@ -189,7 +189,7 @@ namespace Brirarel.Tests
             }
         }
 
-        // Job A19: the live bar's quality button lists the four qualities in the quality sheet, the
+        // The live bar's quality button lists the four qualities in the quality sheet, the
         // stored middle one marked; picking High has the player ask the stand-in for the Entrance
         // camera's H.264 main stream at the server's high resolution, and the pick is kept.
         [Fact]
@@ -439,7 +439,7 @@ namespace Brirarel.Tests
             }
         }
 
-        // Job A20: paused ten seconds or more into the archive, the archive bar's play goes on from
+        // Paused ten seconds or more into the archive, the archive bar's play goes on from
         // the paused moment, not from the moment the archive was opened at.
         [Fact]
         public async Task PlayAfterPauseGoesOnFromThePausedMoment()
@@ -470,7 +470,7 @@ namespace Brirarel.Tests
             }
         }
 
-        // Job A19: at high quality the Entrance camera's H.264 main stream is played on the page's
+        // At high quality the Entrance camera's H.264 main stream is played on the page's
         // surface: the H.264 player sizes it to the stream's 64x48 pictures, and the decoder takes
         // the frames (it draws nothing here).
         [Fact]
@@ -495,7 +495,7 @@ namespace Brirarel.Tests
             }
         }
 
-        // Job A19: at high quality the Warehouse camera's HEVC main stream is played on the page's
+        // At high quality the Warehouse camera's HEVC main stream is played on the page's
         // surface: the decoder is set up from the parameter sets its key frames carry in their
         // CodecInitData header, for the SPS's 64x48 pictures, and takes the frames.
         [Fact]

@@ -43,7 +43,7 @@ using static Brirarel.Tests.HostStart;
 namespace Brirarel.Tests
 {
     /// <summary>
-    /// The main screen's jobs (issue 11), each on the app started as the host starts it and
+    /// The main screen's jobs, each on the app started as the host starts it and
     /// connected on start to the stand-in video server, driven through the tabs' view models.
     /// </summary>
     [Collection(AndroidHostDataFolder.Name)]
@@ -53,7 +53,7 @@ namespace Brirarel.Tests
         {
         }
 
-        // Job A11/A12: after the connect the monitoring tab shows the server's current view as the
+        // After the connect the monitoring tab shows the server's current view as the
         // native grid, and every camera's cell shows frames from the stand-in's live stream, one
         // after another (MultipictureTests covers a view of the List grid).
         [Fact]
@@ -86,7 +86,7 @@ namespace Brirarel.Tests
             Assert.All(shown.Values, frames => Assert.True(frames.Count >= 2));
         }
 
-        // Job A14: server views are read-only, so a local view is made as the editor makes it;
+        // Server views are read-only, so a local view is made as the editor makes it;
         // its first cell dragged onto its third swaps their cameras, and the server's view as
         // stored, read again as a later start reads it, holds the two channels swapped.
         [Fact]
@@ -129,7 +129,7 @@ namespace Brirarel.Tests
             : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Cells(group.GetChildAt(i)))
             : Enumerable.Empty<MultipictureCell>();
 
-        // Job A16: a view made in the editor (a name, one camera ticked) shows in the views list;
+        // A view made in the editor (a name, one camera ticked) shows in the views list;
         // selecting it there makes it the current view and goes back to the monitoring tab.
         [Fact]
         public Task AViewMadeInTheEditorIsListedAndBecomesCurrentWhenSelected() => RunAsync(nameof(MakeAndSelectViewAsync));
@@ -172,7 +172,7 @@ namespace Brirarel.Tests
             Assert.Equal(0, ((MainTabbedVm)main.BindingContext).SelectedTabIndex);
         }
 
-        // Job A18: a search by part of a camera's name finds it in the search tab; opening the
+        // A search by part of a camera's name finds it in the search tab; opening the
         // result asks for that camera in the fullscreen activity.
         [Fact]
         public Task ASearchFindsACameraByPartOfItsNameAndOpensItFullscreen() => RunAsync(nameof(SearchAndOpenAsync));
@@ -195,7 +195,7 @@ namespace Brirarel.Tests
             Assert.Equal(parking.CameraId, found.ChannelOrFolderId);
         }
 
-        // Job A14: in a local view shown after the server's view, a tap on an empty cell asks the
+        // In a local view shown after the server's view, a tap on an empty cell asks the
         // search tab for its camera; the camera tapped there goes into the cell, saved in the view.
         [Fact]
         public Task ACameraChosenForAnEmptyCellIsSavedInTheServersView() => RunAsync(nameof(ChooseCameraForCellAsync));

@@ -25,7 +25,7 @@ using static Brirarel.Tests.MonitoringJobsTests;
 namespace Brirarel.Tests
 {
     /// <summary>
-    /// The scrollable multipicture (job A13): a view of the List grid on the monitoring tab, shown by
+    /// The scrollable multipicture: a view of the List grid on the monitoring tab, shown by
     /// the app's list view and its adapter, on the app started as the host starts it and connected
     /// on start to the stand-in video server.
     /// </summary>

@@ -43,7 +43,7 @@ using static Brirarel.Tests.HostStart;
 namespace Brirarel.Tests
 {
     /// <summary>
-    /// The push jobs (issue 13) on the app started as the host starts it and connected to the
+    /// The push jobs on the app started as the host starts it and connected to the
     /// stand-in video server: alarms handed to the receiver service as FCM would, the
     /// notifications tab, and the push settings.
     /// </summary>
@@ -57,7 +57,7 @@ namespace Brirarel.Tests
         {
         }
 
-        // Job A26/A27: alarms for the connected server, handed to the receiver service, appear in
+        // Alarms for the connected server, handed to the receiver service, appear in
         // the notifications tab with the newest on top.
         [Fact]
         public Task AnAlarmAppearsInTheNotificationsTabNewestFirst() => RunAsync(nameof(AlarmInTabAsync));
@@ -81,7 +81,7 @@ namespace Brirarel.Tests
             Assert.All(shown, n => Assert.Equal(("Entrance", "Office"), (n.ChannelName, n.SenderName)));
         }
 
-        // Job A26: an alarm shows its banner; a tap on it starts the fullscreen activity in archive
+        // An alarm shows its banner; a tap on it starts the fullscreen activity in archive
         // mode at the alarm's time.
         [Fact]
         public Task AnAlarmsBannerOpensItsArchiveInFullscreen() => RunAsync(nameof(AlarmBannerAsync));
@@ -102,7 +102,7 @@ namespace Brirarel.Tests
             Assert.Equal(sent, DateTime.FromBinary(fullscreen.Intent.GetLongExtra(FullscreenActivity.ArchiveTimestampBundleKey, 0)).ToUniversalTime());
         }
 
-        // Job A27: "open archive" on an alarm in the notifications tab starts the fullscreen activity
+        // "Open archive" on an alarm in the notifications tab starts the fullscreen activity
         // in archive mode at the alarm's time, through the monitoring tab.
         [Fact]
         public Task OpeningAnAlarmsArchiveStartsFullscreenAtItsTime() => RunAsync(nameof(OpenArchiveAsync));
@@ -123,7 +123,7 @@ namespace Brirarel.Tests
             Assert.Equal(sent, DateTime.FromBinary(fullscreen.Intent.GetLongExtra(FullscreenActivity.ArchiveTimestampBundleKey, 0)).ToUniversalTime());
         }
 
-        // Job A28: a time filter set on its page hides the notifications received before its start.
+        // A time filter set on its page hides the notifications received before its start.
         [Fact]
         public Task ATimeFilterHidesOlderNotifications() => RunAsync(nameof(TimeFilterAsync));
 
@@ -156,7 +156,7 @@ namespace Brirarel.Tests
             Assert.Equal("Door opened", shown[0].Message);
         }
 
-        // Job A28: a camera unchecked on the camera filter's page hides its notifications.
+        // A camera unchecked on the camera filter's page hides its notifications.
         [Fact]
         public Task ACameraFilterHidesAnUncheckedCamerasNotifications() => RunAsync(nameof(CameraFilterAsync));
 
@@ -187,7 +187,7 @@ namespace Brirarel.Tests
             Assert.Equal("Motion detected", shown[0].Message);
         }
 
-        // Job A29: push turned on for the connected server subscribes this device on the server,
+        // Push turned on for the connected server subscribes this device on the server,
         // turned off unsubscribes it, and the choice is stored; each time the push service (here
         // the stand-in too) gets the device's token with the servers it takes pushes from.
         [Fact]

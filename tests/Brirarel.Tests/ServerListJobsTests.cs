@@ -34,7 +34,7 @@ using static Brirarel.Tests.HostStart;
 namespace Brirarel.Tests
 {
     /// <summary>
-    /// The server list's jobs (issue 10), each on the app started as the host starts it (after a
+    /// The server list's jobs, each on the app started as the host starts it (after a
     /// first start that answered the agreement), driven through the pages' view models against
     /// the stand-in video server started in-process.
     /// </summary>
@@ -65,7 +65,7 @@ namespace Brirarel.Tests
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(CertificatePemPath);
         }
 
-        // Job A5/A7: a new self-managed server with the right password connects, is stored as the
+        // A new self-managed server with the right password connects, is stored as the
         // auto-connect one, and the main page opens on the stand-in's channels.
         [Fact]
         public Task AddingASelfManagedServerConnectsAndOpensTheMainPage() => RunAsync(nameof(AddAndConnectAsync));
@@ -109,7 +109,7 @@ namespace Brirarel.Tests
             await PageOnScreenAsync(p => p is SelfManagedServerEditorPage);
         }
 
-        // Job A9: a stored server is deleted after the user confirms, from the storage and the list.
+        // A stored server is deleted after the user confirms, from the storage and the list.
         [Fact]
         public Task DeletingAServerRemovesItAfterTheConfirmation() => RunAsync(nameof(DeleteAsync));
 
@@ -129,7 +129,7 @@ namespace Brirarel.Tests
             Assert.Empty(StoredServers());
         }
 
-        // Job A8: a rename alone is saved without connecting and shows on the list.
+        // A rename alone is saved without connecting and shows on the list.
         [Fact]
         public Task EditingAServersNameSavesItAndShowsItOnTheList() => RunAsync(nameof(EditNameAsync));
 
@@ -155,7 +155,7 @@ namespace Brirarel.Tests
             Assert.Null(App.AppContainer.Resolve<IConnectionServerManager>().CurrentServer);
         }
 
-        // Job A10: the stored server marked auto-connect connects on start and the main page opens.
+        // The stored server marked auto-connect connects on start and the main page opens.
         [Fact]
         public Task TheAutoConnectServerConnectsOnStart() => RunAsync(nameof(AutoConnectAsync));
 
@@ -171,7 +171,7 @@ namespace Brirarel.Tests
             Assert.Equal(3, current.ServerConfig.ActiveChannels.Count);
         }
 
-        // Job A6/A8: a cloud account added in its editor connects to its two servers and the main
+        // A cloud account added in its editor connects to its two servers and the main
         // page opens on their channels merged, the one both servers report kept once; the next
         // start reconnects it without adding any, the list showing the account's preview frame.
         [Fact]
@@ -222,7 +222,7 @@ namespace Brirarel.Tests
             Assert.Equal(new[] { "Entrance", "Parking", "Warehouse", "Gate" }, account.ServerConfig.ActiveChannels.Select(c => c.Name));
         }
 
-        // Job A9: "Watch demo" connects the demo entry the first start stored, wherever its stored
+        // "Watch demo" connects the demo entry the first start stored, wherever its stored
         // address points (here the stand-in's cloud service), and opens the main page.
         [Fact]
         public Task WatchingTheDemoOpensTheMainPageOnItsChannels() => RunAsync(nameof(WatchDemoAsync));
@@ -244,7 +244,7 @@ namespace Brirarel.Tests
             Assert.Equal(new[] { "Entrance", "Parking", "Warehouse" }, current.ServerConfig.ActiveChannels.Select(c => c.Name));
         }
 
-        // Saving and restoring the app's state (job A39): the state MainActivity saves on the
+        // Saving and restoring the app's state: the state MainActivity saves on the
         // main page, given to a new process's MainActivity, brings back the main page for the
         // same server.
         [Fact]

@@ -256,7 +256,7 @@ namespace Brirarel.Tests
             Assert.Equal((0, false), (onboarding.IndicatorPosition, onboarding.IsLastSlide));
         }
 
-        // Job A31: a fullscreen fps changed in the video settings (settings tab, Video, then back)
+        // A fullscreen fps changed in the video settings (settings tab, Video, then back)
         // is the fps of the live stream the fullscreen player asks the stand-in for, once a
         // camera of the grid is tapped.
         [Fact]
@@ -301,7 +301,7 @@ namespace Brirarel.Tests
             Assert.Contains("&fps=7", asked);
         }
 
-        // Job A31: resetting the video settings puts the grid back at the default frame rate: once
+        // Resetting the video settings puts the grid back at the default frame rate: once
         // back on the monitoring tab, the stand-in is asked for the cameras at 4 fps, not the 2 set.
         [Fact]
         public async Task ResettingTheVideoSettingsRestartsTheGridAtTheDefaultFps()

@@ -39,7 +39,7 @@ using static Brirarel.Tests.HostStart;
 namespace Brirarel.Tests
 {
     /// <summary>
-    /// The smart assistant's jobs (issue 15) on the app started as its host starts it, connected
+    /// The smart assistant's jobs on the app started as its host starts it, connected
     /// to the stand-in video server (its capabilities enable the assistant) and the stand-in hub.
     /// The test host trusts the hub's certificate through Brirarel.Tests.runsettings (SSL_CERT_DIR).
     /// </summary>

@@ -46,7 +46,7 @@ namespace Brirarel.Tests
         {
         }
 
-        // First start (job A1): the host creates the application, then the launcher activity,
+        // First start: the host creates the application, then the launcher activity,
         // whose OnCreate counts the start and builds the app's container from the Android part's
         // initializer. On a first run App puts the analytics agreement on screen, through the
         // Android part's page renderer, which locks the activity to portrait as the page asks.
@@ -78,7 +78,7 @@ namespace Brirarel.Tests
             Assert.False(new AppSettingsManager().GetSettings().IsFirstRun);
         }
 
-        // A later start (jobs A1, A4): the agreement was answered on the first run, so App opens
+        // A later start: the agreement was answered on the first run, so App opens
         // the server list, and the demo entry that the first start stored is still the one kept.
         [Fact]
         public async Task ALaterStartShowsTheServerListWithTheDemoServerKept()

@@ -17,7 +17,7 @@ using Xunit;
 namespace Brirarel.Tests
 {
     /// <summary>
-    /// Connecting to a self-managed server (job A7) the way SelfManagedServer does it, through
+    /// Connecting to a self-managed server the way SelfManagedServer does it, through
     /// ConnectionServerManager and its SelfManagedServerConfigLoader, against the stand-in video
     /// server started in-process on a free loopback port with its shipped data.
     /// </summary>
