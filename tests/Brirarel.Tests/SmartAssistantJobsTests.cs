@@ -70,7 +70,26 @@ namespace Brirarel.Tests
         {
         }
 
-        // A35: a typed message reaches the hub; the hub's answer is shown and both are stored.
+        // A hub that cannot be reached ends the chat's loading in the Error state rather than
+        // leaving the loading indicator on.
+        [Fact]
+        public Task AnUnreachableHubEndsTheLoadingInError() => RunAsync(nameof(UnreachableHubAsync));
+
+        public static async Task UnreachableHubAsync()
+        {
+            await (await StartHubAsync()).DisposeAsync();
+            await using var videoServer = VideoServerHost.Start();
+            MonitoringJobsTests.StoreServer(videoServer);
+            StartTheApp();
+            var main = (MainTabbedVm)(await PageOnScreenAsync(p => p is MainTabbedPage)).BindingContext;
+
+            await OnMainThreadAsync(() => main.ShowSmartAssistantChatCommand.Execute(null));
+
+            await UntilAsync(() => main.SmartAssistantChatVm?.RobotStatus == SmartAssistantStatus.Error
+                && !main.SmartAssistantChatVm.IsLoading ? main : null);
+        }
+
+        // A typed message reaches the hub; the hub's answer is shown and both are stored.
         [Fact]
         public Task ATypedMessageIsSentAndItsAnswerShownAndStored() => RunAsync(nameof(TypedMessageAsync));
 
@@ -94,7 +113,7 @@ namespace Brirarel.Tests
             Assert.Contains(answer.Text, stored);
         }
 
-        // A37: "show view" with a view's name is answered with ShowView, which makes it current.
+        // "show view" with a view's name is answered with ShowView, which makes it current.
         [Fact]
         public Task AShowViewActionChangesTheCurrentView() => RunAsync(nameof(ShowViewAsync));
 
@@ -116,7 +135,7 @@ namespace Brirarel.Tests
             await UntilAsync(() => views.CurrentView?.ViewId == other.ViewId ? views : null);
         }
 
-        // A37: a message naming a camera is answered with ShowCamera, which opens it in full screen.
+        // A message naming a camera is answered with ShowCamera, which opens it in full screen.
         [Fact]
         public Task AMessageNamingACameraOpensItInFullScreen() => RunAsync(nameof(ShowCameraAsync));
 
@@ -137,7 +156,7 @@ namespace Brirarel.Tests
             Assert.Equal(entrance.CameraId.ToString(), fullscreen.Intent.GetStringExtra(FullscreenActivity.CameraIdBundleKey));
         }
 
-        // A37: a quick command sends its phrase.
+        // A quick command sends its phrase.
         [Fact]
         public Task AQuickCommandSendsItsPhrase() => RunAsync(nameof(QuickCommandAsync));
 
@@ -153,7 +172,7 @@ namespace Brirarel.Tests
             await UntilAsync(() => SentTexts(hub).Contains(command.Text) ? hub : null);
         }
 
-        // A36: the phrase the device recognises is sent as a message.
+        // The phrase the device recognises is sent as a message.
         [Fact]
         public Task ARecognisedPhraseIsSent() => RunAsync(nameof(RecognisedPhraseAsync));
 
@@ -169,7 +188,7 @@ namespace Brirarel.Tests
             await UntilAsync(() => SentTexts(hub).Contains("Report about the system") ? hub : null);
         }
 
-        // A35: "clear history" in the chat menu empties the chat, the list on screen and the stored history.
+        // "clear history" in the chat menu empties the chat, the list on screen and the stored history.
         [Fact]
         public Task ClearingTheHistoryEmptiesTheChatAndTheStore() => RunAsync(nameof(ClearHistoryAsync));
 
@@ -190,7 +209,7 @@ namespace Brirarel.Tests
             Assert.Empty(App.AppContainer.Resolve<ISqLite>().GetSqLiteConnection().QueryScalars<string>("SELECT Text FROM MessageRowDb"));
         }
 
-        // A37: a question about a person is answered with OpenPhoto: the photo taken is sent and shown,
+        // A question about a person is answered with OpenPhoto: the photo taken is sent and shown,
         // opens full screen when tapped, and names the person, whom ClearContext then puts aside.
         [Fact]
         public Task APhotoAskedForNamesThePersonAndClearContextPutsThemAside() => RunAsync(nameof(PersonPhotoAsync));
@@ -217,7 +236,7 @@ namespace Brirarel.Tests
             Assert.Same(photo.AttachedImage, ((SmartAssistantFullScreenVm)fullScreen.BindingContext).FullSceenImage);
         }
 
-        // A35: older messages than the first page come in at the top when the list shows its first one.
+        // Older messages than the first page come in at the top when the list shows its first one.
         [Fact]
         public async Task OlderMessagesComeInWhenTheFirstShownOneAppears()
         {
