@@ -139,7 +139,7 @@ namespace VideoServer
 
         private static Guid PieceId(Guid channelId, DateTime from, DateTime to)
         {
-            var bytes = MD5.HashData(Encoding.UTF8.GetBytes($"{channelId}|{from.Ticks}|{to.Ticks}"));
+            var bytes = MD5.HashData(Encoding.UTF8.GetBytes($"{channelId}|{XmlTime(from)}|{XmlTime(to)}"));
             return new Guid(bytes);
         }
     }
