@@ -66,7 +66,7 @@ namespace Brirarel.Tests
         public void ArchiveRequestCarriesStartSpeedDirectionAndSoundOnlyAtNormalSpeed()
         {
             var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("ru-RU"); // a decimal comma must not reach the query
+            CultureInfo.CurrentCulture = new CultureInfo("fa-IR"); // nor its decimal sign nor its calendar may reach the query
             try
             {
                 var start = new DateTime(2021, 3, 5, 14, 7, 9, DateTimeKind.Utc);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -6,8 +7,11 @@ using System.Threading.Tasks;
 using System.Web;
 using Common.Helpers;
 using Core.Helpers.AppEnvironment;
+using Core.Helpers.ArchiveTimeline.ArchiveFragments;
+using Core.Helpers.Helpers;
 using Core.Helpers.Logging;
 using Core.Helpers.Network;
+using Core.Helpers.Profiles;
 using Core.Helpers.Rebranding;
 using Core.Helpers.Storage;
 using Core.Helpers.Util;
@@ -25,6 +29,7 @@ namespace Brirarel.Tests
     {
         private static readonly Guid Entrance = new Guid("5a9e8683-2899-4ceb-85ce-7624f13d4635");
         private static readonly Guid Warehouse = new Guid("3b6d3bf1-5662-4f25-b8c2-8ccfc156d9a1");
+        private static readonly Guid Parking = new Guid("c8bd9c95-d06e-4397-9c32-6fdd908cc37d");
 
         private VideoServerHost _videoServer;
 
@@ -68,6 +73,8 @@ namespace Brirarel.Tests
             var profiles = (await manager.LoadProfilesAsync(server)).ToList();
             Assert.Equal(new[] { "All cameras", "Entrance" }, profiles.Select(p => p.Name));
             Assert.Equal(Entrance, profiles[1].Cameras[0]);
+            // A view becomes the app's grid that holds all its cells: a 2x4 one, eight.
+            Assert.Equal((GridType.Four, GridType.Eight), (profiles[0].ServerGridType.ConvertToGridType(), ServerGridTypes.GridType2X4.ConvertToGridType()));
 
             var domainUser = NewServer("ivanov", HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes("Secret+1/2="))), true);
             await domainUser.ConnectToServerAsync(manager, CancellationToken.None);
@@ -91,6 +98,32 @@ namespace Brirarel.Tests
             Assert.Equal(ServerConnectionState.AuthenticationError, await Refusal("ivanov", HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes("Secret+1/3="))), true));
             Assert.Equal(ServerConnectionState.UserBlocked, await Refusal("former", Md5Hash.GetMd5Hash("former")));
             Assert.Equal(ServerConnectionState.NoRightsToConnect, await Refusal("guest", Md5Hash.GetMd5Hash("guest")));
+        }
+
+        // The timeline's fetcher asks for a day's archive fragments in the server's layout under any
+        // culture: under the Persian calendar it still gets yesterday's recording of Parking.
+        [Fact]
+        public async Task ArchiveFragmentsAreAskedForInTheServersLayoutUnderAnyCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fa-IR");
+            try
+            {
+                var parameters = new ArchiveFragmentsRequestParameters
+                {
+                    ServerUrl = _videoServer.Url, Login = "operator", Password = Md5Hash.GetMd5Hash("operator"), UserType = "Internal", ChannelId = Parking
+                };
+                var day = DateTime.UtcNow.Date.AddDays(-1);
+
+                var list = await new ArchiveFragmentsFetcher(parameters, new McHttpClient(new TestLogger())).GetArchiveFragmentsAsync(day, day.AddDays(1), DateTime.UtcNow);
+
+                var fragment = Assert.Single(list.Fragments);
+                Assert.Equal((day.AddHours(6), day.AddHours(22)), (fragment.FromTime.ToUniversalTime(), fragment.ToTime.ToUniversalTime()));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         private ConnectionServerManager NewManager()

@@ -58,7 +58,7 @@ namespace Common.Helpers
             var uType = ServerParams.GetUserType();
             string query = $"{ServerParams.Url}/{requestType}?" +
                     $"mode=archive&" +
-                    $"startTime={ArchivePlayingParams.StartTime.ToString(DateTimeFormat)}&" +
+                    $"startTime={ArchivePlayingParams.StartTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture)}&" +
                     $"speed={ArchivePlayingParams.GetSpeedAsString()}&" +
                     $"channelid={Id}&usertype={uType}&" +
                     $"resolutionX={FrameSize.Width}&resolutionY={FrameSize.Height}&fps={Fps}&isForward={ArchivePlayingParams.IsArchiveForward}";

@@ -44,7 +44,7 @@ namespace Brirarel.Util.H264
             var baseUrl = _frameLoader.CreateOneFrameRequestUrl(server, cameraGuid, height, width);
             // The time is written with a leading space inside the format, giving for example
             // "&startTime= 05.03.2021 14:07:09".
-            return $@"{baseUrl}&mode=archive&startTime={archiveTime: dd.MM.yyyy HH:mm:ss}";
+            return FormattableString.Invariant($@"{baseUrl}&mode=archive&startTime={archiveTime: dd.MM.yyyy HH:mm:ss}");
         }
 
         private FrameLoader _frameLoader;

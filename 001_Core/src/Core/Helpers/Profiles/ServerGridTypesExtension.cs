@@ -21,7 +21,6 @@ namespace Core.Helpers.Profiles
                 case ServerGridTypes.GridType5X1:
                 case ServerGridTypes.GridType6:
                     return GridType.SixCustom;
-                case ServerGridTypes.GridType2X4:
                 case ServerGridTypes.GridType3x2:
                     return GridType.Six;
                 case ServerGridTypes.GridType7:
@@ -29,6 +28,7 @@ namespace Core.Helpers.Profiles
                 case ServerGridTypes.GridType8:
                     return GridType.EightCustom;
                 case ServerGridTypes.GridType4x2:
+                case ServerGridTypes.GridType2X4:
                     return GridType.Eight;
                 case ServerGridTypes.GridType9:
                 case ServerGridTypes.GridType10:

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Core.Helpers.Network;
@@ -13,7 +14,7 @@ namespace Core.Helpers.ArchiveTimeline.ArchiveFragments
         private readonly IHttpClient _httpClient;
 
         /// <summary>
-        /// Fixed day-first format with milliseconds; formatted with the current culture, and the
+        /// Fixed day-first format with milliseconds; formatted with the invariant culture, and the
         /// server must parse this same layout.
         /// </summary>
         private const string DateTimeFormat = "dd.MM.yyyy H:mm:ss.fff";
@@ -87,8 +88,8 @@ namespace Core.Helpers.ArchiveTimeline.ArchiveFragments
         {
             var serverUrl = _archiveFragmentsRequestParameters.ServerUrl;
             var channelId = _archiveFragmentsRequestParameters.ChannelId;
-            var fromTimeStr = fromTime.ToString(DateTimeFormat);
-            var toTimeStr = toTime.ToString(DateTimeFormat);
+            var fromTimeStr = fromTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
+            var toTimeStr = toTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
             var userType = _archiveFragmentsRequestParameters.UserType;
 
             // Values are inserted without URL encoding; the date strings contain a space and
