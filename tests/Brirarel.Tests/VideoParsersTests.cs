@@ -50,24 +50,36 @@ namespace Brirarel.Tests
 
             Assert.Equal(1920, size.Width);
             Assert.Equal(1088, size.Height);
+
+            // Two sub-layers, the second with its profile and without its level: the profile flag
+            // comes first, so its 88 profile bits are read and the size after them is right.
+            var layered = BuildSps(1280, 720, true);
+            size = HevcFrameResolutionParser.ParseFrameResolutionFromSps(new ByteDataChunk(layered, 3, layered.Length - 3));
+            Assert.Equal((1280, 720), (size.Width, size.Height));
         }
 
         /// <summary>
         /// An H.265 SPS NAL unit (header type 33) for one sub-layer, Main profile, 4:2:0, 8 bits,
         /// 64-sample coding tree blocks, a conformance window, with emulation prevention bytes,
-        /// behind three bytes of other data.
+        /// behind three bytes of other data; or for two sub-layers, the second with its profile only.
         /// </summary>
-        private static byte[] BuildSps(int width, int height)
+        private static byte[] BuildSps(int width, int height, bool twoSubLayers = false)
         {
             var bits = new BitWriter();
             bits.Put(0, 4);          // sps_video_parameter_set_id
-            bits.Put(0, 3);          // sps_max_sub_layers_minus1
+            bits.Put(twoSubLayers ? 1 : 0, 3); // sps_max_sub_layers_minus1
             bits.Put(1, 1);          // sps_temporal_id_nesting_flag
             bits.Put(0, 2); bits.Put(0, 1); bits.Put(1, 5);  // profile space, tier, profile_idc
             bits.Put(0x60000000, 32); // compatibility flags 1 and 2
             bits.Put(0b1001, 4);     // progressive, interlaced, non-packed, frame-only
             bits.Put(0, 22); bits.Put(0, 22); // 44 reserved bits
             bits.Put(93, 8);         // general_level_idc
+            if (twoSubLayers)
+            {
+                bits.Put(0b10, 2);   // sub_layer_profile_present_flag, sub_layer_level_present_flag
+                bits.Put(0, 14);     // the flag pairs up to eight sub-layers
+                bits.Put(1, 8); bits.Put(0, 80); // the sub-layer's profile fields
+            }
             bits.Ue(0);              // sps_seq_parameter_set_id
             bits.Ue(1);              // chroma_format_idc
             bits.Ue(width);
@@ -77,7 +89,10 @@ namespace Brirarel.Tests
             bits.Ue(0); bits.Ue(0);  // bit depths - 8
             bits.Ue(4);              // log2_max_pic_order_cnt_lsb_minus4
             bits.Put(1, 1);          // sub_layer_ordering_info_present_flag
-            bits.Ue(4); bits.Ue(0); bits.Ue(0);
+            for (var i = twoSubLayers ? 0 : 1; i < 2; i++)
+            {
+                bits.Ue(4); bits.Ue(0); bits.Ue(0);
+            }
             bits.Ue(0);              // log2_min_luma_coding_block_size_minus3
             bits.Ue(3);              // log2_diff_max_min_luma_coding_block_size
             bits.Put(1, 1);          // rbsp stop bit

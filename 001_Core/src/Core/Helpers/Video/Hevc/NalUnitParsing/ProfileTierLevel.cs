@@ -52,8 +52,8 @@ namespace Core.Helpers.Video.Hevc.NalUnitParsing
             profileTierLevel.GeneralPtl.LevelIdc = _bitStreamReader.ReadUn(8);
             for (int i = 0; i < maxSubLayers - 1; i++)
             {
-                profileTierLevel.SubLayerLevelPresentFlag[i] = _bitStreamReader.ReadU1() != 0;
                 profileTierLevel.SubLayerProfilePresentFlag[i] = _bitStreamReader.ReadU1() != 0;
+                profileTierLevel.SubLayerLevelPresentFlag[i] = _bitStreamReader.ReadU1() != 0;
             }
 
             // When sub-layers exist, the flag pairs are padded to eight entries with two bits
