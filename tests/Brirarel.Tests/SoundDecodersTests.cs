@@ -1,11 +1,17 @@
+extern alias android;
+
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Common.Helpers;
+using Common.Sound;
 using Common.Sound.G711A;
 using Common.Sound.G711U;
 using Common.Sound.G726;
 using Common.Util;
 using Xunit;
+using AndroidAudioPlayer = android::Brirarel.Sound.AndroidAudioPlayer;
+using AndroidAudioPlayerConfigFactory = android::Brirarel.Sound.AndroidAudioPlayerConfigFactory;
 
 namespace Brirarel.Tests
 {
@@ -88,6 +94,21 @@ namespace Brirarel.Tests
             Assert.Equal(AudioFormat.G711U, info.AudioFormat);
             Assert.Equal(8000, info.SamplesPerSec);
             Assert.Equal(8, info.BitsPerSample);
+        }
+
+        // An AAC stream at a rate the decoder can't be set up for: the player is not configured
+        // with the dead decoder, so the frame is refused at once instead of waiting for its output.
+        [Fact]
+        public void AnAacFrameWhoseDecoderFailsToStartIsRefused()
+        {
+            var keeper = new AudioPlayerKeeper(new AndroidAudioPlayer(), new AndroidAudioPlayerConfigFactory());
+            var type = "audio, MediaType=AAC, SamplesPerSecond=12345, BitsPerSample=16, Channels=1";
+            var frame = new RawFrame(new ByteDataChunk(new byte[8]), type, DateTime.UtcNow, DateTime.UtcNow);
+
+            var enqueue = Task.Run(() => keeper.EnqueueAudioFrame(frame, new AudioFrameInfo(frame)));
+
+            Assert.Same(enqueue, Task.WhenAny(enqueue, Task.Delay(5000)).Result);
+            Assert.IsType<InvalidOperationException>(enqueue.Exception?.InnerException);
         }
     }
 }

@@ -128,6 +128,14 @@ namespace Brirarel.Sound
 		}
 
 		/// <summary>
+		/// Frees the codec for good, once the decoder is no longer used.
+		/// </summary>
+		public void Release()
+		{
+			_codec.Release();
+		}
+
+		/// <summary>
 		/// Добавляет фрейм с аудиоданными в очередь на декодирование
 		/// </summary>
 		public void EnqueueAudioFrame(RawFrame audioFrame)

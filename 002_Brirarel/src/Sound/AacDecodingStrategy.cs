@@ -36,11 +36,19 @@ namespace Brirarel.Sound
 			_decoder = new AacDecoder(decoderInitInfo);
 			_decoder.AudioFrameDecoded += AacDecoderOnAudioFrameDecoded;
 			_decoder.Start();
+
+			// A decoder that failed to start never gives output, so no strategy is made with it.
+			if (!_decoder.Started)
+			{
+				_decoder.Release();
+				throw new InvalidOperationException("Не удалось запустить AAC декодер");
+			}
 		}
 
 		public override void Dispose()
 		{
 			_decoder.StopDecoder();
+			_decoder.Release();
 			_manualResetEvent.Dispose();
 		}
 

@@ -75,6 +75,7 @@ namespace Brirarel.Sound
 		protected override void DisposeInternal()
 		{
 			_aacDecoder.StopDecoder();
+			_aacDecoder.Release();
 			_aacDecoder.AudioFrameDecoded -= AacDecoderOnAudioFrameDecoded;
 			base.DisposeInternal();
 		}
