@@ -153,6 +153,9 @@ namespace Brirarel.Util.H264
             }
             catch (Exception ex)
             {
+                // The codec that failed to start is freed before the failure is reported.
+                ReleaseResources();
+
                 // Oversize frames are reported as a distinct exception type so the caller can
                 // react differently from a generic init failure.
                 if (_frameInfo.FrameSize.Height > MaxDecodedSize.Height || _frameInfo.FrameSize.Width > MaxDecodedSize.Width)

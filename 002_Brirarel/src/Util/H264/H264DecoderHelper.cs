@@ -178,6 +178,7 @@ namespace Brirarel.Util.H264
             catch(H264DecoderException ex)
             {
                 AndroidApplicationManager.Log.LogError(ex, "8f4d1a3c-57e4-416c-ba7c-17af59453b0b", $"fail create h264 decoder for channel {ConnectionParams.Name}");
+                _decoder = null;
                 FailedCreateDecoder();
             }
             catch (UnsupportedDecodingModeException ex)
@@ -186,11 +187,12 @@ namespace Brirarel.Util.H264
                 // The decoder object was created before StartMediaCodec threw, so its maximum size
                 // is still readable here.
                 MaxDecodedSize = _decoder.MaxDecodedSize;
+                _decoder = null;
                 FrameFormatIsToBigForDeviceReceived?.Invoke();
             }
 
-            // True even after the oversize or init failure, because the decoder object was already
-            // assigned.
+            // False after the oversize or init failure: the failed decoder, already released, is
+            // dropped, so the worker waits for the next SPS/PPS instead of decoding with it.
             return _decoder != null;
         }
 
