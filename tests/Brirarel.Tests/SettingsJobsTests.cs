@@ -153,7 +153,8 @@ namespace Brirarel.Tests
         }
 
         // "Give feedback" with storage access granted: the logs are zipped and the mail intent
-        // to support carries the zip; this host has no mail app, which the page then says.
+        // to support carries the zip through the file provider, granting the mail app alone to read
+        // it; this host has no mail app, which the page then says.
         [Fact]
         public async Task TheFeedbackMailCarriesTheZippedLogs()
         {
@@ -174,8 +175,9 @@ namespace Brirarel.Tests
             var intent = Activity.LastImplicitIntent;
             Assert.Equal(Intent.ActionSendto, intent.Action);
             Assert.StartsWith("mailto:" + Core.Helpers.SharedLogic.Rebranding.SupportEmail + "?subject=", intent.Data.ToString());
-            var zip = new Uri(intent.GetParcelableExtra(Intent.ExtraStream).ToString()).LocalPath;
-            Assert.Equal(Path.Combine(container.Resolve<IEnvironmentService>().AppFolderPath, "Logs.zip"), zip);
+            Assert.Equal("content://brirarel.android.fileprovider/external_files/Logs.zip", intent.GetParcelableExtra(Intent.ExtraStream).ToString());
+            Assert.Equal(ActivityFlags.GrantReadUriPermission, intent.Flags);
+            var zip = Path.Combine(container.Resolve<IEnvironmentService>().AppFolderPath, "Logs.zip");
             using (var archive = ZipFile.OpenRead(zip))
                 Assert.Contains(archive.Entries, e => new StreamReader(e.Open()).ReadToEnd().Contains(marker));
             Assert.Equal(LocalizationResource.MailServiceConnectionError, user.Messages.Last().Text);

@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Net;
+using Android.Support.V4.Content;
 
 namespace Brirarel.Util
 {
@@ -20,9 +21,11 @@ namespace Brirarel.Util
 			    return;
 
 		    var file = new Java.IO.File(logsFullFileName);
-		    // The log file is made world-readable, so the mail app can open it through a file URI.
-		    file.SetReadable(true, false);
-		    var androidUri = Uri.FromFile(file);
+		    // The log file is shared through the app's file provider, and only the mail app that
+		    // takes this intent is granted to read it.
+		    var context = Android.App.Application.Context;
+		    var androidUri = FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", file);
+		    AddFlags(ActivityFlags.GrantReadUriPermission);
 
 		    PutExtra(Intent.ExtraStream, androidUri);
 		}

@@ -1,5 +1,5 @@
 // Stands in for Android.Content.Intent and ContentValues of Mono.Android. An intent holds its action,
-// data, target class and extras (a Bundle), as the code that reads them back needs.
+// data, flags, target class and extras (a Bundle), as the code that reads them back needs.
 using System;
 using System.Collections.Generic;
 using Android.OS;
@@ -28,12 +28,20 @@ namespace Android.Content
 
         public Android.Net.Uri Data { get; private set; }
 
+        public ActivityFlags Flags { get; private set; }
+
         /// <summary>The class an explicit intent starts.</summary>
         internal Type Component { get; }
 
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
+            return this;
+        }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
             return this;
         }
 
@@ -60,6 +68,12 @@ namespace Android.Content
         public Bundle GetBundleExtra(string name) => _extras?.GetBundle(name);
 
         public Java.Lang.Object GetParcelableExtra(string name) => _extras?.GetParcelable(name);
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        GrantReadUriPermission = 1
     }
 
     /// <summary>Column values for an insert or update, in the order they were put.</summary>
