@@ -344,9 +344,9 @@ namespace Manager
             if (UseSsl.GetValueOrDefault(false))
             {
                 var url = "";
-                // Guid.Parse throws when SenderId is null or not a GUID, unlike ServerId, which
-                // falls back to Guid.Empty.
-                var senderId = Guid.Parse(SenderId);
+                // ServerId falls back to Guid.Empty when SenderId is null or not a GUID, so the
+                // plain address is returned.
+                var senderId = ServerId;
                 if (ServersUrlDict.ContainsKey(senderId))
                     url = ServersUrlDict[senderId];
                 else

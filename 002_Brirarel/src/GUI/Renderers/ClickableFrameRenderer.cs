@@ -32,8 +32,8 @@ namespace Brirarel.GUI.Renderers
 
 		protected override void Dispose(bool disposing)
 		{
-			base.Dispose(disposing);
 			Control.Touch -= ControlOnTouch;
+			base.Dispose(disposing);
 		}
 
 		/// <summary>

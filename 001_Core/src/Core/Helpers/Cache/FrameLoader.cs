@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Core.Helpers.ConnectionParameters;
 using Core.Helpers.Logging;
@@ -21,7 +22,9 @@ namespace Core.Helpers.Cache
         {
             try
             {
-                var url = CreateOneFrameRequestUrl(connectionParams, cameraId);
+                var url = CreateOneFrameRequestUrl(connectionParams, cameraId, height, width);
+                if (archiveTime != null)
+                    url += $"&mode=archive&startTime={archiveTime.Value.ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture)}";
                 return await ReceiveVideoFrameAsync(connectionParams, url);
             }
             catch (Exception e)

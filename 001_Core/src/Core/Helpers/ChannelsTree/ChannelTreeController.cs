@@ -77,8 +77,8 @@ namespace Core.Helpers.ChannelsTree
                 index++;
             }
 
-            // Refreshes the objects at the shallowest depth, which sorting places last; an empty
-            // list makes Last throw.
+            // Refreshes the objects at the shallowest depth, which sorting places last; on an empty
+            // list the filter never runs, so Last is not reached.
             var changedRootNodes = secObjects.Where(n => n.CalculateDepth() == secObjects.Last().CalculateDepth()).ToList();
             UpdateTreeNodes(changedRootNodes);
         }
